@@ -51,11 +51,13 @@ public static class MauiProgram
 			})
 			.ConfigureImageSources(services =>
 			{
+#if ANDROID
                 services.RemoveAll(typeof(IImageSourceService<IStreamImageSource>));
                 services.RemoveAll(typeof(IImageSourceService<StreamImageSource>));
 
                 services.AddService<IStreamImageSource>(_ => new CustomStreamImageSourceService());
                 services.AddService<StreamImageSource>(_ => new CustomStreamImageSourceService());
+#endif
             })
             .ConfigureMauiHandlers(handlers =>
             {
@@ -74,6 +76,7 @@ public static class MauiProgram
         builder.Services.AddSingleton<ITrialPositionService, TrialPositionService>();
 
         builder.Services.AddSingleton<IAppSettingsService, AppSettingsService>();
+        DependencyService.Register<Common.Interfaces.IApiService, PlatformApiService>();
 
         builder.Services.AddSingleton<SpeechHelpView>();
         builder.Services.AddSingleton<SpeechSettingsView>();
@@ -110,6 +113,7 @@ public static class MauiProgram
         builder.Services.AddSingleton<ICustomTextToSpeechPlatformService, CustomTextToSpeechPlatformService>();
         builder.Services.AddSingleton<ISpeechPlatformService, SpeechPlatformService>();
 
+#if ANDROID
         Microsoft.Maui.Handlers.ImageHandler.Mapper.PrependToMapping(nameof(IImage.Source), (handler, view) =>
         {
             var nativeView = handler.PlatformView;
@@ -119,6 +123,7 @@ public static class MauiProgram
 
             nativeView.Clear();
         });
+#endif
              
         var reloadedApp = builder.Build();
 
@@ -127,6 +132,7 @@ public static class MauiProgram
         return reloadedApp;
     }
 
+#if ANDROID
     public class CustomStreamImageSourceService : StreamImageSourceService
     {
         public override async Task<IImageSourceServiceResult> LoadDrawableAsync(IImageSource imageSource, ImageView imageView, CancellationToken cancellationToken = default)
@@ -138,4 +144,5 @@ public static class MauiProgram
             return result;
         }
     }
+#endif
 }

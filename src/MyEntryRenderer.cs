@@ -1,5 +1,6 @@
 using Android.Content;
 using Android.Graphics;
+using Color = Android.Graphics.Color;
 using Android.Views.InputMethods;
 using Android.Widget;
 using Microsoft.Maui.Controls.Compatibility.Platform.Android;

@@ -1,4 +1,5 @@
 using Android.Util;
+using Size = Android.Util.Size;
 using Java.Lang;
 using Java.Util;
 

@@ -209,7 +209,7 @@ namespace MiroLix.Platforms
                 }
                 else
                 {
-                    Crashes.TrackError(new Java.Lang.Exception($"Device version is {global::Android.OS.Build.VERSION.SdkInt}, this version not supports offline speech to text"));
+                    Crashes.TrackError(new Java.Lang.Exception($"Device version is {(global::Android.OS.Build.VERSION.SdkInt)}, this version not supports offline speech to text"));
                 }
             }
 

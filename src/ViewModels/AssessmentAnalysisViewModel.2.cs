@@ -1,5 +1,4 @@
 using MiroLix.Common.Services;
-using MiroLix.Enums;
 using MiroLix.Helpers;
 using MiroLix.Interfaces;
 using MiroLix.Interfaces.Managers;
@@ -335,7 +334,7 @@ namespace MiroLix.ViewModels
 					// The spoken number is set first so that ItemStringValue reflects it. The
 					// value is then set again from the formatted string, because formatting can
 					// shorten it.
-					currentSelectedItem.ItemBc.ItemDoubleValue = speechRecognitionResult.NumberValue;
+					currentSelectedItem.ItemBc.ItemDoubleValue = (double)speechRecognitionResult.NumberValue;
 					var entryStringFormatted = GetEntryStringFromatted(currentSelectedItem.ItemBc.ItemStringValue, currentSelectedItem.EntryItem);
 					if (entryStringFormatted.IsValidValue)
 					{

@@ -1,13 +1,8 @@
 using MiroLix.Models;
-using MiroLix.Models.Assesment.MeasuredValues;
 using MiroLix.Models.AssCombination;
-using MiroLix.Models.AssCombination.CombinationSummary;
 using MiroLix.Models.Base;
-using MiroLix.Models.MyCamera;
 using MiroLix.Models.Order;
-using MiroLix.Models.Plot;
 using MiroLix.Models.Speech.Enum;
-using MiroLix.Models.Speech.Manager;
 using MiroLix.Models.Speech.Settings;
 using MiroLix.Views;
 using CommunityToolkit.Maui.Alerts;
@@ -510,7 +505,7 @@ namespace MiroLix.ViewModels
             }
         }
 
-        public List<AssessmentSel> ListAssDay
+        public List<TrialAssessmentsViewModel.AssessmentSel> ListAssDay
         {
             get => lAssDay;
             set
@@ -641,7 +636,7 @@ namespace MiroLix.ViewModels
                     PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("SelectedDate"));
                     // Items are added to the list already published through ListAssDay, so no
                     // further change notification follows the additions.
-                    ListAssDay = new List<AssessmentSel>();
+                    ListAssDay = new List<TrialAssessmentsViewModel.AssessmentSel>();
 
                     foreach (Assesment assess in Assesments)
                     {
@@ -649,7 +644,7 @@ namespace MiroLix.ViewModels
                         // date is stored but nothing opens.
                         if (assess.EvDate.Equals(value) && bInit)
                         {
-                            var lassSel = new AssessmentSel();
+                            var lassSel = new TrialAssessmentsViewModel.AssessmentSel();
                             lassSel.Assessment = assess;
                             lassSel.EvNumber = assess.EvNumber;
                             lassSel.Select = false;

@@ -1,10 +1,6 @@
-using MiroLix.Common.Helpers;
 using MiroLix.Common.Services;
-using MiroLix.Extensions;
 using MiroLix.Helpers;
 using MiroLix.Interfaces;
-using MiroLix.Interfaces.Common;
-using MiroLix.Interfaces.Launcher;
 using MiroLix.Interfaces.Managers;
 using MiroLix.Interfaces.Rest;
 using MiroLix.Interfaces.Speech;
@@ -13,15 +9,8 @@ using MiroLix.Models.AssCombination;
 using MiroLix.Models.Base;
 using MiroLix.Models.Enum;
 using MiroLix.Models.Order;
-using MiroLix.Models.Rest;
-using MiroLix.Models.Speech.Dto;
 using MiroLix.Models.Speech.Settings;
-using MiroLix.Services.Camera;
-using MiroLix.Services.Msg;
-using MiroLix.Services.Network;
 using MiroLix.Services.Rest;
-using MiroLix.Services.Speech.Settings;
-using MiroLix.Services.Speech.Settings.Constants;
 using MiroLix.Views;
 using Microsoft.AppCenter.Crashes;
 using Microsoft.Maui.Controls;
@@ -34,7 +23,6 @@ using System.Globalization;
 using System.Text.Json;
 using System.Windows.Input;
 
-using SpeechResources = MiroLix.Resx.Speech.Resources;
 
 namespace MiroLix.ViewModels
 {
@@ -725,6 +713,53 @@ namespace MiroLix.ViewModels
             }
         }
 
+
+        //Popup Combination, Command to go to the next step; ACCEPT on step 3 applies the order
+        private async void PopupAssCombinationNextStepCommandExecute()
+        {
+            try
+            {
+                switch (AssCombinationSelectorData.PopupAssCombinationStep)
+                {
+                    case PopupAssCombinationStepEnum.PartRatedSelector:
+                        await LoadPopupAssCombinationStep(PopupAssCombinationStepEnum.CombinationSelector);
+                        break;
+
+                    case PopupAssCombinationStepEnum.CombinationSelector:
+                        await LoadPopupAssCombinationStep(PopupAssCombinationStepEnum.OrderCombinationSelector);
+                        break;
+
+                    // The table is redrawn in the mode the screen is in, as after a new plot order.
+                    case PopupAssCombinationStepEnum.OrderCombinationSelector:
+                        AssCombinationSelectorData.FinalCombinationsOrderedList = AssCombinationSelectorData.CombinationsOrderList.ToList();
+                        await TryPopAsyncMopupService();
+                        if (IconEditVal == "ic_save.png" || IconSumAve == "ic_fullscreen.png")
+                        {
+                            await PutTableAnalysisWithSamples();
+                        }
+                        else
+                        {
+                            await PrepareTableAnalysisData();
+                        }
+                        break;
+                }
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine(ex.ToString());
+                Console.Write(ex.StackTrace);
+                Crashes.TrackError(ex);
+            }
+        }
+
+        /// <summary>
+        /// Explains the row header of the table (TextPST).
+        /// </summary>
+        public async Task ViewMensAler()
+        {
+            string rows = TextPST == "P-S-T" ? "Plot - Sample - Treatment" : "Plot - Treatment";
+            await Application.Current.MainPage.DisplayAlert(TextPST, "Each row shows " + rows, "Accept");
+        }
 
         //Popup Combination, Step 3, Order , Update internal order
         public bool UpdateInternalOrder(Assesment assessment, long combinationId, long newInternalOrder)

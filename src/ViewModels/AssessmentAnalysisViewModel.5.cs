@@ -1,13 +1,9 @@
 using MiroLix.Helpers;
-using MiroLix.Helpers.Common.Constant;
-using MiroLix.Helpers.Common.Enum;
-using MiroLix.Helpers.Constant;
 using MiroLix.Interfaces;
 using MiroLix.Models;
 using MiroLix.Models.AssCombination;
 using MiroLix.Models.Base;
 using MiroLix.Models.Enum;
-using MiroLix.Resources;
 using MiroLix.Services;
 using MiroLix.Views;
 
@@ -21,7 +17,6 @@ using System.Threading.Tasks;
 
 using Application = Microsoft.Maui.Controls.Application;
 using Color = Microsoft.Maui.Graphics.Color;
-using ListViewItemController = MiroLix.Controllers.ListViewItemController;
 
 namespace MiroLix.ViewModels
 {

@@ -135,6 +135,46 @@ namespace MiroLix.ViewModels
 
         }
 
+        /// <summary>
+        /// Loads the trial's assessments into Assesments as the trial's assessment list does: from
+        /// the server when it answers (with the local copies that exist only on the device), sorted
+        /// by day; otherwise from the local database. Offline with bReflex (a user refresh), the
+        /// current list is kept.
+        /// </summary>
+        public async Task getDataAssessment(long idTrial, bool bReflex)
+        {
+            try
+            {
+                string url = Application.Current.Resources["UrlAPI"].ToString();
+                List<Assesment> assessments = null;
+                if (await apiService.CheckConnectionAsync(url))
+                {
+                    var response = await _restClientService.GetAsync<TrialAssesment>("/info/assessments/?trial_id=" + idTrial.ToString());
+                    if (response.IsSuccessful)
+                    {
+                        assessments = response.Entity.Trial_assessments;
+                        var localCopies = await dataService.LoadAssessmentCancel(idTrial);
+                        if (localCopies != null)
+                        {
+                            assessments.AddRange(localCopies);
+                        }
+                    }
+                }
+                else if (bReflex)
+                {
+                    return;
+                }
+
+                assessments ??= await dataService.GetAssessmentsBD(idTrial);
+                Assesments = assessments.OrderBy(a => a.EvDate.Date.Ticks).ToList();
+            }
+            catch (Exception ex)
+            {
+                System.Console.WriteLine(ex.ToString());
+                Crashes.TrackError(ex);
+            }
+        }
+
         public async Task<Assesment> GetSamplesSer(long idAssessment, long idTrial, String evalNamer, String use, DateTime dateAss)
         {
             try

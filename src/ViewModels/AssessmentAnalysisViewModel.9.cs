@@ -4,7 +4,6 @@ using System.Windows.Input;
 using Microsoft.AppCenter.Analytics;
 using MiroLix.Models;
 using MiroLix.Models.Base;
-using MiroLix.Models.Vision.Scan;
 using MiroLix.Models.Speech.Settings;
 using Newtonsoft.Json;
 

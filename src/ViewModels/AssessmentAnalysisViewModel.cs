@@ -522,6 +522,24 @@ namespace MiroLix.ViewModels
             }
         }
 
+        /// <summary>
+        /// Stops recognition. By default the status goes back to Waiting, so play starts it again;
+        /// with false (leaving the page, the Exit command) recognition is switched off (NotDefined).
+        /// </summary>
+        public async Task PauseSpeechRecognition(bool keepWaiting = true)
+        {
+            try
+            {
+                _speechRecognitionManager.StopSpeechRecognition();
+                SpeechStatus = keepWaiting ? SpeechStatusTypeEnum.Waiting : SpeechStatusTypeEnum.NotDefined;
+            }
+            catch (Exception ex)
+            {
+                Crashes.TrackError(ex);
+                System.Console.WriteLine(ex);
+            }
+        }
+
         private void InitFirstPosition()
         {
             try
@@ -732,7 +750,7 @@ namespace MiroLix.ViewModels
         public bool isVisibleAccept = false;
 
         public List<Assesment> listAssessDateaSel;
-        public List<AssessmentSel> lAssDay;
+        public List<TrialAssessmentsViewModel.AssessmentSel> lAssDay;
         bool mensSavedTrue = false;
         bool mensSavedFalse = false;
         bool isOrderAssess = false;
@@ -764,6 +782,5 @@ namespace MiroLix.ViewModels
         public string colorOrderComb = "#B0B0B0";
         public string colorOrderAss = "#B0B0B0";
 
-        private EventCollection events;
     }
 }

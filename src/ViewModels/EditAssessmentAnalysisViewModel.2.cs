@@ -9,7 +9,6 @@ using System.Net.Http;
 using System.Windows.Input;
 using MiroLix.Common.Interfaces;
 using MiroLix.Common.Services;
-using MiroLix.Controllers;
 using MiroLix.Helpers;
 using MiroLix.Interfaces;
 using MiroLix.Interfaces.Rest;
@@ -2284,7 +2283,7 @@ namespace MiroLix.ViewModels
                     return;
                 }
 
-                AppSettings configAllowed = await _appSettingsService.GetAppSettings();
+                MiroLix.Models.AppSettings.AppSettingsDataModel configAllowed = await _appSettingsService.GetAppSettings();
                 // With the Wi-Fi-only setting, the whole upload waits for a Wi-Fi profile, ratings
                 // included.
                 if (configAllowed.UploadImagesOnlyWithWifi && !Connectivity.ConnectionProfiles.Contains(ConnectionProfile.WiFi))
@@ -4338,7 +4337,7 @@ namespace MiroLix.ViewModels
                 numPlot = numColKey;
                 // The children are copied to a list before removal; removing items while
                 // enumerating the live collection would throw.
-                List<IView> listToRemove = new List<IView>(gridEditAnalys.Children);
+                List<Microsoft.Maui.IView> listToRemove = new List<Microsoft.Maui.IView>(gridEditAnalys.Children);
                 foreach (var child in listToRemove)
                 {
                     gridEditAnalys.Children.Remove(child);
@@ -4648,7 +4647,7 @@ namespace MiroLix.ViewModels
             {
                 string url = Application.Current.Resources["UrlAPI"].ToString();
 
-                if (!await apiService.CheckConnectionAsync(url))
+                if (!await this.apiService.CheckConnectionAsync(url))
                 {
                     await App.Current.MainPage.DisplayAlert("App is working offline", "Indications cannot be changed", "Accept");
                     await dataService.UpdateAssessment(Assesment.Id, DateAssessment.Code, DateAssessment.EvDate, Assesment.Comment, true);
@@ -4728,7 +4727,7 @@ namespace MiroLix.ViewModels
             {
                 string url = Application.Current.Resources["UrlAPI"].ToString();
 
-                if (!await apiService.CheckConnectionAsync(url))
+                if (!await this.apiService.CheckConnectionAsync(url))
                 {
                     await App.Current.MainPage.DisplayAlert("App is working offline", "Indications cannot be changed", "Accept");
                     IsRunning = false;

@@ -2,14 +2,12 @@ using System.ComponentModel;
 using System.Net;
 
 using MiroLix.Common;
-using MiroLix.Common.Helpers;
 using MiroLix.Common.Interfaces;
 using MiroLix.Common.Services;
 using MiroLix.Interfaces.Rest;
 using MiroLix.Models;
 using MiroLix.Models.Http;
 using MiroLix.Services.Rest;
-using MiroLix.ViewModels.Rest;
 using MiroLix.Views;
 
 using Microsoft.AppCenter.Crashes;

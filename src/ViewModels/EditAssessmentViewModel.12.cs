@@ -2,14 +2,11 @@ using System;
 using System.Collections.Generic;
 using CommunityToolkit.Mvvm.Messaging;
 using MiroLix.Common;
-using MiroLix.Common.Models;
 using MiroLix.Common.Services;
 using MiroLix.Models;
 using CommunityToolkit.Mvvm.Input;
 using System.Threading.Tasks;
 using MiroLix.Helpers;
-using MiroLix.Domain.Presenters;
-using MiroLix.Presenters.Images;
 using SkiaSharp;
 using MiroLix.Views;
 using System.ComponentModel;
@@ -19,7 +16,6 @@ using Microsoft.Maui.ApplicationModel;
 using System.Linq;
 using Plugin.Media;
 using Plugin.Media.Abstractions;
-using MiroLix.Models.Integration;
 
 namespace MiroLix.ViewModels;
 

@@ -1,15 +1,12 @@
 using MiroLix.Common;
 using MiroLix.Common.Services;
-using MiroLix.Editor;
 using MiroLix.Interfaces;
 using MiroLix.Interfaces.Rest;
 using MiroLix.Models;
 using MiroLix.Models.EditCombinations;
-using MiroLix.Models.EditGcr;
 using Microsoft.Maui.Platform;
 using MiroLix.Views;
 using MiroLix.Views.EditCombinations;
-using MiroLix.Views.InsectCount;
 using Mopups.Services;
 using Newtonsoft.Json;
 using System;
@@ -24,14 +21,9 @@ using static Microsoft.Maui.ApplicationModel.Permissions;
 using System.Threading.Tasks;
 using Application = Microsoft.Maui.Controls.Application;
 using Microsoft.AppCenter.Crashes;
-using MiroLix.Models.Facade;
-using CategoryType = MiroLix.Models.EditCombinations.CategoryType;
-using MiroLix.Models.PopUploadEdit;
 using static MiroLix.Common.PageExtensions;
 using Microsoft.Maui.Controls;
-using MiroLix.Models.CallViews;
 using System.Net.NetworkInformation;
-using MiroLix.Common.Events;
 using Plugin.Media;
 
 namespace MiroLix.ViewModels

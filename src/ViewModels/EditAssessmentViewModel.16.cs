@@ -8,12 +8,10 @@ using System.Linq;
 using System.Threading.Tasks;
 
 using Newtonsoft.Json;
-using MiroLix.Database;
 using MiroLix.Common.Services;
 
 using Mopups.Services;
 using CommunityToolkit.Mvvm.ComponentModel;
-using MiroLix.Common.Extensions;
 using MiroLix.Models;
 using MiroLix.Models.AppSettings;
 using MiroLix.Models.EditCombinations;

@@ -5,13 +5,10 @@ using System.Globalization;
 using MiroLix.Common;
 using MiroLix.Common.Services;
 using MiroLix.Interfaces;
-using MiroLix.MessageBox;
 using MiroLix.Models;
 using MiroLix.Models.EditCombinations;
 using MiroLix.Models.EditCombinations.Filter;
-using MiroLix.Resources.SQLite;
 using MiroLix.Utils;
-using MiroLix.ViewModels.Base;
 using MiroLix.Views;
 
 using Microsoft.AppCenter.Crashes;
@@ -25,7 +22,6 @@ using Mopups.Services;
 
 using Newtonsoft.Json;
 
-using CameraOptions = MiroLix.Common.CameraChoose.CameraOptions;
 
 namespace MiroLix.ViewModels
 {

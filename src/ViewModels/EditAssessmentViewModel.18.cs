@@ -9,7 +9,6 @@ using Microsoft.Maui.Graphics;
 using MiroLix.Models.AppSettings;
 using SkiaSharp;
 using System.ComponentModel;
-using MiroLix.Common.Utils;
 using OxyPlot;
 using Microsoft.AppCenter.Crashes;
 using Microsoft.Maui.Devices.Sensors;

@@ -21,7 +21,7 @@ namespace MiroLix.ViewModels
         /// forces SaveSer. Errors are logged and tracked, and DateAssessment then keeps its
         /// previous value.
         /// </summary>
-        public async Task AddDataOrganims(bool vNotas, bool eDate, string evNumber, long idPartRate, long valuePR, bool iconW = false)
+        public async Task AddDataOrganims(bool vNotas, bool eDate, string evNumber, long idPartRate = 0, long valuePR = 0, bool iconW = false)
         {
             try
             {

@@ -9,8 +9,6 @@ using Mopups.Pages;
 using Newtonsoft.Json;
 using Mopups.Services;
 using System.Linq;
-using MiroLix.Global;
-using MiroLix.Common.RestRequestClient;
 using MiroLix.Interfaces.Rest;
 
 

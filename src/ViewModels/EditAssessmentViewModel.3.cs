@@ -1,18 +1,11 @@
 using System.ComponentModel;
 using MiroLix.Common;
-using MiroLix.Components.Carousel;
-using MiroLix.Data;
 using MiroLix.Helpers;
 using MiroLix.Models;
-using MiroLix.Models.AdvisorObservation;
 using MiroLix.Models.EditCombinations;
 using MiroLix.Models.EditCombinations.Filter;
 using MiroLix.Models.PlotComment;
-using MiroLix.Services.Interfaces;
-using MiroLix.Themes;
 using MiroLix.Views;
-using MiroLix.Views.EditCombinations.FilterCombination;
-using MiroLix.Views.Evaluation;
 using MiroLix.Views.PlotComment;
 using Java.Util.Concurrent;
 using Microsoft.Maui.Media;
@@ -27,12 +20,7 @@ using Microsoft.Maui.Layouts;
 using SkiaSharp;
 using Image = Microsoft.Maui.Controls.Image;
 using Microsoft.AppCenter.Crashes;
-using MiroLix.ViewModels.EditCombinations;
-using MiroLix.Models.Common;
-using MiroLix.ViewModels.FilterCombination;
-using MiroLix.ViewModels.WeightedLevel;
 using MiroLix.ViewModels.PlotComment;
-using MiroLix.ViewModels.FilterCombination.StepNavigationResolve;
 
 namespace MiroLix.ViewModels
 {

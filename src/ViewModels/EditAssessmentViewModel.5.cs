@@ -23,7 +23,6 @@ using Mopups.Services;
 using MiroLix.Common.Interfaces;
 using Color = Microsoft.Maui.Graphics.Color;
 using Mopups.Interfaces;
-using MiroLix.Common.Device;
 using Application = Microsoft.Maui.Controls.Application;
 using Assesment = MiroLix.Models.Assesment;
 

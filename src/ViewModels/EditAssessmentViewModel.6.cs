@@ -7,23 +7,11 @@ using MiroLix.Interfaces;
 using MiroLix.Common;
 using MiroLix.Common.Services;
 using MiroLix.Models;
-using MiroLix.Views.ModalViews;
-using MiroLix.Views.ModalViews.ModalUploadDelete;
-using MiroLix.Interfaces.AssessmentType;
-using static MiroLix.Common.Utilities.DateTimeHelper;
-using MiroLix.Models.Photo;
-using MiroLix.Common.Services.Image;
-using MiroLix.ViewModels.Services;
 using Microsoft.Maui.Controls.Shapes;
 using Microsoft.Maui.Layouts;
-using MiroLix.Models.Photo.AspectMaskItem;
 using MiroLix.Interfaces.Speech;
 using CommunityToolkit.Maui.Core;
-using MiroLix.Common.Services.AudioAndSpeech;
 using Microsoft.Maui.Graphics.Text;
-using MiroLix.Common.Services.AudioAndSpeech.ToText;
-using MiroLix.Common.Services.AudioAndSpeech.FromText;
-using MiroLix.Common.Utilities;
 using MiroLix.Models.EditCombinations;
 using MiroLix.Models.EditCombinations.Filter;
 using System.Linq;
@@ -200,21 +188,6 @@ public partial class EditAssessmentViewModel : INotifyPropertyChanged
 					}
 				}
 			}
-		}
-	}
-
-	public async Task CommandNoUpload()
-	{
-		// The upload/delete flag is cleared only when a popup is actually there to close.
-		if (MopupService.Instance.PopupStack.Count < 1)
-		{
-			return;
-		}
-		else
-		{
-			isPopopUploadDelete = false;
-
-			await MopupService.Instance.PopAsync(true);
 		}
 	}
 
@@ -727,7 +700,7 @@ public partial class EditAssessmentViewModel : INotifyPropertyChanged
 
                             if (com == null || string.IsNullOrEmpty(com.Comment))
                             {
-                                var rdo = await dataService.DeleteCombintationSampleBD(combination, combination.AssessmentId, combination.NumPlot, combination.NumSample, combination.PartRateId);
+                                await dataService.DeleteCombintationSampleBD(combination, combination.AssessmentId, combination.NumPlot, combination.NumSample, combination.PartRateId);
                             }
                         }
                     }

@@ -2,7 +2,6 @@ using MiroLix.Common.Services;
 using MiroLix.Interfaces;
 using MiroLix.Models;
 using MiroLix.Models.EditCombinations;
-using MiroLix.Services.SpecificLayerService;
 using MiroLix.Common;
 
 using System;

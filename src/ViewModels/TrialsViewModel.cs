@@ -432,7 +432,7 @@ namespace MiroLix.ViewModels
                 string[] lProtocol = EntryProtocol.Split(' ');
                 if (lProtocol.Any(group => group.Length != 3))
                 {
-                    var result = await PageExtensions.CustomDisplayAlert(Application.Current.MainPage, "Incorrect protocol format", "You have to enter groups of 3 digits", "Accept");
+                    await PageExtensions.CustomDisplayAlert(Application.Current.MainPage, "Incorrect protocol format", "You have to enter groups of 3 digits", "Accept");
 
                     return;
                 }
@@ -442,7 +442,7 @@ namespace MiroLix.ViewModels
                 string[] lnumber = EntryNumber.Split(' ');
                 if (lnumber.Any(group => group.Length != 3))
                 {
-                    var result = await PageExtensions.CustomDisplayAlert(Application.Current.MainPage, "Incorrect number format", "You have to enter groups of 3 digits", "Accept");
+                    await PageExtensions.CustomDisplayAlert(Application.Current.MainPage, "Incorrect number format", "You have to enter groups of 3 digits", "Accept");
 
                     return;
                 }

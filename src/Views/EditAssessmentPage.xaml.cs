@@ -1,5 +1,4 @@
 using MiroLix.Controls;
-using MiroLix.Convertes;
 using MiroLix.Services;
 using MiroLix.ViewModels;
 using Microsoft.AppCenter.Crashes;

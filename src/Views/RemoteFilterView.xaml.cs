@@ -18,7 +18,7 @@ namespace MiroLix.Views
 
             // The "ended" message is sent only after the whole view tree and its bindings exist,
             // so any subscriber sees a finished page.
-            MessagingCenter.Send<RemoteFilterView>(this, "ended");
+            CommunityToolkit.Mvvm.Messaging.WeakReferenceMessenger.Default.Send(this, "ended");
         }
 
         /// <summary>

@@ -152,9 +152,8 @@ namespace MiroLix.Views
             {
                 foreach (var value in parentValues)
                 {
-                    // Checking IsResourcesCreated first means Resources is only read on providers
-                    // that already have a dictionary.
-                    if (value is IResourcesProvider provider && provider.IsResourcesCreated && provider.Resources.TryGetValue(key, out var found))
+                    // IResourcesProvider is internal in MAUI 10; elements expose their Resources.
+                    if (value is VisualElement provider && provider.Resources.TryGetValue(key, out var found))
                         return (Color)found;
                 }
 

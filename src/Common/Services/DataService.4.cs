@@ -3,7 +3,6 @@ using Microsoft.AppCenter.Crashes;
 using Mopups.Services;
 using Newtonsoft.Json;
 using SQLite;
-using static MiroLix.Controls.PickerDialog;
 
 namespace MiroLix.Common.Services
 {

@@ -5,7 +5,6 @@ using MiroLix.Interfaces;
 using MiroLix.Helpers;
 using MiroLix.ViewModels;
 using MiroLix.Models.Database;
-using MiroLix.Pages;
 using Mopups.Extensions;
 using System.IO;
 

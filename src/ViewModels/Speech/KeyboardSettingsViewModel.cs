@@ -2,14 +2,11 @@ using CommunityToolkit.Maui.Core.Extensions;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Microsoft.AppCenter.Analytics;
-using MiroLix.Commons;
 using MiroLix.Interfaces;
 using MiroLix.Interfaces.Speech;
 using MiroLix.Models.KeyboardSettings;
 using MiroLix.Models.Speech;
 using MiroLix.Models.Speech.Enum;
-using MiroLix.Popups.Speech;
-using MiroLix.Resources.Strings.Popups.Speech;
 using Newtonsoft.Json;
 using System.Windows.Input;
 

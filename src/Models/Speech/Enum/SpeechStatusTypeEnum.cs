@@ -8,4 +8,6 @@ public enum SpeechStatusTypeEnum
     NotDefined,
     Waiting,
     Listening,
+    NavigationNameCommand,
+    Paused,
 }

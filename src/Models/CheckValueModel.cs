@@ -1,0 +1,7 @@
+namespace MiroLix.Models;
+
+public class CheckValueModel
+{
+    public bool IsValidValue { get; set; }
+    public string NewEntryString { get; set; }
+}

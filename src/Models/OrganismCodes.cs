@@ -1,0 +1,6 @@
+namespace MiroLix.Models;
+
+public class OrganismCodes
+{
+    public string Name { get; set; }
+}

@@ -1,0 +1,6 @@
+namespace MiroLix.Models;
+
+public class OrganismIndicationResponse
+{
+    public List<Indications> Indications { get; set; }
+}

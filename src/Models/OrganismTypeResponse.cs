@@ -1,0 +1,6 @@
+namespace MiroLix.Models;
+
+public class OrganismTypeResponse
+{
+    public List<OrganismTypeValue> Organisms { get; set; }
+}

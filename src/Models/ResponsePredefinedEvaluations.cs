@@ -1,0 +1,6 @@
+namespace MiroLix.Models;
+
+public class ResponsePredefinedEvaluations
+{
+    public List<PredefinedEvaluations> PredefinedEvaluations { get; set; }
+}

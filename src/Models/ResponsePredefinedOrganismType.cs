@@ -1,0 +1,6 @@
+namespace MiroLix.Models;
+
+public class ResponsePredefinedOrganismType
+{
+    public List<PredefinedOrganismType> Organisms { get; set; }
+}

@@ -1,0 +1,6 @@
+namespace MiroLix.Models;
+
+public class SampleServerResponse
+{
+    public List<SampleServer> samples { get; set; }
+}

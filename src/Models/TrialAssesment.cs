@@ -1,0 +1,6 @@
+namespace MiroLix.Models;
+
+public class TrialAssesment
+{
+    public List<Assesment> Trial_assessments { get; set; }
+}

@@ -1,0 +1,6 @@
+namespace MiroLix.Models;
+
+public class TrialResponse
+{
+    public List<Trial> Trials { get; set; }
+}

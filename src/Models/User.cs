@@ -1,0 +1,7 @@
+namespace MiroLix.Models;
+
+public class User
+{
+    public string Username { get; set; }
+    public UserGroup[] Groups { get; set; }
+}

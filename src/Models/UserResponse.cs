@@ -1,0 +1,6 @@
+namespace MiroLix.Models;
+
+public class UserResponse
+{
+    public User UserValue { get; set; }
+}

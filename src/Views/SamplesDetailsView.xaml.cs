@@ -1,0 +1,9 @@
+namespace MiroLix.Views;
+
+public partial class SamplesDetailsView : ContentPage
+{
+    public SamplesDetailsView()
+    {
+        InitializeComponent();
+    }
+}

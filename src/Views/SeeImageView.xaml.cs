@@ -1,0 +1,9 @@
+namespace MiroLix.Views;
+
+public partial class SeeImageView : ContentPage
+{
+    public SeeImageView()
+    {
+        InitializeComponent();
+    }
+}

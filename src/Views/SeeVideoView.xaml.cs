@@ -1,0 +1,9 @@
+namespace MiroLix.Views;
+
+public partial class SeeVideoView : ContentPage
+{
+    public SeeVideoView()
+    {
+        InitializeComponent();
+    }
+}

@@ -1,0 +1,9 @@
+namespace MiroLix.Views;
+
+public partial class SettingAssessmentView : ContentPage
+{
+    public SettingAssessmentView()
+    {
+        InitializeComponent();
+    }
+}

@@ -1,0 +1,9 @@
+namespace MiroLix.Views;
+
+public partial class SettingView : ContentPage
+{
+    public SettingView()
+    {
+        InitializeComponent();
+    }
+}

@@ -1,0 +1,14 @@
+namespace MiroLix.Views
+{
+    public partial class TrialAssessmentsPage
+    {
+        private sealed partial class adx
+        {
+            /// <summary>
+            /// Elements whose resources FindColor searches before the application's; none unless
+            /// the creator of the template sets them.
+            /// </summary>
+            internal object[] parentValues = System.Array.Empty<object>();
+        }
+    }
+}

@@ -1,7 +1,6 @@
 // The phone stand-in: the device a user holds. It starts the app as Android does, shows the top page, popup or
 // dialog as numbered text, and takes the user's touches. The console program and the tests both drive it.
 using System.Diagnostics;
-using Switch = Microsoft.Maui.Controls.Switch;
 using System.Reflection;
 using System.Text;
 using HarmonyLib;
@@ -10,6 +9,7 @@ using Microsoft.Maui.Animations;
 using Microsoft.Maui.Controls.Internals;
 using Microsoft.Maui.Dispatching;
 using Mopups.Services;
+using Switch = Microsoft.Maui.Controls.Switch;
 
 namespace Phone;
 
@@ -39,6 +39,8 @@ public sealed class Device
         Platform.Install(dataDir, device.looper);
         device.looper.Invoke(() =>
         {
+            // A new app process has no popups open (the popup stack is process-wide here).
+            while (MopupService.Instance.PopupStack.Count > 0) MopupService.Instance.PopAsync();
             launch();
             device.Attach();
         });
@@ -67,7 +69,7 @@ public sealed class Device
         context = new MauiContext(new PhoneServices(scope, this, new AnimationManager(new Ticker(looper))));
         PointAtServer(app);
         if (app.Handler == null) app.Handler = Handler(new PhoneAppHandler());
-        app.DescendantAdded += (s, e) => Adopt(e.Element);
+        app.DescendantAdded += (s, e) => Adopt(e.Element, false); // raised for each element added, deep ones too
         Adopt(app);
         foreach (var w in app.Windows.ToList())
         {
@@ -83,7 +85,7 @@ public sealed class Device
     }
 
     // Gives every view in the tree a handler, as the platform makes a native view for each.
-    void Adopt(Element e)
+    void Adopt(Element e, bool deep = true)
     {
         if (e is Window w && w.Handler == null) w.Handler = Handler(new PhoneWindowHandler());
         if (e is VisualElement v && ((IView)v).Handler == null)
@@ -93,7 +95,8 @@ public sealed class Device
             v.Handler = Handler(own != null && !own.Assembly.GetName().Name.StartsWith("Microsoft.Maui")
                 ? (IViewHandler)Activator.CreateInstance(own) : new PhoneViewHandler(looper));
         }
-        foreach (var child in ((IVisualTreeElement)e).GetVisualChildren().OfType<Element>().ToList()) Adopt(child);
+        if (deep)
+            foreach (var child in Children(e).ToList()) Adopt(child);
     }
 
     Window Window => Application.Current?.Windows.FirstOrDefault();
@@ -137,7 +140,7 @@ public sealed class Device
         void Walk(Element e)
         {
             if (e is VisualElement v) h = h * 31 + HashCode.Combine(v, v.Bounds);
-            foreach (var c in ((IVisualTreeElement)e).GetVisualChildren().OfType<Element>()) Walk(c);
+            foreach (var c in Children(e)) Walk(c);
         }
         foreach (var layer in Layers()) Walk(layer);
         return h;
@@ -157,45 +160,35 @@ public sealed class Device
 
     // ---- dialogs (the platform's alert, action sheet and prompt) ----
 
+    // An open dialog, as Android's AlertDialog: buttons with empty text are not shown; Back dismisses it (-1).
     sealed class Dialog
     {
-        public string Title, Message, Input;
-        public bool Prompt;
+        public string Kind = "alert", Title, Message, Input;
+        public bool Prompt => Kind == "prompt";
         public List<string> Buttons = new();
         public Action<int> Choose;
     }
 
-    Task<T> Open<T>(Dialog d, Func<int, T> result)
+    Task<T> Open<T>(Dialog d, params (string Text, Func<T> Value)[] buttons)
     {
+        var shown = buttons.Where(b => !string.IsNullOrEmpty(b.Text)).ToList();
+        d.Buttons.AddRange(shown.Select(b => b.Text));
         var done = new TaskCompletionSource<T>();
-        d.Choose = i => { dialogs.Remove(d); done.TrySetResult(result(i)); };
-        dialogs.Add(d);
+        d.Choose = i => { dialogs.Remove(d); done.TrySetResult(i < 0 ? default : shown[i].Value()); };
+        looper.Invoke(() => dialogs.Add(d));
         return done.Task;
     }
 
-    internal Task<bool> Alert(Page page, AlertArguments a)
-    {
-        var d = new Dialog { Title = a.Title, Message = a.Message };
-        if (a.Accept != null) d.Buttons.Add(a.Accept);
-        d.Buttons.Add(a.Cancel);
-        return Open(d, i => a.Accept != null && i == 0);
-    }
+    internal Task<bool> Alert(Page page, AlertArguments a) =>
+        Open(new Dialog { Title = a.Title, Message = a.Message }, (a.Accept, () => true), (a.Cancel, () => false));
 
-    internal Task<string> ActionSheet(Page page, ActionSheetArguments a)
-    {
-        var d = new Dialog { Title = a.Title };
-        if (a.Destruction != null) d.Buttons.Add(a.Destruction);
-        d.Buttons.AddRange(a.Buttons ?? []);
-        if (a.Cancel != null) d.Buttons.Add(a.Cancel);
-        return Open(d, i => i < 0 ? a.Cancel : d.Buttons[i]);
-    }
+    internal Task<string> ActionSheet(Page page, ActionSheetArguments a) =>
+        Open(new Dialog { Kind = "action sheet", Title = a.Title }, [.. (a.Buttons ?? []).Append(a.Destruction).Append(a.Cancel).Select(b => (b, (Func<string>)(() => b)))]);
 
     internal Task<string> Prompt(Page page, PromptArguments a)
     {
-        var d = new Dialog { Title = a.Title, Message = a.Message, Input = a.InitialValue ?? "", Prompt = true };
-        d.Buttons.Add(a.Accept);
-        d.Buttons.Add(a.Cancel);
-        return Open(d, i => i == 0 ? d.Input : null);
+        var d = new Dialog { Title = a.Title, Message = a.Message, Input = a.InitialValue ?? "", Kind = "prompt" };
+        return Open(d, (a.Accept, () => d.Input), (a.Cancel, () => (string)null));
     }
 
     // ---- the screen as text ----
@@ -210,15 +203,15 @@ public sealed class Device
         if (layers.Count == 0) return "(no window)\n";
         var top = layers[^1];
         var page = Shown(top);
-        var nav = page.Parent as NavigationPage;
+        var nav = page.Parent is NavigationPage n && n.Navigation.NavigationStack.Contains(page) ? n : null;
         var back = nav != null && nav.Navigation.NavigationStack.Count > 1 && NavigationPage.GetHasBackButton(page) ? "< " : "";
-        sb.Append($"== {back}{page.Title ?? page.GetType().Name} ({page.GetType().Name}");
+        sb.Append($"== {back}{(string.IsNullOrEmpty(page.Title) ? "" : page.Title + " ")}({page.GetType().Name}");
         if (top is Mopups.Pages.PopupPage) sb.Append($", popup over {Shown(layers[^2]).GetType().Name}");
         sb.AppendLine(") ==");
         if (dialogs.Count > 0)
         {
             var d = dialogs[^1];
-            sb.AppendLine($"-- {(d.Prompt ? "prompt" : "alert")}: {d.Title}");
+            sb.AppendLine($"-- {d.Kind}: {d.Title}");
             if (!string.IsNullOrEmpty(d.Message)) sb.AppendLine("   " + d.Message);
             if (d.Prompt) sb.AppendLine($"   text: {d.Input}");
             for (int i = 0; i < d.Buttons.Count; i++) sb.AppendLine($"[{i + 1}] {d.Buttons[i]}");
@@ -227,8 +220,9 @@ public sealed class Device
         var toolbar = page.ToolbarItems.ToList();
         if (toolbar.Count > 0)
             sb.AppendLine("toolbar: " + string.Join("  ", toolbar.Select(t => $"{Number(t)} {t.Text ?? Source(t.IconImageSource)}{Off(t.IsEnabled)}")));
-        if (nav != null && NavigationPage.GetTitleView(page) is View title) Walk(title, sb, 0, false);
-        Walk(page, sb, 0, false);
+        var title = nav != null ? NavigationPage.GetTitleView(page) : null;
+        if (title != null) Walk(title, sb, 0, false);
+        foreach (var c in Children(page).Where(c => c != title)) Walk(c, sb, 0, false);
         return sb.ToString();
     }
 
@@ -315,11 +309,15 @@ public sealed class Device
             case Image img:
                 if (tappable || !inRow) Line(sb, depth, $"{(tappable ? Number(img) + " " : "")}Image: {Source(img.Source)}");
                 return;
-            case ListView lv:
-                Rows(lv, sb, depth);
-                return;
-            case ItemsView iv:
-                Rows(iv, sb, depth);
+            case ListView or ItemsView:
+                // A row the app cannot build would crash it on a device; here the screen shows it and goes on.
+                try { if (e is ListView lv) Rows(lv, sb, depth); else Rows((ItemsView)e, sb, depth); }
+                catch (Exception x)
+                {
+                    lock (looper.Errors) looper.Errors.Add(x);
+                    Console.Error.WriteLine("[phone] list rows failed: " + x);
+                    Line(sb, depth, $"(list failed: {x.GetBaseException().Message})");
+                }
                 return;
         }
         if (tappable)
@@ -343,7 +341,7 @@ public sealed class Device
             for (int g = 0; g < list.Count; g++)
             {
                 var group = list.GetGroup(g);
-                Line(sb, depth, $"group: {group.Name ?? Text(group.HeaderContent)}");
+                Line(sb, depth, $"group: {group.Name ?? (group.HeaderContent != null ? Text(group.HeaderContent) : group.BindingContext)}");
                 foreach (var cell in group) Row(cell);
             }
         else
@@ -384,7 +382,7 @@ public sealed class Device
 
     // ---- touches ----
 
-    Element Item(int n) => n >= 1 && n <= items.Count ? items[n - 1] : throw new ArgumentException($"no item {n} on the screen");
+    Element Item(int n) => n >= 1 && n <= items.Count ? items[n - 1] : throw new Refused($"no item {n} on the screen");
 
     // Runs a touch on the UI thread against the screen as last shown, then waits for the app to settle.
     string Touch(Action<Element> act, int n)
@@ -401,7 +399,7 @@ public sealed class Device
     public string Tap(int n) => Touch(e =>
     {
         if (dialogs.Count > 0) { Answer(n - 1); return; }
-        if (e is VisualElement { IsEnabled: false } || e is MenuItem { IsEnabled: false }) throw new InvalidOperationException("disabled");
+        if (e is VisualElement { IsEnabled: false } || e is MenuItem { IsEnabled: false }) throw new Refused("disabled");
         switch (e)
         {
             case IButtonController b:
@@ -421,6 +419,10 @@ public sealed class Device
             case RadioButton rb:
                 rb.IsChecked = true;
                 break;
+            // A row: a tap gesture on the row's own view takes the touch (as on Android), else the list selects it.
+            case ViewCell { View: View v } when Taps(v).Count > 0:
+                SendTaps(v);
+                break;
             case Cell cell when cell.Parent is ListView lv:
                 ITemplatedItemsList<Cell> list = lv.TemplatedItems;
                 if (lv.IsGroupingEnabled)
@@ -430,16 +432,15 @@ public sealed class Device
                 }
                 else lv.NotifyRowTapped(lv.TemplatedItems.IndexOf(cell), cell);
                 break;
-            case View v when v.Parent is SelectableItemsView iv && rows.ContainsKey((iv, v.BindingContext)):
-                SendTaps(v);
-                if (iv.SelectionMode == SelectionMode.Single) iv.SelectedItem = v.BindingContext;
-                else if (iv.SelectionMode == SelectionMode.Multiple && !iv.SelectedItems.Remove(v.BindingContext)) iv.SelectedItems.Add(v.BindingContext);
-                break;
             case View v when Taps(v).Count > 0:
                 SendTaps(v);
                 break;
+            case View v when v.Parent is SelectableItemsView iv && rows.ContainsKey((iv, v.BindingContext)):
+                if (iv.SelectionMode == SelectionMode.Single) iv.SelectedItem = v.BindingContext;
+                else if (iv.SelectionMode == SelectionMode.Multiple && !iv.SelectedItems.Remove(v.BindingContext)) iv.SelectedItems.Add(v.BindingContext);
+                break;
             default:
-                throw new InvalidOperationException($"{e.GetType().Name} does not take a tap");
+                throw new Refused($"{e.GetType().Name} does not take a tap");
         }
     }, n);
 
@@ -453,8 +454,8 @@ public sealed class Device
     public string Type(int n, string text) => Touch(e =>
     {
         if (dialogs.Count > 0 && dialogs[^1].Prompt) { dialogs[^1].Input = text; return; }
-        if (e is not InputView input) throw new InvalidOperationException($"{e.GetType().Name} takes no text");
-        if (!input.IsEnabled || input.IsReadOnly) throw new InvalidOperationException("read-only");
+        if (e is not InputView input) throw new Refused($"{e.GetType().Name} takes no text");
+        if (!input.IsEnabled || input.IsReadOnly) throw new Refused("read-only");
         input.Text = text;
     }, n);
 
@@ -465,16 +466,16 @@ public sealed class Device
         {
             case Entry en: ((IEntryController)en).SendCompleted(); break;
             case SearchBar sb: ((ISearchBarController)sb).OnSearchButtonPressed(); break;
-            default: throw new InvalidOperationException($"{e.GetType().Name} has no enter key");
+            default: throw new Refused($"{e.GetType().Name} has no enter key");
         }
         if (e is VisualElement v) v.Unfocus();
     }, n);
 
     public string Pick(int n, string choice) => Touch(e =>
     {
-        if (e is not Picker p) throw new InvalidOperationException($"{e.GetType().Name} is not a picker");
+        if (e is not Picker p) throw new Refused($"{e.GetType().Name} is not a picker");
         var index = int.TryParse(choice, out var i) ? i : p.Items.IndexOf(choice);
-        if (index < 0 || index >= p.Items.Count) throw new ArgumentException($"no choice {choice}");
+        if (index < 0 || index >= p.Items.Count) throw new Refused($"no choice {choice}");
         p.SelectedIndex = index;
     }, n);
 
@@ -484,14 +485,14 @@ public sealed class Device
         {
             case Switch sw: sw.IsToggled = !sw.IsToggled; break;
             case CheckBox cb: cb.IsChecked = !cb.IsChecked; break;
-            default: throw new InvalidOperationException($"{e.GetType().Name} does not toggle");
+            default: throw new Refused($"{e.GetType().Name} does not toggle");
         }
     }, n);
 
     // Answers the open dialog: a button's text (or number); for a prompt any other text is typed and accepted.
     public string Answer(string choice) => Touch(_ =>
     {
-        if (dialogs.Count == 0) throw new InvalidOperationException("no dialog is open");
+        if (dialogs.Count == 0) throw new Refused("no dialog is open");
         var d = dialogs[^1];
         var i = d.Buttons.FindIndex(b => string.Equals(b, choice, StringComparison.OrdinalIgnoreCase));
         if (i < 0 && int.TryParse(choice, out var k)) i = k - 1;
@@ -502,7 +503,7 @@ public sealed class Device
     void Answer(int i)
     {
         var d = dialogs[^1];
-        if (i < 0 || i >= d.Buttons.Count) throw new ArgumentException("no such button");
+        if (i < 0 || i >= d.Buttons.Count) throw new Refused("no such button");
         d.Choose(i);
     }
 
@@ -511,9 +512,7 @@ public sealed class Device
     {
         if (dialogs.Count > 0)
         {
-            var d = dialogs[^1];
-            if (d.Prompt || d.Buttons.Count > 1) d.Choose(d.Prompt ? 1 : d.Buttons.Count - 1);
-            else d.Choose(0);
+            dialogs[^1].Choose(-1);
             return;
         }
         var top = Layers().Last();
@@ -531,21 +530,23 @@ public sealed class Device
 
     public string Network(bool on) => Touch(_ => Platform.Network.Switch(on), 0);
 
-    // The number of the first item whose line on the screen holds `text`.
+    // The number of the first item on the screen whose text holds `text` (a button's label, a row's texts, ...).
     public int Find(string text)
     {
-        var lines = Screen.Split('\n');
-        var line = lines.FirstOrDefault(l => l.StartsWith('[') && l.Contains(text, StringComparison.OrdinalIgnoreCase))
-            ?? lines.Select(l => l.TrimStart()).FirstOrDefault(l => l.StartsWith('[') && l.Contains(text, StringComparison.OrdinalIgnoreCase));
-        if (line == null) throw new ArgumentException($"nothing on the screen shows \"{text}\"");
-        return int.Parse(line.TrimStart()[1..line.TrimStart().IndexOf(']')]);
+        var hit = System.Text.RegularExpressions.Regex.Matches(Screen, @"\[(\d+)\] ([^\[\n]*)")
+            .FirstOrDefault(m => m.Groups[2].Value.Contains(text, StringComparison.OrdinalIgnoreCase));
+        return hit != null ? int.Parse(hit.Groups[1].Value) : throw new Refused($"nothing on the screen shows \"{text}\"");
     }
+
+    public string Tap(string text) => Tap(Find(text));
 
     // Runs one typed touch line; returns the screen after it.
     public string Do(string line)
     {
         var parts = line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
-        int N(int i) => int.Parse(parts[i]);
+        // N is an item's number or, instead, a text it shows (for tap, the whole rest of the line).
+        int N(int i) => parts.Length <= i ? throw new Refused($"{parts[0]}: a number is missing")
+            : int.TryParse(parts[i], out var v) ? v : Find(parts[0] == "tap" ? Rest(1) : parts[i]);
         string Rest(int from) => string.Join(' ', line.Trim().Split(' ', from + 1, StringSplitOptions.RemoveEmptyEntries).Skip(from));
         return parts[0].ToLowerInvariant() switch
         {
@@ -556,10 +557,10 @@ public sealed class Device
             "toggle" => Toggle(N(1)),
             "answer" => Answer(Rest(1)),
             "back" => Back(),
-            "net" => Network(parts[1] == "on"),
+            "net" => Network(parts.Length > 1 && parts[1] == "on"),
             "wait" => Wait(parts.Length > 1 ? N(1) : 0),
             "screen" => Screen,
-            _ => throw new ArgumentException($"unknown touch \"{parts[0]}\"")
+            _ => throw new Refused($"unknown touch \"{parts[0]}\"")
         };
     }
 
@@ -571,6 +572,9 @@ public sealed class Device
     }
 
     public void Stop() => looper.Stop();
+
+    // A touch the screen does not take (no such item, a disabled button, ...).
+    public sealed class Refused(string message) : Exception(message);
 
     // Animations run on the UI thread at 60 frames a second; a running animation keeps the phone busy.
     sealed class Ticker(Looper looper) : ITicker

@@ -20,7 +20,9 @@ public sealed class Looper : SynchronizationContext, IDispatcher, IDispatcherPro
     {
         thread = new Thread(Loop) { Name = "main", IsBackground = true };
         thread.Start();
-        // Outgoing HTTP requests in flight count as work, so "idle" waits for the server's answers.
+        // Outgoing HTTP requests in flight count as work, so "idle" waits for the server's answers (listening adds
+        // no tracing headers to the requests).
+        DistributedContextPropagator.Current = DistributedContextPropagator.CreateNoOutputPropagator();
         ActivitySource.AddActivityListener(new ActivityListener
         {
             ShouldListenTo = s => s.Name == "System.Net.Http",

@@ -40,7 +40,11 @@ static class Platform
             .Invoke(null, [(Func<bool>)(() => looper.IsMainThread), (Action<Action>)(a => looper.Dispatch(a))]);
         Microsoft.Maui.Controls.DependencyService.Register<IFontNamedSizeService, FontSizes>();
         HttpClient.DefaultProxy = Network;
-        // The user grants every permission the app asks for.
+    }
+
+    // The user grants every permission the app asks for.
+    static Platform()
+    {
         var harmony = new Harmony("phone.permissions");
         var granted = new HarmonyMethod(typeof(Platform).GetMethod(nameof(Granted), BindingFlags.NonPublic | BindingFlags.Static));
         foreach (var name in new[] { "CheckStatusAsync", "RequestAsync" })

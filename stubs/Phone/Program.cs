@@ -1,5 +1,5 @@
 // The phone stand-in's program: starts the app on the phone and wires the console to it. Each line of standard
-// input is a touch (see README in the report / `help`); the screen is printed after each one, once the app is idle.
+// input is a touch (`help` lists them); the screen is printed after each one, once the app is idle.
 using Android.Runtime;
 
 namespace Phone;
@@ -37,7 +37,11 @@ public static class Program
             if (line == "quit") break;
             if (line == "help") { Console.WriteLine(Touches); continue; }
             try { Console.Write(phone.Do(line)); }
-            catch (Exception e) { Console.WriteLine($"! {e.GetBaseException().Message}"); }
+            catch (Exception e)
+            {
+                Console.WriteLine($"! {e.GetBaseException().Message}");
+                if (e is not Device.Refused) Console.Error.WriteLine(e);
+            }
         }
         phone.Stop();
         return 0;

@@ -17,13 +17,17 @@ public sealed class Server : IDisposable
         Url = line?[(line.IndexOf("http"))..].Trim() ?? throw new InvalidOperationException("the server did not start");
     }
 
-    // Runs a stand-in from its own build output (stubs/NAME/bin/CONFIG/net10.0), built beside the tests.
+    // Runs a stand-in from its own build output (stubs/NAME/bin/CONFIG/net10.0, or bin/NAME/CONFIG under an artifacts path).
     internal static Process Launch(string name, string args)
     {
-        var dir = new DirectoryInfo(AppContext.BaseDirectory);
-        while (!File.Exists(Path.Combine(dir.FullName, "MiroLix.sln"))) dir = dir.Parent;
-        var config = new DirectoryInfo(AppContext.BaseDirectory).Parent.Name;
-        var bin = Path.Combine(dir.FullName, "stubs", name, "bin", config, "net10.0");
+        var here = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd('/'));
+        var bin = Path.Combine(here.Parent.Parent.FullName, name, here.Name); // with --artifacts-path: bin/PROJECT/CONFIG
+        if (here.Parent.Name != "MiroLix.Tests")
+        {
+            var dir = here;
+            while (!File.Exists(Path.Combine(dir.FullName, "MiroLix.sln"))) dir = dir.Parent;
+            bin = Path.Combine(dir.FullName, "stubs", name, "bin", here.Parent.Name, here.Name);
+        }
         return Process.Start(new ProcessStartInfo("dotnet", $"\"{Path.Combine(bin, name + ".dll")}\" {args}")
         {
             RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false,

@@ -7,6 +7,9 @@ namespace MiroLix.Infrastructure
     /// </summary>
     public class IntanceLocator
     {
+        // Built with App.xaml's resources, so LoginViewModel clears an unremembered login before App() reads it.
+        public IntanceLocator() => MainViewModel.GetInstance();
+
         public MainViewModel Main => MainViewModel.GetInstance();
     }
 }

@@ -76,6 +76,22 @@ namespace MiroLix.ViewModels
                 return _popupAssCombinationNextStepCommand;
             }
         }
+
+        // The buttons on an item of steps 1 and 2 tick or untick that item.
+        private ICommand IconViewSelectorToggle => new Command<NotifyModel>(item =>
+        {
+            if (item is AssCombinationSelectPartRatedModel pr) pr.IsSelected = !pr.IsSelected;
+            if (item is AssCombinationSelectCombinationModel comb) comb.IsSelected = !comb.IsSelected;
+        });
+        public ICommand IconViewPRSelector_EventS => IconViewSelectorToggle;
+        public ICommand IconViewPRSelector_L1 => IconViewSelectorToggle;
+        public ICommand IconViewPRSelector_L2 => IconViewSelectorToggle;
+        public ICommand IconViewPRSelector_Paths => IconViewSelectorToggle;
+        public ICommand IconViewCombinationsSelector_OS => IconViewSelectorToggle;
+        public ICommand IconViewCombinationsSelector_CP => IconViewSelectorToggle;
+        public ICommand IconViewCombinationsSelector_BS => IconViewSelectorToggle;
+        public ICommand IconViewCombinationsSelector_BE => IconViewSelectorToggle;
+        public ICommand IconViewCombinationsSelector_PATHS => IconViewSelectorToggle;
         #endregion
 
         public string typeOrder = "Plot";

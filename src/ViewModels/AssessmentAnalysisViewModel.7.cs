@@ -313,6 +313,7 @@ namespace MiroLix.ViewModels
             finally
             {
                 IsWaiting2 = false;
+                IsRunning = false;
             }
             
         }

@@ -517,7 +517,7 @@ public partial class EditAssessmentViewModel : INotifyPropertyChanged
 
     /// <summary>
     /// Moves back one sample. From sample 1 it goes to the last sample of the previous plot, and
-    /// from plot 1 sample 1 it does nothing.
+    /// from the first plot's sample 1 it does nothing.
     /// </summary>
     public async Task CommandPrevSample()
     {
@@ -541,9 +541,12 @@ public partial class EditAssessmentViewModel : INotifyPropertyChanged
 
 			if (this.EditCombinationsData.CurrentCombinations.CurrentNumSampCom == 1)
 			{
-				if (this.EditCombinationsData.CurrentCombinations.CurrentNumPlotCom > 1)
+				// The previous plot is the one before the current in the plot list; plot numbers
+				// need not be consecutive (101, 102, 201, ...).
+				var prevPlot = this.EditCombinationsData.Plots.TakeWhile(p => p.Number != this.EditCombinationsData.CurrentCombinations.CurrentNumPlotCom).LastOrDefault();
+				if (prevPlot != null)
 				{
-					nextPlotNumber = this.EditCombinationsData.CurrentCombinations.CurrentNumPlotCom - 1;
+					nextPlotNumber = prevPlot.Number;
 					// The previous plot reopens at its highest filtered sample number.
 					nextSampleNumber = numMaxSamples;
 				}

@@ -263,6 +263,9 @@ public partial class EditAssessmentViewModel : INotifyPropertyChanged
     {
         try
         {
+            // The plot moved is the one the editor shows, with the values typed on it.
+            await SaveCurrentCombinationsToDb(EditCombinationsData);
+            NumPlotCom = EditCombinationsData.CurrentCombinations.CurrentNumPlotCom;
             if (!IsUpload)
             {
                 // Saves the current plot first so the copy read back from the database below
@@ -379,7 +382,11 @@ public partial class EditAssessmentViewModel : INotifyPropertyChanged
                 // Opens the target plot at the last moved sample. Zero in either value means
                 // nothing was moved, so the view stays.
                 if (movPlot != 0 && movSample != 0)
+                {
                     await ChangePlot(movPlot, movSample);
+                    await LoadEditCombinationDataFromPlotAndSample(EditCombinationsData, movPlot, movSample);
+                    UpdateEditCombinationGridValues();
+                }
                 // When the current plot has no images to carry over, the target's own images are
                 // removed so it does not keep photos that no longer match the moved ratings. The
                 // file is also deleted from disk on Android.

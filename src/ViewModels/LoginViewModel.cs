@@ -222,16 +222,15 @@ namespace MiroLix.ViewModels
         }
 
         /// <summary>
-        /// Reads a secret. Any value still kept in Preferences under the same key is moved into
-        /// SecureStorage and deleted from Preferences. Returns an empty string, never null, when
-        /// nothing is stored.
+        /// Reads a secret. Any value kept in Preferences under the same key is copied into
+        /// SecureStorage and kept in Preferences, where start-up and re-logins read it. Returns an
+        /// empty string, never null, when nothing is stored.
         /// </summary>
         private static async Task<string> GetStoredSecretAsync(string key)
         {
             if (Preferences.ContainsKey(key))
             {
                 var legacy = Preferences.Get(key, "");
-                Preferences.Remove(key);
                 // An empty Preferences value is dropped, and the SecureStorage value is read
                 // instead.
                 if (!string.IsNullOrEmpty(legacy))
@@ -245,8 +244,8 @@ namespace MiroLix.ViewModels
 
         private static async Task StoreSecretAsync(string key, string value)
         {
-            // Removes any Preferences copy, so the value is kept only in SecureStorage.
-            Preferences.Remove(key);
+            // Also kept in Preferences: App() and every background re-login read it there.
+            Preferences.Set(key, value);
             await SecureStorage.Default.SetAsync(key, value);
         }
 
@@ -290,7 +289,7 @@ namespace MiroLix.ViewModels
                 var response2 = await _restClientService.GetAsync<ResponsePredefinedEvaluations>(controller2);
                 if (response2.IsSuccessful && response2.Entity != null)
                 {
-                    Preferences.Set("Hervicides", JsonConvert.SerializeObject(response2));
+                    Preferences.Set("Hervicides", JsonConvert.SerializeObject(response2.Entity));
                 }
                 var controllerTypes2 = "/info/organism_types_by_indication/";
                 controllerTypes2 += "?indication=2";
@@ -407,9 +406,6 @@ namespace MiroLix.ViewModels
                 var mainViewModel = MainViewModel.GetInstance();
                 mainViewModel.Usarname = UserName;
 
-                //CREO DIRECTORIO E BASE DE DATOS SQLITE
-                await DataService.Instance.OpenOrCreateDB();
-
                 // With no connection, the login is checked only against LastUserName and
                 // LastPassword. Both are written only after a successful online login below.
                 bool connection = await apiService.CheckConnectionAsync(url);
@@ -483,8 +479,6 @@ namespace MiroLix.ViewModels
                     var token = (TokenResponse)response.Result;
                     mainViewModel.Token = token;
                     mainViewModel.Usarname = UserName;
-                    //CREO DIRECTORIO E BASE DE DATOS SQLITE
-                    await DataService.Instance.OpenOrCreateDB();
 
                     // The remembered and last credentials are saved only after the server accepts
                     // them. The Last pair is what offline login compares against.
@@ -663,7 +657,8 @@ namespace MiroLix.ViewModels
                         }
                     }
 
-
+                    //CREO DIRECTORIO E BASE DE DATOS SQLITE (after the choice above, so the listing sees only existing files)
+                    await DataService.Instance.OpenOrCreateDB();
                     mainViewModel.Trials = new TrialsViewModel();
 
                     //DESCARGO LAS PRE EVALUACIONES EN CASO DE NO EXISTIR EN PREFERENCES

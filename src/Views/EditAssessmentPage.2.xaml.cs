@@ -28,9 +28,9 @@ namespace MiroLix.Views
         private async void OnDateSelected(object sender, DateChangedEventArgs e)
         {
             EditAssessmentViewModel editAssessment = MainViewModel.GetInstance().EditAssessment;
-            // The binding sets the date when the page opens, which raises this event too; only a
-            // different date is saved.
-            if (editAssessment == null || e.NewDate == null || e.NewDate.Value.Date == editAssessment.Assesment.EvDate.Date)
+            // The binding sets the date when the page opens (from a header whose date is not yet
+            // editable), which raises this event too; only a different date picked by the user is saved.
+            if (editAssessment == null || !editAssessment.DateAssessment.EnabledDate || e.NewDate == null || e.NewDate.Value.Date == editAssessment.Assesment.EvDate.Date)
             {
                 return;
             }
@@ -106,7 +106,7 @@ namespace MiroLix.Views
 
                 var btnGs = new Button();
                 Grid.SetColumn(btnGs, 1);
-                btnGs.SetBinding(Button.TextProperty, new Binding("Gs", stringFormat: "GS {0}"));
+                btnGs.SetBinding(Button.TextProperty, new Binding("Gs"));
                 btnGs.SetBinding(Button.CommandProperty, new Binding("ChangeGsOrganism"));
                 grid.Children.Add(btnGs);
 

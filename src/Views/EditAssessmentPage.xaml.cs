@@ -201,6 +201,13 @@ namespace MiroLix.Views
             toolSettings.Text = "Settings";
             ToolbarItems.Add(toolSettings);
 
+            var toolSettingAssessment = new ToolbarItem();
+            toolSettingAssessment.SetBinding(BindingContextProperty, new Binding("EditAssessment"));
+            toolSettingAssessment.SetBinding(MenuItem.CommandProperty, new Binding("commSetting"));
+            toolSettingAssessment.Order = ToolbarItemOrder.Secondary;
+            toolSettingAssessment.Text = "Assessment settings";
+            ToolbarItems.Add(toolSettingAssessment);
+
             StackLayoutEditAssessmentPage.Padding = new Thickness(5);
             StackLayoutEditAssessmentPage.SizeChanged += StackLayoutEditAssessmentPage_OnSizeChanged;
             StackLayoutEditAssessmentPage.VerticalOptions = LayoutOptions.FillAndExpand;
@@ -482,6 +489,12 @@ namespace MiroLix.Views
                 lbItemGenImages.TextColor = Colors.Black;
                 lbItemGenImages.VerticalOptions = LayoutOptions.Center;
                 grid.Children.Add(lbItemGenImages);
+
+                // The rows are the parts rated of GroupsSamplesPLot.
+                Label lbItemSamplesPlot = new Label { FontSize = 12, TextColor = Colors.Black };
+                Grid.SetColumnSpan(lbItemSamplesPlot, 4);
+                lbItemSamplesPlot.SetBinding(Label.TextProperty, new Binding("InfoGSamplePlot"));
+                grid.Children.Add(lbItemSamplesPlot);
 
                 return new ViewCell { View = grid };
             });

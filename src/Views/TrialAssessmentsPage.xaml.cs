@@ -16,6 +16,7 @@ public partial class TrialAssessmentsPage : ContentPage
         try
         {
             InitializeComponent();
+            listAssessments.ItemTemplate = new DataTemplate(new adx().LoadDataTemplate);
 
             // On iOS the toolbar items declared for this page are removed.
             if (DeviceInfo.Current.Platform == DevicePlatform.iOS)

@@ -303,6 +303,9 @@ public sealed class Device
                 var options = string.Join(", ", Enumerable.Range(0, pk.Items.Count).Select(i => $"{i}: {pk.Items[i]}"));
                 Line(sb, depth, $"{Number(pk)} Picker \"{pk.Title}\": {(pk.SelectedIndex >= 0 ? pk.Items[pk.SelectedIndex] : "")} ({options}){Off(pk.IsEnabled)}");
                 return;
+            case DatePicker dp:
+                Line(sb, depth, $"{Number(dp)} DatePicker: {dp.Date:yyyy-MM-dd}{Off(dp.IsEnabled)}");
+                return;
             case ActivityIndicator ai:
                 if (ai.IsRunning) Line(sb, depth, "(busy)");
                 return;
@@ -342,6 +345,7 @@ public sealed class Device
             {
                 var group = list.GetGroup(g);
                 Line(sb, depth, $"group: {group.Name ?? (group.HeaderContent != null ? Text(group.HeaderContent) : group.BindingContext)}");
+                if (group.HeaderContent is ViewCell { View: not null } header) foreach (var v in Children(header.View)) Walk(v, sb, depth + 1, true);
                 foreach (var cell in group) Row(cell);
             }
         else
@@ -435,6 +439,10 @@ public sealed class Device
             case View v when Taps(v).Count > 0:
                 SendTaps(v);
                 break;
+            // A text field takes the focus, as Android gives it on a touch.
+            case InputView iv:
+                iv.Focus();
+                break;
             case View v when v.Parent is SelectableItemsView iv && rows.ContainsKey((iv, v.BindingContext)):
                 if (iv.SelectionMode == SelectionMode.Single) iv.SelectedItem = v.BindingContext;
                 else if (iv.SelectionMode == SelectionMode.Multiple && !iv.SelectedItems.Remove(v.BindingContext)) iv.SelectedItems.Add(v.BindingContext);
@@ -454,6 +462,7 @@ public sealed class Device
     public string Type(int n, string text) => Touch(e =>
     {
         if (dialogs.Count > 0 && dialogs[^1].Prompt) { dialogs[^1].Input = text; return; }
+        if (e is DatePicker dp) { dp.Date = DateTime.Parse(text, System.Globalization.CultureInfo.InvariantCulture); return; }
         if (e is not InputView input) throw new Refused($"{e.GetType().Name} takes no text");
         if (!input.IsEnabled || input.IsReadOnly) throw new Refused("read-only");
         input.Text = text;
@@ -540,6 +549,14 @@ public sealed class Device
 
     public string Tap(string text) => Tap(Find(text));
 
+    // The number of the first item after the first text on the screen that holds `text` (a switch beside its label).
+    public int Beside(string text)
+    {
+        var at = Screen.IndexOf(text, StringComparison.OrdinalIgnoreCase);
+        var hit = at < 0 ? null : System.Text.RegularExpressions.Regex.Match(Screen[(at + text.Length)..], @"\[(\d+)\]");
+        return hit?.Success == true ? int.Parse(hit.Groups[1].Value) : throw new Refused($"nothing on the screen shows \"{text}\"");
+    }
+
     // Runs one typed touch line; returns the screen after it.
     public string Do(string line)
     {
@@ -554,7 +571,7 @@ public sealed class Device
             "type" => Type(N(1), Rest(2)),
             "enter" => Enter(N(1)),
             "pick" => Pick(N(1), Rest(2)),
-            "toggle" => Toggle(N(1)),
+            "toggle" => Toggle(parts.Length > 1 && !int.TryParse(parts[1], out _) ? Beside(Rest(1)) : N(1)),
             "answer" => Answer(Rest(1)),
             "back" => Back(),
             "net" => Network(parts.Length > 1 && parts[1] == "on"),

@@ -46,6 +46,9 @@ sealed class PhoneViewHandler(Looper looper) : ViewHandler<IView, object>(new Pr
     {
         if (command == "RequestNavigation" && VirtualView is IStackNavigation nav && args is NavigationRequest request)
             looper.Dispatch(() => nav.NavigationFinished(request.NavigationStack));
+        // Focus moves at once, as the platform view takes or drops it.
+        if (command == nameof(IView.Focus) && args is FocusRequest focus) { VirtualView.IsFocused = true; focus.TrySetResult(true); }
+        if (command == nameof(IView.Unfocus)) VirtualView.IsFocused = false;
         base.Invoke(command, args);
     }
 

@@ -26,6 +26,8 @@ static class Platform
         var cache = Directory.CreateDirectory(Path.Combine(dataDir, "cache")).FullName;
         var prefs = Directory.CreateDirectory(Path.Combine(dataDir, "shared_prefs")).FullName;
         Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", files);
+        // The phone's shared storage (Download/ and the like) lives in its data folder too.
+        global::Android.OS.Environment.ExternalStorageDirectory = new Java.IO.File(Path.Combine(dataDir, "storage"));
         Network = new Connectivity();
         Set(typeof(Preferences), "SetDefault", new Store(Path.Combine(prefs, "preferences.json")));
         Set(typeof(SecureStorage), "SetDefault", new Store(Path.Combine(prefs, "secure_storage.json")));

@@ -90,7 +90,7 @@ Get("/info/trials/", (q, u) =>
     if (years.Count > 0) trials = trials.Where(t => years.Contains(t.Year));
     var teams = Split(q["teams"]).Select(Id).ToList();
     if (teams.Count > 0) trials = trials.Where(t => teams.Contains(t.Owner_group_id));
-    var inds = Split(q["indications"]).Select(Id).Where(i => i >= 0 && i < StateNames.Length).Select(i => StateNames[i.Value]).ToList();
+    var inds = Split(q["indications"]).Select(Id).Where(i => i >= 1 && i <= StateNames.Length).Select(i => StateNames[i.Value - 1]).ToList();
     if (inds.Count > 0) trials = trials.Where(t => t.Indications.Any(inds.Contains));
     return Ok(new { Trials = trials.Select(S.TrialView).ToList() });
 });

@@ -37,8 +37,8 @@ public class TrialsState
         DefaultIgnoreCondition = JsonIgnoreCondition.WhenWritingNull,
         ReadCommentHandling = JsonCommentHandling.Skip, AllowTrailingCommas = true
     };
-    // Order of the app's TrialsPage.State enum; the trial filter sends (int)State.X.
-    public static readonly string[] StateNames = { "Disease", "Herbicide", "Fungicide", "Insecticide", "PGR", "SeedTreatment", "Variety" };
+    // The app's TrialsPage.State enum, numbered from 1; the trial filter sends (int)State.X.
+    public static readonly string[] StateNames = { "Insecticide", "Herbicide", "Fungicide", "Disease", "PGR", "SeedTreatment", "Variety" };
 
     public List<UserS> Users = new();
     public List<TeamS> Teams = new();

@@ -378,7 +378,9 @@ public class AppSettingsViewModel : BaseViewModel
                 
                 // Shows an illustration of the chosen order. The siblings are cleared first, and
                 // their false path never shows an image. ShowAlertWithImage skips the popup while
-                // IsBusy, so applying saved settings in Init shows nothing.
+                // IsBusy, and an order already chosen (a bound switch echoing the saved value back
+                // when the page binds after Init has finished) skips the branch, so applying saved
+                // settings shows nothing.
                 ShowAlertWithImage("accrossblocks.jpg");
             }
             else if(OrderDataEntryGrowingPlotNumber || OrderDataEntryGrowingTreatmentNumber ||
@@ -397,7 +399,7 @@ public class AppSettingsViewModel : BaseViewModel
         get => _orderDataEntryWithinBlocks;
         set
         {
-            if(value)
+            if(value && !_orderDataEntryWithinBlocks)
             {
                 _orderDataEntryWithinBlocks = value;
                 OrderDataEntryGrowingPlotNumber = false;
@@ -424,7 +426,7 @@ public class AppSettingsViewModel : BaseViewModel
         get => _orderDataEntrySerpentineAcrossBlocks;
         set
         {
-            if(value)
+            if(value && !_orderDataEntrySerpentineAcrossBlocks)
             {
                 _orderDataEntrySerpentineAcrossBlocks = value;
                 OrderDataEntryGrowingPlotNumber = false;
@@ -451,7 +453,7 @@ public class AppSettingsViewModel : BaseViewModel
         get => _orderDataEntrySerpentineWithinBlocks;
         set
         {
-            if(value)
+            if(value && !_orderDataEntrySerpentineWithinBlocks)
             {
                 _orderDataEntrySerpentineWithinBlocks = value;
                 OrderDataEntryGrowingPlotNumber = false;
@@ -1001,6 +1003,8 @@ public class AppSettingsViewModel : BaseViewModel
         try
         {
             var mainViewModel = MainViewModel.GetInstance();
+            if (mainViewModel.EditAssessment == null)
+                return; // opened from TrialsPage: no assessment is open
             await mainViewModel.EditAssessment.UpdateSettingAssessment(true);
             if (settings.ShowEvaluationsOfPreviousAssessment)
             {

@@ -1,5 +1,6 @@
 // Stand-in for Plugin.Maui.Calendar's Calendar control: it keeps the shown month, the events and the
-// selected day (two-way, as the plug-in does); nothing is drawn.
+// selected day (two-way, as the plug-in does); it is drawn as plain views: the shown month with arrows to
+// change it, and a button for each day ("*" marks a day with events).
 using Plugin.Maui.Calendar.Models;
 
 namespace Plugin.Maui.Calendar.Controls;
@@ -8,15 +9,47 @@ public class Calendar : ContentView
 {
 	public static readonly BindableProperty MonthProperty = BindableProperty.Create(nameof(Month), typeof(int), typeof(Calendar), DateTime.Today.Month, BindingMode.TwoWay, propertyChanged: OnMonthYearChanged);
 	public static readonly BindableProperty YearProperty = BindableProperty.Create(nameof(Year), typeof(int), typeof(Calendar), DateTime.Today.Year, BindingMode.TwoWay, propertyChanged: OnMonthYearChanged);
-	public static readonly BindableProperty ShownDateProperty = BindableProperty.Create(nameof(ShownDate), typeof(DateTime), typeof(Calendar), DateTime.Today, BindingMode.TwoWay, propertyChanged: OnShownDateChanged);
+	public static readonly BindableProperty ShownDateProperty = BindableProperty.Create(nameof(ShownDate), typeof(DateTime), typeof(Calendar), DateTime.Today, BindingMode.TwoWay, propertyChanged: (b, o, n) => { OnShownDateChanged(b, o, n); ((Calendar)b).Draw(); });
 	public static readonly BindableProperty SelectedDateProperty = BindableProperty.Create(nameof(SelectedDate), typeof(DateTime?), typeof(Calendar), null, BindingMode.TwoWay);
-	public static readonly BindableProperty EventsProperty = BindableProperty.Create(nameof(Events), typeof(EventCollection), typeof(Calendar), null, defaultValueCreator: b => new EventCollection());
+	public static readonly BindableProperty EventsProperty = BindableProperty.Create(nameof(Events), typeof(EventCollection), typeof(Calendar), null, propertyChanged: OnEventsChanged, defaultValueCreator: b => new EventCollection());
 	public static readonly BindableProperty AnimateCalendarProperty = BindableProperty.Create(nameof(AnimateCalendar), typeof(bool), typeof(Calendar), true);
 	public static readonly BindableProperty DayViewSizeProperty = BindableProperty.Create(nameof(DayViewSize), typeof(double), typeof(Calendar), 40.0);
 	public static readonly BindableProperty EventIndicatorColorProperty = BindableProperty.Create(nameof(EventIndicatorColor), typeof(Color), typeof(Calendar), Colors.Blue);
 	public static readonly BindableProperty HeaderSectionVisibleProperty = BindableProperty.Create(nameof(HeaderSectionVisible), typeof(bool), typeof(Calendar), true);
 
 	bool syncing;
+
+	public Calendar() => Draw();
+
+	static void OnEventsChanged(BindableObject bindable, object oldValue, object newValue)
+	{
+		var calendar = (Calendar)bindable;
+		if (oldValue is EventCollection old) old.Changed -= calendar.Draw;
+		if (newValue is EventCollection events) events.Changed += calendar.Draw;
+		calendar.Draw();
+	}
+
+	void Draw()
+	{
+		var month = new VerticalStackLayout();
+		var header = new HorizontalStackLayout { IsVisible = HeaderSectionVisible };
+		var prev = new Button { Text = "<" };
+		prev.Clicked += (_, _) => ShownDate = ShownDate.AddMonths(-1);
+		var next = new Button { Text = ">" };
+		next.Clicked += (_, _) => ShownDate = ShownDate.AddMonths(1);
+		header.Add(prev);
+		header.Add(new Label { Text = ShownDate.ToString("MMMM yyyy", System.Globalization.CultureInfo.InvariantCulture) });
+		header.Add(next);
+		month.Add(header);
+		for (var day = new DateTime(ShownDate.Year, ShownDate.Month, 1); day.Month == ShownDate.Month; day = day.AddDays(1))
+		{
+			var date = day;
+			var button = new Button { Text = $"{date:yyyy-MM-dd}{(Events?.ContainsKey(date) == true ? " *" : "")}" };
+			button.Clicked += (_, _) => SelectDay(date);
+			month.Add(button);
+		}
+		Content = month;
+	}
 
 	public int Month
 	{

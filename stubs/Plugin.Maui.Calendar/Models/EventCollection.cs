@@ -8,5 +8,9 @@ public class EventCollection : Dictionary<DateTime, ICollection>
 	public new void Add(DateTime dateTime, ICollection events)
 	{
 		base.Add(dateTime.Date, events);
+		Changed?.Invoke();
 	}
+
+	// Lets the calendar mark a day added after the collection was set, as the plug-in's does.
+	internal event Action Changed;
 }

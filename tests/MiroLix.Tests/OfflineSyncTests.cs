@@ -1,0 +1,61 @@
+namespace MiroLix.Tests;
+
+// Issue 18 (J71): work queued offline is sent when the connection returns, or from app settings.
+public class OfflineSyncTests : IClassFixture<Server>
+{
+    readonly Server server;
+    public OfflineSyncTests(Server server) => this.server = server;
+
+    // Queued rows left in the phone's database: copies, assessment edits and growth-stage changes.
+    static long Queued(Phone phone)
+    {
+        using var db = new SQLite.SQLiteConnection(Path.Combine(phone.Data, "SELRAVAN_ana.db3"));
+        return db.ExecuteScalar<long>("select count(*) from AssesmentBD where CopyId > 0 or SaveSer = 1")
+            + db.ExecuteScalar<long>("select count(*) from GSChangesBD");
+    }
+
+    string Assessments(int trial) => server.Get("/info/assessments/?trial_id=" + trial);
+
+    [Fact]
+    public void ReconnectShowsTheBannerAndSendsOfflineCopyAndEdit()
+    {
+        var phone = new Phone().Run(server, [.. Phone.Login, "tap Late blight", "net off", "wait 6",
+            "tap ic_file_copy", "type 1 003", "tap ACCEPT",
+            "tap row: 002", "tap 11", "type 1 005", "answer ACCEPT", "net on", "wait 6"]);
+        Assert.Contains("No internet available", phone.After("net off"));
+        Assert.Contains("You are now connected to internet", phone.After("net on"));
+        Assert.Contains("\"EvNumber\":\"003\"", Assessments(101));
+        Assert.Contains("\"EvNumber\":\"005\"", Assessments(101));
+        Assert.Equal(0, Queued(phone));
+    }
+
+    [Fact]
+    public void ReconnectAfterAnOfflineLoginLogsInAgainBeforeSending()
+    {
+        var phone = new Phone().Run(server, Phone.Login);
+        phone.Run(server, "net off", "type Username ana", "type Password ana-pass-1", "tap LOGIN", "answer Accept",
+            "tap Late blight", "tap ic_file_copy", "type 1 006", "tap ACCEPT", "net on", "wait 6");
+        Assert.Contains("\"EvNumber\":\"006\"", Assessments(101));
+        Assert.Contains("(TrialAssessmentsPage)", phone.Last);
+        Assert.Equal(0, Queued(phone));
+    }
+
+    [Fact]
+    public void OfflineModeShowsNoConnectionBanner()
+    {
+        var phone = new Phone().Run(server, [.. Phone.Login, "tap Settings", "toggle 4", "tap ACCEPT", "net off"]);
+        Assert.DoesNotContain("InfoPage", phone.After("net off"));
+        Assert.DoesNotContain("No internet available", phone.After("net off"));
+    }
+
+    // On the camera page the connection handler leaves the queue alone; app settings' ACCEPT sends it.
+    [Fact]
+    public void SettingsAcceptSendsWorkLeftQueued()
+    {
+        var phone = new Phone().Run(server, [.. Phone.Login, "tap Pre-emergence", "tap row: 002", "net off", "wait 6",
+            "tap 11", "type 1 007", "answer ACCEPT", "tap ic_camera", "net on", "back", "tap Settings", "tap ACCEPT"]);
+        Assert.DoesNotContain("connected to internet", phone.After("net on"));
+        Assert.Contains("\"EvNumber\":\"007\"", Assessments(102));
+        Assert.Equal(0, Queued(phone));
+    }
+}

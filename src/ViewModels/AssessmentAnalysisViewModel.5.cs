@@ -100,14 +100,14 @@ namespace MiroLix.ViewModels
                         }
                         else {
                             // Otherwise the reference is the date of the assessment being edited.
-                            _fechaAnterior = selectedCombinations.Where(p => p.Assessment.EvDate < MainViewModel.GetInstance().EditAssessment.DateAssessment.EvDate)
+                            _fechaAnterior = selectedCombinations.Where(p => p.Assessment.EvDate < MainViewModel.GetInstance().EditAssessment?.DateAssessment.EvDate)
                                 .OrderByDescending(item => item.Assessment.EvDate)
                                 .OrderByDescending(item => item.Assessment.EvDate)
                                 .Select(item => item.Assessment.EvDate).FirstOrDefault();
                         }
                     }
                     else {
-                        _fechaAnterior = selectedCombinations.Where(p => p.Assessment.EvDate < MainViewModel.GetInstance().EditAssessment.DateAssessment.EvDate)
+                        _fechaAnterior = selectedCombinations.Where(p => p.Assessment.EvDate < MainViewModel.GetInstance().EditAssessment?.DateAssessment.EvDate)
                             .OrderByDescending(item => item.Assessment.EvDate)
                             .OrderByDescending(item => item.Assessment.EvDate)
                             .Select(item => item.Assessment.EvDate).FirstOrDefault();
@@ -140,7 +140,7 @@ namespace MiroLix.ViewModels
                                 if (_fechaAnterior != DateTime.Now.Date && ((item.Assessment.EvDate) == _fechaAnterior)) {
                                     selectedItemCombination.IsSelected = true;
                                 }
-                                if (MainViewModel.GetInstance().EditAssessment.assesment.Id == item.Assessment.Id) {
+                                if (MainViewModel.GetInstance().EditAssessment?.assesment.Id == item.Assessment.Id) {
                                     selectedItemCombination.IsSelected = true;
                                 }
                             }

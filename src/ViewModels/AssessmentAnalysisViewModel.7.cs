@@ -340,7 +340,7 @@ namespace MiroLix.ViewModels
                         if (ass.EvDate.Date == DateTime.Now.Date)
                         {
                             IconEditVal = "ic_create.png";
-                            if (MainViewModel.GetInstance().EditAssessment.Assesment.EvDate.Date >= DateTime.Now.Date)
+                            if (MainViewModel.GetInstance().EditAssessment?.Assesment.EvDate.Date >= DateTime.Now.Date)
                             {
                                 IconCamera = "ic_camera.png";
                             }
@@ -375,7 +375,7 @@ namespace MiroLix.ViewModels
                                 if (ass.EvDate.Date == DateTime.Now.Date)
                                 {
                                     IconEditVal = "ic_create.png";
-                                    if (MainViewModel.GetInstance().EditAssessment.Assesment.EvDate.Date >= DateTime.Now.Date)
+                                    if (MainViewModel.GetInstance().EditAssessment?.Assesment.EvDate.Date >= DateTime.Now.Date)
                                     {
                                         IconCamera = "ic_camera.png";
                                     }
@@ -433,7 +433,7 @@ namespace MiroLix.ViewModels
                         if (ass.EvDate.Date == DateTime.Now.Date)
                         {
                             IconEditVal = "ic_create.png";
-                            if (MainViewModel.GetInstance().EditAssessment.Assesment.EvDate.Date >= DateTime.Now.Date)
+                            if (MainViewModel.GetInstance().EditAssessment?.Assesment.EvDate.Date >= DateTime.Now.Date)
                             {
                                 IconCamera = "ic_camera.png";
                             }

@@ -121,8 +121,12 @@ public partial class AssessmentAnalysisPage : ContentPage
 		}
 		else
 		{
-			await mainViewModel.EditAssessment.EditAssessmentViewModelNew(mainViewModel.EditAssessment.Assesment, mainViewModel.EditAssessment.trial);
-			await mainViewModel.EditAssessment.AddDataCarosuel();
+			// Reached from the trial's assessments, no assessment page lies below to refresh.
+			if (mainViewModel.EditAssessment != null)
+			{
+				await mainViewModel.EditAssessment.EditAssessmentViewModelNew(mainViewModel.EditAssessment.Assesment, mainViewModel.EditAssessment.trial);
+				await mainViewModel.EditAssessment.AddDataCarosuel();
+			}
 			await Application.Current.MainPage.Navigation.PopAsync(false);
 		}
 	}

@@ -499,7 +499,14 @@ public sealed class Device
     }, n);
 
     // Answers the open dialog: a button's text (or number); for a prompt any other text is typed and accepted.
-    public string Answer(string choice) => Touch(_ =>
+    // A user waits a few seconds for a dialog that is about to open (work off the UI thread may delay it).
+    public string Answer(string choice)
+    {
+        for (int i = 0; i < 50 && looper.Invoke(() => dialogs.Count) == 0; i++) Thread.Sleep(100);
+        return AnswerNow(choice);
+    }
+
+    string AnswerNow(string choice) => Touch(_ =>
     {
         if (dialogs.Count == 0) throw new Refused("no dialog is open");
         var d = dialogs[^1];

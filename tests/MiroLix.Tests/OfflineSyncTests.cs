@@ -16,23 +16,28 @@ public class OfflineSyncTests : IClassFixture<Server>
 
     string Assessments(int trial) => server.Get("/info/assessments/?trial_id=" + trial);
 
+    static readonly string Later = DateTime.Today.AddDays(7).ToString("yyyy-MM-dd");
+
+    // A copy, an assessment date edit and a crop growth-stage change, made offline.
     [Fact]
-    public void ReconnectShowsTheBannerAndSendsOfflineCopyAndEdit()
+    public void ReconnectShowsTheBannerAndSendsOfflineWork()
     {
         var phone = new Phone().Run(server, [.. Phone.Login, "tap Late blight", "net off", "wait 6",
-            "tap ic_file_copy", "type 1 003", "tap ACCEPT",
-            "tap row: 002", "tap 11", "type 1 005", "answer ACCEPT", "net on", "wait 6"]);
+            "tap ic_file_copy", "type 1 003", "tap ACCEPT", "tap row: 002", "type DatePicker: " + Later,
+            "tap GS 61/65", "type 2 69", "tap ACCEPT", "answer Accept", "net on", "wait 6"]);
         Assert.Contains("No internet available", phone.After("net off"));
         Assert.Contains("You are now connected to internet", phone.After("net on"));
-        Assert.Contains("\"EvNumber\":\"003\"", Assessments(101));
-        Assert.Contains("\"EvNumber\":\"005\"", Assessments(101));
+        var sent = Assessments(101);
+        Assert.Contains("\"EvNumber\":\"003\"", sent);
+        Assert.Contains("\"EvNumber\":\"002\",\"EvDate\":\"" + Later, sent);
+        Assert.Contains("\"GsTo\":\"69\"", sent);
         Assert.Equal(0, Queued(phone));
     }
 
     [Fact]
     public void ReconnectAfterAnOfflineLoginLogsInAgainBeforeSending()
     {
-        var phone = new Phone().Run(server, Phone.Login);
+        var phone = new Phone().Run(server, [.. Phone.Login, "tap Late blight"]);
         phone.Run(server, "net off", "type Username ana", "type Password ana-pass-1", "tap LOGIN", "answer Accept",
             "tap Late blight", "tap ic_file_copy", "type 1 006", "tap ACCEPT", "net on", "wait 6");
         Assert.Contains("\"EvNumber\":\"006\"", Assessments(101));
@@ -53,9 +58,9 @@ public class OfflineSyncTests : IClassFixture<Server>
     public void SettingsAcceptSendsWorkLeftQueued()
     {
         var phone = new Phone().Run(server, [.. Phone.Login, "tap Pre-emergence", "tap row: 002", "net off", "wait 6",
-            "tap 11", "type 1 007", "answer ACCEPT", "tap ic_camera", "net on", "back", "tap Settings", "tap ACCEPT"]);
+            "type DatePicker: " + Later, "tap ic_camera", "net on", "back", "tap Settings", "tap ACCEPT"]);
         Assert.DoesNotContain("connected to internet", phone.After("net on"));
-        Assert.Contains("\"EvNumber\":\"007\"", Assessments(102));
+        Assert.Contains("\"EvNumber\":\"002\",\"EvDate\":\"" + Later, Assessments(102));
         Assert.Equal(0, Queued(phone));
     }
 }

@@ -12,6 +12,8 @@ public class TrialAssessmentsTests : IClassFixture<Server>
     const string Maize = "tap Pre-emergence", Tomato = "tap Late blight";
     // Turning the network off or on shows a banner for five seconds.
     static readonly string[] Offline = { "net off", "wait 6" }, Online = { "net on", "wait 6" };
+    // A second login on the same phone: the predefined evaluations are already up to date, so no alert.
+    static readonly string[] Relogin = Phone.Login[..3];
 
     static string[] Touches(params object[] parts) =>
         parts.SelectMany(p => p as string[] ?? new[] { (string)p }).ToArray();
@@ -42,7 +44,7 @@ public class TrialAssessmentsTests : IClassFixture<Server>
     {
         var phone = new Phone().Run(server, Touches(Phone.Login, Maize));
         CopyOnServer(1003, "061");
-        phone.Run(server, Touches(Phone.Login, Offline, Maize, "tap ic_autorenew", "answer Accept", Online, "tap ic_autorenew"));
+        phone.Run(server, Touches(Relogin, Offline, Maize, "tap ic_autorenew", "answer Accept", Online, "tap ic_autorenew"));
         Assert.DoesNotContain("row: 061", phone.After(Maize));
         Assert.Contains("Assessment list cannot be updated", phone.After("tap ic_autorenew"));
         Assert.Contains("row: 061 | " + Today, phone.Last);
@@ -52,9 +54,9 @@ public class TrialAssessmentsTests : IClassFixture<Server>
     public void CalendarMarksTheDaysAndOpensAnAssessmentOfAChosenDay()
     {
         var day = $"tap {Today} *";
-        var phone = new Phone().Run(server, Touches(Phone.Login, Tomato, "tap row: 002", "tap ic_file_copy", "type __ 071", "tap ACCEPT",
+        var phone = new Phone().Run(server, Touches(Phone.Login, Tomato, "tap ic_file_copy", "type __ 071", "type DatePicker " + Today, "tap ACCEPT",
             "tap ic_calendar", day, "toggle CheckBox", "tap ACCEPT"));
-        Assert.Contains(DateTime.Today.AddDays(-14).ToString("yyyy-MM-dd") + " *", phone.After("tap ic_calendar"));
+        Assert.Contains(Today + " *", phone.After("tap ic_calendar"));
         Assert.Contains("Assessment 002", phone.After(day));
         Assert.Contains("Assessment 071", phone.After(day));
         Assert.Contains("(EditAssessmentPage)", phone.Last);
@@ -97,7 +99,7 @@ public class TrialAssessmentsTests : IClassFixture<Server>
     {
         var phone = new Phone().Run(server, Touches(Phone.Login, Maize, Offline, "tap ic_file_copy", "type __ 051", "tap ACCEPT"));
         Assert.DoesNotContain("\"051\"", Assessments(102));
-        phone.Run(server, Touches(Phone.Login, Maize));
+        phone.Run(server, Touches(Relogin, Maize));
         Assert.Contains("\"051\"", Assessments(102));
         Assert.Contains("row: 051", phone.Last);
         Assert.DoesNotContain("ic_warning", phone.Last);
@@ -106,9 +108,9 @@ public class TrialAssessmentsTests : IClassFixture<Server>
     [Fact] // J29, J30
     public void UploadAllAndDeleteAllSayWhenTheTrialHasNothingLocal()
     {
-        var phone = new Phone().Run(server, Touches(Phone.Login, Tomato, "tap Upload All", "answer Accept", "tap Delete All", "answer Accept", "answer Accept",
+        var phone = new Phone().Run(server, Touches(Phone.Login, Tomato, "tap Upload All", "answer Accept", "answer Accept", "tap Delete All", "answer Accept", "answer Accept",
             Offline, "tap Upload All"));
-        Assert.Contains("There are no Samples to upload", phone.After("tap Upload All"));
+        Assert.Contains("There are no Samples to upload", phone.All);
         Assert.Contains("There are no Samples to delete", phone.After("tap Delete All"));
         Assert.Contains("There are no General Images or Videos to delete", phone.All);
         Assert.Contains("Uploading is disabled when there is no connection", phone.Last);

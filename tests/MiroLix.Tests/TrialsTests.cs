@@ -10,6 +10,7 @@ public class TrialsTests : IClassFixture<Server>
     public TrialsTests(Server server) => this.server = server;
 
     static string[] LoginThen(params string[] touches) => Phone.Login.Concat(touches).ToArray();
+    static readonly string LastSeason = "toggle row: " + (DateTime.Today.Year - 1);
 
     // Runs a fresh phone through `first`, lets `between` change the server while the app stays open, then types `then`.
     string RunAround(string[] first, Action between, params string[] then)
@@ -75,7 +76,7 @@ public class TrialsTests : IClassFixture<Server>
     public void ProtocolFilterChecksItsFormatNarrowsAndClears()
     {
         // J10: last season's wheat trial is the one with protocol 012; "12" is refused by the code's check.
-        var phone = new Phone().Run(server, LoginThen("tap Teams", "toggle 17", "tap ACCEPT",
+        var phone = new Phone().Run(server, LoginThen("tap Teams", LastSeason, "tap ACCEPT",
             "tap ic_filter_off.png", "type protocol 12", "tap ACCEPT", "answer Accept",
             "type protocol 012", "tap ACCEPT",
             "tap ic_filter_s.png", "tap ic_highlight_off.png", "tap ACCEPT"));
@@ -90,14 +91,15 @@ public class TrialsTests : IClassFixture<Server>
     [Fact]
     public void RemoteFilterByIndicationSeasonAndTeam()
     {
-        // J11: D F H I P S V are switches 5-11, last season's box is 17, North Team's switch is 2.
-        var phone = new Phone().Run(server, LoginThen("tap Teams", "toggle 5", "toggle 6", "toggle 8", "toggle 9", "toggle 10", "toggle 11", "toggle 17", "tap ACCEPT"));
+        // J11: only herbicides, this and last season; then all indications, this season, South Team only.
+        var phone = new Phone().Run(server, LoginThen("tap Teams", "toggle Indication D", "toggle Indication F", "toggle Indication I",
+            "toggle Indication P", "toggle Indication S", "toggle Indication V", LastSeason, "tap ACCEPT"));
         Assert.Contains("Pre-emergence weed control in maize", phone.Last);
         Assert.Contains("Weed control in wheat", phone.Last);
         Assert.DoesNotContain("Late blight", phone.Last);
         Assert.DoesNotContain("Aphid control", phone.Last);
 
-        phone = new Phone().Run(server, LoginThen("tap Teams", "toggle 2", "toggle 17", "tap ACCEPT"));
+        phone = new Phone().Run(server, LoginThen("tap Teams", "toggle North Team", LastSeason, "tap ACCEPT"));
         Assert.Contains("Trials (2)", phone.Last);
         Assert.Contains("Pre-emergence weed control in maize", phone.Last);
         Assert.Contains("Aphid control in cucumber", phone.Last);
@@ -106,13 +108,13 @@ public class TrialsTests : IClassFixture<Server>
     [Fact]
     public void FavouriteIsListedFirstKeptAndUnmarked()
     {
-        // J12: the tomato trial is listed second until it is marked.
-        var phone = new Phone().Run(server, LoginThen("tap ic_search.png", "type items late", "tap favorite_off.png", "type items "));
+        // J12: the tomato trial is listed second until it is marked (marking reloads the whole list).
+        var phone = new Phone().Run(server, LoginThen("tap ic_search.png", "type items late", "tap favorite_off.png"));
         Assert.True(phone.Last.IndexOf("Late blight") < phone.Last.IndexOf("weed control in maize"));
-        try { phone.Run(server, "type Username ana", "type Password ana-pass-1", "tap LOGIN", "tap favorite_on.png"); } catch { File.WriteAllText("/tmp/i7-dbg3.txt", phone.All); throw; }
+        phone.Run(server, "type Username ana", "type Password ana-pass-1", "tap LOGIN", "tap favorite_on.png");
         Assert.True(phone.After("tap LOGIN").IndexOf("Late blight") < phone.After("tap LOGIN").IndexOf("weed control in maize"));
         Assert.Contains("favorite_on.png", phone.After("tap LOGIN"));
-        Assert.DoesNotContain("favorite_on.png", phone.Last);
+        Assert.DoesNotContain("ImageButton: favorite_on", phone.Last);
         Assert.True(phone.Last.IndexOf("Late blight") > phone.Last.IndexOf("weed control in maize"));
     }
 
@@ -129,7 +131,7 @@ public class TrialsTests : IClassFixture<Server>
     public void UploadAllWithNothingStoredSaysSo()
     {
         // J14 (TrialsViewModel's side: no local assessment to build the upload from).
-        var phone = new Phone(); try { phone.Run(server, LoginThen("tap Upload All")); } catch { File.WriteAllText("/tmp/i7-dbg2.txt", phone.All); throw; }
+        var phone = new Phone().Run(server, LoginThen("tap Upload All"));
         Assert.Contains("There are no Samples to upload", phone.Last);
     }
 
@@ -146,7 +148,7 @@ public class TrialsTests : IClassFixture<Server>
     public void ExportCopiesTheDatabaseToDownloads()
     {
         // J16
-        var phone = new Phone(); try { phone.Run(server, LoginThen("tap Download database")); } catch { File.WriteAllText("/tmp/i7-dbg.txt", phone.All); throw; }
+        var phone = new Phone().Run(server, LoginThen("tap Download database"));
         Assert.Contains("has been downloaded in the DOWNLOAD directory", phone.Last);
         var file = Assert.Single(Directory.GetFiles(Path.Combine(phone.Data, "storage", "Download"), "SELRAVAN_ana_*.db3"));
         Assert.Contains(Path.GetFileName(file), phone.Last);

@@ -367,7 +367,7 @@ public class AppSettingsViewModel : BaseViewModel
         get => _orderDataEntryAcrossBlocks;
         set
         {
-            if(value)
+            if(value && !_orderDataEntryAcrossBlocks)
             {
                 _orderDataEntryAcrossBlocks = value;
                 OrderDataEntryGrowingPlotNumber = false;

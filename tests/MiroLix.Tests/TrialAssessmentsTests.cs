@@ -47,7 +47,7 @@ public class TrialAssessmentsTests : IClassFixture<Server>
         phone.Run(server, Touches(Relogin, Offline, Maize, "tap ic_autorenew", "answer Accept", Online, "tap ic_autorenew"));
         Assert.DoesNotContain("row: 061", phone.After(Maize));
         Assert.Contains("Assessment list cannot be updated", phone.After("tap ic_autorenew"));
-        Assert.Contains("row: 061 | " + Today, phone.Last);
+        Assert.True(phone.Last.Contains("row: 061 | " + Today), phone.All);
     }
 
     [Fact] // J23
@@ -55,7 +55,7 @@ public class TrialAssessmentsTests : IClassFixture<Server>
     {
         var day = $"tap {Today} *";
         var phone = new Phone().Run(server, Touches(Phone.Login, Tomato, "tap ic_file_copy", "type __ 071", "type DatePicker " + Today, "tap ACCEPT",
-            "tap ic_calendar", day, "toggle CheckBox", "tap ACCEPT"));
+            "tap ic_calendar", day, "toggle Assessment 071", "tap ACCEPT"));
         Assert.Contains(Today + " *", phone.After("tap ic_calendar"));
         Assert.Contains("Assessment 002", phone.After(day));
         Assert.Contains("Assessment 071", phone.After(day));

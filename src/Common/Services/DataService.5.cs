@@ -83,13 +83,13 @@ namespace MiroLix.Common.Services
                 long numMaxPlot = listSample.Max(x => x.PlotNumber);
                 List<CombinationsBD> listCombPrev = await GetCombinationBD(prevAssessId.Id);
                 List<CombinationsBD> listComb = await GetCombinationBD(assessmentId);
-                // Plots are visited as 1 up to the highest plot number. If no Sample has a given
-                // number, sample is null and building the row below throws. That stops the whole
-                // copy with false, and rows already written stay written.
+                // Plots are visited as 1 up to the highest plot number; numbers no plot has are
+                // skipped.
                 for (long numPlot = 1; numPlot <= numMaxPlot; numPlot++)
                 {
 
                     Sample sample = listSample.FirstOrDefault(x => x.PlotNumber == numPlot);
+                    if (sample == null) continue;
                     for (long numSample = 1; numSample <= subsamplesNumber; numSample++)
                     {
                         // The source value comes from the previous assessment's row for the same
@@ -251,6 +251,7 @@ namespace MiroLix.Common.Services
                 {
 
                     Sample sample = listSample.FirstOrDefault(x => x.PlotNumber == numPlot);
+                    if (sample == null) continue;
                     for (long numSample = 1; numSample <= subsamplesNumber; numSample++)
                     {
                         CombinationsBD combNew = listComb.Where(x =>

@@ -1,6 +1,6 @@
 // Plain stand-in for the device camera: these machines have no camera, so this handler offers
-// one back camera, starts and stops it with success, and takes a photo by drawing a small plain
-// image with SkiaSharp.
+// one back camera, starts and stops it with success, takes a shot when the preview is touched
+// (its CameraClick) and makes the photo by drawing a small plain image with SkiaSharp.
 using Microsoft.Maui.Handlers;
 using SkiaSharp;
 
@@ -12,6 +12,7 @@ namespace MiroLix.CustomViews
 
         public CameraViewHandler() : base(ViewMapper)
         {
+            shutter = new TapGestureRecognizer { Command = new Command(() => VirtualView?.CameraClick?.Execute(null)) };
         }
 
         protected override object CreatePlatformView() => new object();
@@ -24,7 +25,17 @@ namespace MiroLix.CustomViews
             VirtualView.Cameras.Add(new CameraInfo { MinZoomFactor = 1, MaxZoomFactor = 1, AvailableResolutions = new List<Size> { PhotoSize } });
             VirtualView.NumCamerasDetected = VirtualView.Cameras.Count;
             VirtualView.RefreshDevices();
+            VirtualView.GestureRecognizers.Add(shutter);
         }
+
+        protected override void DisconnectHandler(object platformView)
+        {
+            VirtualView.GestureRecognizers.Remove(shutter);
+            base.DisconnectHandler(platformView);
+        }
+
+        // The shutter: a touch on the preview runs the view's CameraClick.
+        readonly TapGestureRecognizer shutter;
 
         public Task<CameraResult> StartCameraAsync(Size resolution) => Task.FromResult(CameraResult.Success);
 

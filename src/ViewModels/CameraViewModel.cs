@@ -182,16 +182,17 @@ public class CameraViewModel : INotifyPropertyChanged
         this.IsVisibleCam = true;
         if (isSampleImages)
         {
-            // With no part rated passed in, the first organism of the first crop whose first
-            // combination has a named part rated supplies both the name and _idPR. If none
-            // qualifies, pr stays empty.
-            if (pr == null || pr.Length < 1)
+            // With no part rated passed in ("__": none selected in the carousel), the first
+            // organism of the first crop whose first combination has a named part rated supplies
+            // both the name and _idPR; a part rated passed in gets its _idPR the same way. If none
+            // qualifies, pr stays as it is.
+            bool anyPR = pr == null || pr.Length < 1 || pr == "__";
             {
                 if (this._assessment.Crops != null && this._assessment.Crops[0].Organisms != null)
                 {
                     foreach (var item in _assessment.Crops[0].Organisms.Select(org => org.Combinations))
                     {
-                        if (item != null && item.Length > 0 && item[0].PartRated.Name != null)
+                        if (item != null && item.Length > 0 && item[0].PartRated.Name != null && (anyPR || item[0].PartRated.Name == pr))
                         {
                             pr = item[0].PartRated.Name;
                             _idPR = item[0].PartRated.Id;
@@ -451,6 +452,11 @@ public class CameraViewModel : INotifyPropertyChanged
                     }
                 }
             }
+            // Values entered after a photo close that sample: the camera goes on to the next.
+            if (!isBefore)
+            {
+                await GoNextSample();
+            }
             new CameraPage(this._assessment, this._samples, this._trial, this._listNumPlots, this._numPlot, this._PR, this._isSampleImages, this.dataCombination);
         }
         catch (Exception E)
@@ -625,6 +631,8 @@ public class CameraViewModel : INotifyPropertyChanged
         return resut;
     }
 
+    public ICommand AddCommand => new Command(() => VisibleKey = false);
+
     public ICommand ButCommandCancel
     {
         get
@@ -637,6 +645,10 @@ public class CameraViewModel : INotifyPropertyChanged
     {
         this.isPopupCombination = false;
         await TryPopAsyncMopupService();
+        if (!isBefore)
+        {
+            await GoNextSample();
+        }
     }
 
     public ICommand ButCommandCloseVideo
@@ -737,6 +749,132 @@ public class CameraViewModel : INotifyPropertyChanged
         this._isSampleImages = isSampleImages;
         await App.Current.MainPage.Navigation.PushAsync(new CameraPage(assesssment, _samples, trial, listNumPlots, numPlot, 
             this._PR, this._isSampleImages,this.DataCombination));
+        if (!isSampleImages)
+        {
+            return;
+        }
+        // Photos start at the chosen plot (the first in data-entry order when none is chosen), on
+        // its first sample without a photo. Then the tutorial, or the values to enter before the
+        // first photo, open as the settings say.
+        NumPlotCam = numPlot > 0 ? numPlot : int.Parse(listNumPlots[0]);
+        await GoNextSample();
+        AppSettingsDataModel settings = await _appSettingsService.GetAppSettings();
+        isBefore = settings.CameraEnterEvaluationsType == CameraEnterEvaluationsEnum.BeforeTakingPictures;
+        if (settings.CameraVisualizeHowToTakePicturesTutorial)
+        {
+            await ShowVideo();
+        }
+        else if (settings.CameraEnterEvaluationsType == CameraEnterEvaluationsEnum.BeforeTakingPictures)
+        {
+            await ShowCombination(true);
+        }
+    }
+
+    /// <summary>
+    /// The camera's shutter: saves the photo as AF_trial_assessment_plot_sample_partRated.jpg
+    /// (and its small copy in low/) with its Sample row for the current plot and sample, holding
+    /// the values entered before it, then opens the values popup or steps to the next sample.
+    /// </summary>
+    public async Task GoTakePhoto(Stream photo)
+    {
+        if (photo == null || !_isSampleImages)
+        {
+            return;
+        }
+        byte[] bytes;
+        using (var memory = new MemoryStream())
+        {
+            await photo.CopyToAsync(memory);
+            bytes = memory.ToArray();
+        }
+        string file = ("AF_" + _trial.Id + "_" + _assessment.Id + "_" + NumPlotCam + "_" + NumPlotSam + "_" + _idPR).Replace('/', '_') + ".jpg";
+        string folder = FileSystem.Current.AppDataDirectory;
+        Directory.CreateDirectory(Path.Combine(folder, "low"));
+        string imageLocal = Path.Combine(folder, file), imageLocalLow = Path.Combine(folder, "low", file);
+        await File.WriteAllBytesAsync(imageLocal, bytes);
+        await File.WriteAllBytesAsync(imageLocalLow, ServiceHelper.GetService<ICustomPlatformService>().GetResizedImageBytes(bytes));
+        Plot plot = _trial.Plots.First(p => p.Number == NumPlotCam);
+        CombinationsBD values = await dataService.GetCombinationFromParams(_assessment.Id, _idPR, NumPlotCam, NumPlotSam);
+        Sample sample = new Sample
+        {
+            TrialId = _trial.Id,
+            AssessmentId = _assessment.Id,
+            PlotId = plot.Id,
+            PlotNumber = NumPlotCam,
+            SampleNumber = NumPlotSam,
+            TreatNumber = plot.TreatNumber,
+            Block = plot.Block,
+            ColumnNumber = plot.ColumnNumber,
+            PartRated = _PR,
+            PartRatedId = (int)_idPR,
+            NumSamplePr = SamplesPerPlot(),
+            Combinations = values?.Combination ?? "[]",
+            forUpload = true,
+            ImageLocal = imageLocal,
+            ImageLocalLow = imageLocalLow,
+            ImageUpload = "",
+            DegreesImage = DegreesImage
+        };
+        Location location = await Geolocation.GetLastKnownLocationAsync();
+        if (location != null)
+        {
+            sample.Longitude = Math.Round(location.Longitude, 7);
+            sample.Latitud = Math.Round(location.Latitude, 7);
+            sample.Altitude = location.Altitude;
+        }
+        await dataService.InserOrReplaceSample(sample);
+        CameraEnterEvaluationsEnum enterType = (await _appSettingsService.GetAppSettings()).CameraEnterEvaluationsType;
+        if (enterType == CameraEnterEvaluationsEnum.AfterTakingPictures)
+        {
+            await ShowCombination(false);
+            return;
+        }
+        await GoNextSample();
+        if (enterType == CameraEnterEvaluationsEnum.BeforeTakingPictures)
+        {
+            await ShowCombination(true);
+        }
+    }
+
+    /// <summary>
+    /// Opens the values popup, with empty entries, for the current plot and sample.
+    /// </summary>
+    async Task ShowCombination(bool before)
+    {
+        isBefore = before;
+        AddDataOrganims(_PR);
+        isPopupCombination = true;
+        await MopupService.Instance.PushAsync(new PopupCombinationPage(), true);
+    }
+
+    long SamplesPerPlot() =>
+        MainViewModel.GetInstance().EditAssessment?.DateAssessment?.GroupsSamplesPLot?.FirstOrDefault(g => g.IdPartRated == _idPR)?.SamplesPlot ?? 1;
+
+    /// <summary>
+    /// Moves to the first sample without a photo of this part rated, from the current plot on in
+    /// data-entry order; with none left it stays where it is.
+    /// </summary>
+    async Task GoNextSample()
+    {
+        var taken = (await dataService.GetSamplesBD(_trial.Id, _assessment.Id))
+            .Where(s => s.PartRatedId == _idPR && !string.IsNullOrEmpty(s.ImageLocal) && s.ImageLocal != "noimages.png")
+            .Select(s => (s.PlotNumber, s.SampleNumber)).ToHashSet();
+        foreach (long number in _listNumPlots.Select(long.Parse).SkipWhile(n => n != NumPlotCam))
+        {
+            for (long numSample = 1; numSample <= SamplesPerPlot(); numSample++)
+            {
+                if (!taken.Contains((number, numSample)))
+                {
+                    Plot plot = _trial.Plots.First(p => p.Number == number);
+                    NumPlotCam = (int)number;
+                    NumPlotSam = (int)numSample;
+                    PlotId = plot.Id;
+                    NumTreatment = plot.TreatNumber;
+                    SuuPR = _PR;
+                    return;
+                }
+            }
+        }
     }
 
     /// <summary>

@@ -446,6 +446,7 @@ namespace MiroLix.ViewModels
                 //END UPLOAD ASSESSMENT PENDING
 
                 //SAVE GOOD COMBINATIONS
+                bool bUpload = false;
                 List<CombinationsBD> listComb = await dataService.GetCombinationBD(idAssessment);
                 // Only combinations without an image that are not yet uploaded are posted here.
                 // The first failure stops the run before any image is sent.
@@ -463,6 +464,7 @@ namespace MiroLix.ViewModels
                             //CHANGE STATUS COMBINATION
                             item.IsUpload = true;
                             await dataService.UpdateCombinationUpload(item);
+                            bUpload = true;
                             //CREATE SAMPLE IF DOESN´T EXIST
                             foreach (var itemS in listSamples)
                             {
@@ -506,7 +508,6 @@ namespace MiroLix.ViewModels
                 }
                 //END SAVE GOOD COMBINATIONS
 
-                bool bUpload = false;
                 int cont = 0;
                 int total = 0;
 

@@ -52,6 +52,8 @@ public partial class CameraPage : ContentPage
             CameraPreview._DataCombination = dataCombination;
 
             CameraPreview.CamerasLoaded += CameraView_CamerasLoaded;
+            // The shutter hands the photo to the camera's view model, which saves it.
+            CameraPreview.CameraClick = new Command(async () => await MainViewModel.GetInstance().Camera.GoTakePhoto(await CameraPreview.TakePhotoAsync()));
 
             StackLayout stackLayout = new()
             {

@@ -623,7 +623,10 @@ namespace MiroLix.Views
                 grid2.VerticalOptions = LayoutOptions.FillAndExpand;
 
                 Image image = new Image();
-                image.SetBinding(Image.SourceProperty, new Binding("MyImage"));
+                image.SetBinding(Image.SourceProperty, new Binding("ImageCarr"));
+                var imageTap = new TapGestureRecognizer();
+                imageTap.SetBinding(TapGestureRecognizer.CommandProperty, new Binding("TapCommand"));
+                image.GestureRecognizers.Add(imageTap);
                 grid2.Children.Add(image);
 
                 return grid2;

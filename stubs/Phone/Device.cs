@@ -544,7 +544,7 @@ public sealed class Device
             Console.WriteLine("[phone] back: the app went to the background");
     }, 0);
 
-    public string Network(bool on) => Touch(_ => Platform.Network.Switch(on), 0);
+    public string Network(bool on, bool slow = false) => Touch(_ => Platform.Network.Switch(on, slow), 0);
 
     // The number of the first item on the screen whose text holds `text` (a button's label, a row's texts, ...).
     public int Find(string text)
@@ -581,7 +581,7 @@ public sealed class Device
             "toggle" => Toggle(parts.Length > 1 && !int.TryParse(parts[1], out _) ? Beside(Rest(1)) : N(1)),
             "answer" => Answer(Rest(1)),
             "back" => Back(),
-            "net" => Network(parts.Length > 1 && parts[1] == "on"),
+            "net" => Network(parts.Length > 1 && parts[1] != "off", parts.Length > 1 && parts[1] == "slow"),
             "wait" => Wait(parts.Length > 1 ? N(1) : 0),
             "screen" => Screen,
             _ => throw new Refused($"unknown touch \"{parts[0]}\"")

@@ -63,8 +63,9 @@ public sealed class Looper : SynchronizationContext, IDispatcher, IDispatcherPro
 
     public void Invoke(Action a) => Invoke(() => { a(); return 0; });
 
-    // Idle: nothing queued or running, no HTTP request out, no delayed work due soon, and quiet for `settle`.
-    public bool IsIdle(TimeSpan settle) => queue.Count == 0 && busy == 0 && http == 0 && delayed == 0
+    // Idle: nothing queued or running, no HTTP request out (on a slow line the user does not wait for answers), no
+    // delayed work due soon, and quiet for `settle`.
+    public bool IsIdle(TimeSpan settle) => queue.Count == 0 && busy == 0 && (http == 0 || Platform.Network?.Slow == true) && delayed == 0
         && Stopwatch.GetElapsedTime(Interlocked.Read(ref lastWork)) >= settle;
 
     public override void Post(SendOrPostCallback d, object state) => queue.Add(() => d(state));

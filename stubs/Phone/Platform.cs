@@ -148,23 +148,54 @@ static class Platform
     }
 
     // The network switch. When off, HTTP goes nowhere (every request fails to connect), as on a phone without signal.
+    // When slow, HTTP goes through a relay that holds each piece the app sends for a second.
     public sealed class Connectivity : IConnectivity, IWebProxy
     {
         public bool On { get; private set; } = true;
+        public bool Slow { get; private set; }
+        readonly System.Collections.Concurrent.ConcurrentDictionary<string, Uri> relays = new();
         public NetworkAccess NetworkAccess => On ? NetworkAccess.Internet : NetworkAccess.None;
         public IEnumerable<ConnectionProfile> ConnectionProfiles => On ? [ConnectionProfile.WiFi] : [];
         public event EventHandler<ConnectivityChangedEventArgs> ConnectivityChanged;
 
-        public void Switch(bool on)
+        public void Switch(bool on, bool slow = false)
         {
+            Slow = slow;
             if (on == On) return;
             On = on;
             ConnectivityChanged?.Invoke(this, new ConnectivityChangedEventArgs(NetworkAccess, ConnectionProfiles));
         }
 
         public ICredentials Credentials { get; set; }
-        public Uri GetProxy(Uri destination) => new("http://127.0.0.1:9");
-        public bool IsBypassed(Uri host) => On;
+        public Uri GetProxy(Uri destination) => Slow ? relays.GetOrAdd(destination.Authority, _ => Relay(destination)) : new("http://127.0.0.1:9");
+        public bool IsBypassed(Uri host) => On && !Slow;
+
+        static Uri Relay(Uri to)
+        {
+            var listener = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            Task.Run(async () =>
+            {
+                while (true)
+                {
+                    var app = await listener.AcceptTcpClientAsync();
+                    var server = new System.Net.Sockets.TcpClient(to.Host, to.Port);
+                    _ = Forward(app.GetStream(), server.GetStream(), 1000).ContinueWith(_ => { app.Dispose(); server.Dispose(); });
+                    _ = Forward(server.GetStream(), app.GetStream(), 0).ContinueWith(_ => app.Dispose());
+                }
+            });
+            return new Uri("http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port);
+        }
+
+        static async Task Forward(Stream from, Stream to, int delayMs)
+        {
+            var buffer = new byte[65536];
+            for (int n; (n = await from.ReadAsync(buffer)) > 0;)
+            {
+                await Task.Delay(delayMs);
+                await to.WriteAsync(buffer.AsMemory(0, n));
+            }
+        }
     }
 
     sealed class Gps : IGeolocation

@@ -25,6 +25,14 @@ public class AssessmentAnalysisTests : IClassFixture<Server>
         Assert.Contains("Each row shows Plot - Treatment", phone.After("tap P-T"));
     }
 
+    [Fact] // J58 offline: the samples fetched online are kept in the phone's database and shown without a connection.
+    public void OfflineTableComesFromThePhonesDatabase()
+    {
+        var phone = new Phone().Run(server, [.. Analysis, .. AddFirst001, "back", "net off", "wait 6", "tap ic_view_list", "answer Accept", .. AddFirst001]);
+        Assert.Contains("Assessment Analysis will manage only current Samples in the APP", phone.After("tap ic_view_list"));
+        Assert.Contains("\n9.75\n.\n", phone.Last);
+    }
+
     [Fact] // J59
     public void WizardSelectsAndOrdersTheColumns()
     {

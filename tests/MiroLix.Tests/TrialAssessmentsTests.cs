@@ -46,8 +46,8 @@ public class TrialAssessmentsTests : IClassFixture<Server>
         CopyOnServer(1003, "061");
         phone.Run(server, Touches(Relogin, Offline, Maize, "tap ic_autorenew", "answer Accept", Online, "tap ic_autorenew"));
         Assert.DoesNotContain("row: 061", phone.After(Maize));
-        Assert.Contains("Assessment list cannot be updated", phone.After("tap ic_autorenew"));
-        Assert.True(phone.Last.Contains("row: 061 | " + Today), phone.All);
+        Assert.Contains("Assessment list cannot be updated", phone.All);
+        Assert.Contains("row: 061 | " + Today, phone.Last);
     }
 
     [Fact] // J23

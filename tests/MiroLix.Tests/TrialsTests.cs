@@ -23,13 +23,14 @@ public class TrialsTests : IClassFixture<Server>
         _ = p.StandardError.ReadToEndAsync();
         p.StandardInput.Write(string.Join("\n", first.Append("screen")) + "\n");
         p.StandardInput.Flush();
-        for (int i = 0; i < 600 && !output.ToString().Contains("> screen"); i++) Thread.Sleep(100);
+        string Text() { lock (output) return output.ToString(); }
+        for (int i = 0; i < 600 && !Text().Contains("> screen"); i++) Thread.Sleep(100);
         between();
         p.StandardInput.Write(string.Join("\n", then) + "\n");
         p.StandardInput.Close();
         if (!p.WaitForExit(180_000)) p.Kill(true);
         p.WaitForExit();
-        return output.ToString()[output.ToString().LastIndexOf("> " + then[^1])..];
+        return Text()[Text().LastIndexOf("> " + then[^1])..];
     }
 
     // A form post to the server as ana, as another device of hers would send it.

@@ -175,6 +175,7 @@ namespace MiroLix.ViewModels
 					}
 					await PutTableAnalysisWithSamples();
 					ShowSpeechInfo = true;
+					SpeechStatus = SpeechStatusTypeEnum.Waiting;
 				}
 
 				if (IconEditVal == "ic_save.png")

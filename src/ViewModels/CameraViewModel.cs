@@ -773,7 +773,8 @@ public class CameraViewModel : INotifyPropertyChanged
     /// <summary>
     /// The camera's shutter: saves the photo as AF_trial_assessment_plot_sample_partRated.jpg
     /// (and its small copy in low/) with its Sample row for the current plot and sample, holding
-    /// the values entered before it, then opens the values popup or steps to the next sample.
+    /// the values and comment entered before it, then opens the values popup or steps to the next
+    /// sample.
     /// </summary>
     public async Task GoTakePhoto(Stream photo)
     {
@@ -809,6 +810,7 @@ public class CameraViewModel : INotifyPropertyChanged
             PartRatedId = (int)_idPR,
             NumSamplePr = SamplesPerPlot(),
             Combinations = values?.Combination ?? "[]",
+            Comment = values?.Comment,
             forUpload = true,
             ImageLocal = imageLocal,
             ImageLocalLow = imageLocalLow,

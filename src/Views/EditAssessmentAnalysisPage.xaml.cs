@@ -1,3 +1,5 @@
+using MiroLix.ViewModels;
+
 namespace MiroLix.Views;
 
 public partial class EditAssessmentAnalysisPage : ContentPage
@@ -7,6 +9,7 @@ public partial class EditAssessmentAnalysisPage : ContentPage
         InitializeComponent();
         // Hides the default back button; on iOS the title bar supplies its own.
         NavigationPage.SetHasBackButton(this, false);
+        MainViewModel.GetInstance().EditAssessmentAnalysis.GetGrid(plotTrainGrid);
     }
 
     /// <summary>

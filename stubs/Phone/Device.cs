@@ -362,7 +362,9 @@ public sealed class Device
         {
             if (grouped)
             {
-                Line(sb, depth, $"group: {entry}");
+                var header = ((GroupableItemsView)iv).GroupHeaderTemplate?.CreateContent() as View;
+                if (header != null) header.BindingContext = entry;
+                Line(sb, depth, $"group: {(header != null ? Text(header) : entry)}");
                 foreach (var item in ((System.Collections.IEnumerable)entry).Cast<object>()) Row(item);
             }
             else Row(entry);
@@ -583,6 +585,8 @@ public sealed class Device
             "back" => Back(),
             "net" => Network(parts.Length > 1 && parts[1] != "off", parts.Length > 1 && parts[1] == "slow"),
             "wait" => Wait(parts.Length > 1 ? N(1) : 0),
+            "gps" => Touch(_ => Platform.Gps.Off = parts.Length > 1 && parts[1] == "off", 0),
+            "say" => Touch(_ => Android.Speech.SpeechRecognizer.Listening?.Hear(Rest(1)), 0), // into the microphone
             "screen" => Screen,
             _ => throw new Refused($"unknown touch \"{parts[0]}\"")
         };

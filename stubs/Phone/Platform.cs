@@ -198,15 +198,18 @@ static class Platform
         }
     }
 
-    sealed class Gps : IGeolocation
+    // Location, switched off by the user (`gps off`) as on Android: no last fix, and a new fix is refused.
+    public sealed class Gps : IGeolocation
     {
+        public static bool Off;
         static Location Fix => new(40.4168, -3.7038, 650) { Timestamp = DateTimeOffset.UtcNow, Accuracy = 5 };
         public bool IsListeningForeground { get; private set; }
-        public bool IsEnabled => true;
+        public bool IsEnabled => !Off;
         public event EventHandler<GeolocationLocationChangedEventArgs> LocationChanged;
         public event EventHandler<GeolocationListeningFailedEventArgs> ListeningFailed { add { } remove { } }
-        public Task<Location> GetLastKnownLocationAsync() => Task.FromResult(Fix);
-        public Task<Location> GetLocationAsync(GeolocationRequest request, CancellationToken cancelToken) => Task.FromResult(Fix);
+        public Task<Location> GetLastKnownLocationAsync() => Task.FromResult(Off ? null : Fix);
+        public Task<Location> GetLocationAsync(GeolocationRequest request, CancellationToken cancelToken) =>
+            Off ? Task.FromException<Location>(new FeatureNotEnabledException("Location services are not enabled on device.")) : Task.FromResult(Fix);
 
         public Task<bool> StartListeningForegroundAsync(GeolocationListeningRequest request)
         {

@@ -16,7 +16,7 @@ public static class Program
 
     public static Device Start(string dataDir = null, string server = null) => Device.Start(LaunchApp, dataDir, server);
 
-    public const string Touches = "tap N | type N TEXT | enter N | pick N INDEX-or-TEXT | toggle N|LABEL | answer TEXT-or-N | back | net off|on|slow | wait [SECONDS] | screen | quit";
+    public const string Touches = "tap N | type N TEXT | enter N | pick N INDEX-or-TEXT | toggle N|LABEL | answer TEXT-or-N | back | net off|on|slow | gps off|on | wait [SECONDS] | say TEXT | screen | quit";
 
     public static int Main(string[] args)
     {

@@ -144,7 +144,7 @@ public class TrialsState
         return new
         {
             a.Id, TrialId = t.Id, CodeTrial = t.Code, a.EvNumber, a.EvDate, a.Comment, a.User, a.Use,
-            NumImages = NumImages(a), NumPlots = t.Plots.Count,
+            NumImages = NumImages(a), NumPlots = t.Plots.Count, NumVideos = Media.Count(m => m.AssessmentId == a.Id && m.Kind == "video"),
             NumPlotsWithImages = samples.Where(s => s.Image != null).Select(s => s.PlotId).Distinct().Count(),
             NumPlotsWithAssessments = samples.Select(s => s.PlotId).Distinct().Count(),
             SampleTypes = combs.Select(c => PhotoTypes.First(p => p.Id == PartsRated.First(x => x.Id == c.PartRated).PhotoType).Name).Distinct().ToList(),

@@ -26,7 +26,7 @@ public class EditAssessmentTests : IClassFixture<Server>
         var tomorrow = DateTime.Today.AddDays(1).ToString("yyyy-MM-dd");
         var phone = new Phone().Run(own, Open(Maize, "tap ic_comment", "type Editor weeds emerging", "tap SAVE", "type DatePicker " + tomorrow));
         var code = Regex.Match(phone.Last, @"\[(\d+)\]  002").Groups[1].Value;
-        phone = new Phone().Run(own, Open(Maize, "tap " + code, "type 1 0A", "answer ACCEPT", "tap " + code, "type 1 00b", "answer ACCEPT"));
+        phone = new Phone().Run(own, Open(Maize, "tap " + code, "type 1 0A", "answer ACCEPT", "answer ACCEPT", "tap " + code, "type 1 00b", "answer ACCEPT"));
         Assert.Contains("Incorrect length", phone.All);
         Assert.Contains("00B", phone.Last);
         var a = Assessment(own, 102, 1004);
@@ -59,7 +59,7 @@ public class EditAssessmentTests : IClassFixture<Server>
             "tap Select Rating", "tap CONTRO", "tap Select CALC", "tap PERCENT", "tap Select Sample Size", "tap Plot - Whole",
             "tap Select Part Rated", "tap row: PLOT", "type 12 1", "type 13 1", "tap ADD", "answer Yes"));
         Assert.Contains("The combination has been added successfully", phone.Last);
-        phone.Run(server, Open(Maize));
+        phone = new Phone().Run(server, Open(Maize));
         Assert.Contains("CHEAL/CONTRO/PERCENT/1/PLOT/PLOT | GS: 12 / 14", phone.Last);
     }
 

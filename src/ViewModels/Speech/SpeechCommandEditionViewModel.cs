@@ -170,8 +170,8 @@ namespace MiroLix.ViewModels.Speech
                     break;
                 case SpeechCommandTypeEnum.Value:
 
-                    var valueDictionaries = await _speechRecognitionManager.GetSpeechActionsDictionaries();
-                    var speechValueFound = valueDictionaries.FirstOrDefault(c => c.ActionType == _navigationParameter.CommandActionData.ActionType);
+                    var valueDictionaries = await _speechRecognitionManager.GetSpeechValuesDictionaries();
+                    var speechValueFound = valueDictionaries.FirstOrDefault(c => c.ActionType == _navigationParameter.CommandValueData.ActionType);
                     if (speechValueFound != null)
                     {
                         defaultCommands = speechValueFound.InternalWordsList;

@@ -1,6 +1,8 @@
 using System.Windows.Input;
+using MiroLix.Interfaces;
 using MiroLix.Interfaces.Managers;
 using MiroLix.Interfaces.Speech;
+using MiroLix.Models.Speech;
 using MiroLix.Models.Speech.Settings;
 using Microsoft.AppCenter.Crashes;
 
@@ -10,6 +12,7 @@ namespace MiroLix.ViewModels.Speech
     {
         private readonly ISpeechSettingsService _speechSettingsService;
         private readonly ISpeechRecognitionManager _speechRecognitionManager;
+        private readonly IAppSettingsService _appSettingsService;
 
         private SpeechSettingsModel _speechSettings;
         private bool _bargeInIsEnabled;
@@ -19,10 +22,12 @@ namespace MiroLix.ViewModels.Speech
 
         public SpeechSettingsViewModel(
             ISpeechSettingsService speechSettingsService,
-            ISpeechRecognitionManager speechRecognitionManager)
+            ISpeechRecognitionManager speechRecognitionManager,
+            IAppSettingsService appSettingsService)
         {
             _speechSettingsService = speechSettingsService;
             _speechRecognitionManager = speechRecognitionManager;
+            _appSettingsService = appSettingsService;
         }
 
         #region Properties
@@ -76,8 +81,21 @@ namespace MiroLix.ViewModels.Speech
 
         #region Methods
 
+        // The speech options are part of the app settings (also edited on AppSettingsView).
         public override async void Init()
         {
+            var settings = (await _appSettingsService.GetAppSettings()).SpeechSettings;
+            SpeechSettings = new SpeechSettingsModel
+            {
+                AutomaticProgress = settings.AutomaticProgress,
+                EchoCommandsOn = settings.EchoCommandsOn,
+                EchoOn = settings.EchoValuesOn,
+                PositionOn = settings.PositionOn,
+                BargeInEnabled = settings.BargeInEnabled,
+                IsNextCommandVerticalOrientation = settings.IsNextCommandVerticalOrientation
+            };
+            _bargeInIsEnabled = settings.BargeInEnabled;
+            OnPropertyChanged(nameof(BargeInIsEnabled));
         }
 
         private void ApplyValueBargeInOnSettings(bool bargeInIsEnabled)
@@ -115,14 +133,26 @@ namespace MiroLix.ViewModels.Speech
         
         #region Execute Commands
         
-        private void SaveSettingsCommandExecute()
+        private async void SaveSettingsCommandExecute()
         {
+            var appSettings = await _appSettingsService.GetAppSettings();
+            appSettings.SpeechSettings.AutomaticProgress = SpeechSettings.AutomaticProgress;
+            appSettings.SpeechSettings.EchoCommandsOn = SpeechSettings.EchoCommandsOn;
+            appSettings.SpeechSettings.EchoValuesOn = SpeechSettings.EchoOn;
+            appSettings.SpeechSettings.PositionOn = SpeechSettings.PositionOn;
+            appSettings.SpeechSettings.BargeInEnabled = SpeechSettings.BargeInEnabled;
+            appSettings.SpeechSettings.IsNextCommandVerticalOrientation = SpeechSettings.IsNextCommandVerticalOrientation;
+            await _appSettingsService.SaveAppSettings(appSettings);
         }
 
         private async void GoBackCommandExecute()
         {
             try
             {
+                // As on the keyboard settings: leaving saves, then speech goes back to its status.
+                SaveSettingsCommand.Execute(null);
+                if (NavigationParameter is SpeechResetStatusModel speechStatus)
+                    speechStatus.ActionResetSpeechStatus?.Invoke(speechStatus);
                 await Application.Current.MainPage.Navigation.PopAsync(false);
             }
             catch (Exception error)

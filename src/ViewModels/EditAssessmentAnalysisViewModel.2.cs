@@ -593,6 +593,14 @@ namespace MiroLix.ViewModels
             }
         }
 
+        // The page's commands, through the code that already does that work: the assessment page's
+        // samples details (per plot and part rated), the trial's assessment copy (J26), and the
+        // tapped row's combination drawn in the grid and box plot.
+        public ICommand SamplesPLotsOpenPageCommand => MainViewModel.GetInstance().EditAssessment?.commSamplesDetails;
+        public ICommand GroupsSamplesSelectedCommand => SamplesPLotsOpenPageCommand;
+        public ICommand DuplicateAssessmentCommand => new Command(async () => await MainViewModel.GetInstance().TrialAssessments.CopyAssessment(Assesment.Id, Assesment.EvNumber, Assesment.EvDate, Assesment.CopyId));
+        public ICommand ChangeMenuIconCommand => new Command<DataGropAnalysis>(row => row.SelectCode.Execute(null));
+
         public bool isAuto = false;
 
         public ICommand ButCommandNoUpload
@@ -2808,6 +2816,12 @@ namespace MiroLix.ViewModels
             }
             if (isConection)
             {
+                // Pending samples are offered for upload first; when the popup opens, its Yes and
+                // No handlers import and rebuild instead.
+                if (!await GoUploadAss())
+                {
+                    return;
+                }
                 await GetSamplesSer(this.Assesment.Id, idTrialGet, this.Assesment.Use, this.Assesment.EvDate);
             }
             await AddDataOrganims(false, isAssessUser, Assesment.EvNumber, 0, 0, 0);

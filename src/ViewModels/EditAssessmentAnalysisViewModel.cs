@@ -24,6 +24,10 @@ public class EditAssessmentAnalysisClass
     public ICommand NotesCommand { get; set; }
     public ICommand ShowMessage { get; set; }
     public ICommand ShowMessageCancel { get; set; }
+    /// <summary>
+    /// The page's list templates reach the view model through this section's binding context.
+    /// </summary>
+    public EditAssessmentAnalysisViewModel EditAssessmentAnalysis => MainViewModel.GetInstance().EditAssessmentAnalysis;
 }
 
 /// <summary>

@@ -312,6 +312,13 @@ public sealed class Device
             case Image img:
                 if (tappable || !inRow) Line(sb, depth, $"{(tappable ? Number(img) + " " : "")}Image: {Source(img.Source)}");
                 return;
+            case OxyPlot.Maui.Skia.PlotView pv:
+                // A chart shows its series; it is drawn to plot-N.png beside the phone's data (N: its number here).
+                var number = Number(pv);
+                var series = pv.Model?.Series.Select(x => $"{x.GetType().Name} ({(x.GetType().GetProperty("Items")?.GetValue(x) as System.Collections.ICollection)?.Count} items)");
+                Line(sb, depth, $"{number} Plot: {string.Join(", ", series ?? [])}");
+                if (pv.Model != null) pv.ExportPng(Path.Combine(FileSystem.CacheDirectory, "..", $"plot-{number.Trim('[', ']')}.png"));
+                return;
             case ListView or ItemsView:
                 // A row the app cannot build would crash it on a device; here the screen shows it and goes on.
                 try { if (e is ListView lv) Rows(lv, sb, depth); else Rows((ItemsView)e, sb, depth); }

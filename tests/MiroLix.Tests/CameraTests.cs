@@ -44,6 +44,33 @@ public class CameraTests(Server server) : IClassFixture<Server>
         Assert.Equal("Near the path", photo.Comment);
     }
 
+    // With values entered after the picture, the popup is for the sample just taken; ACCEPT or CANCEL moves on, and
+    // the camera opened again starts at the first sample still without a photo.
+    [Fact]
+    public void ValuesAfterThePhotoAreForThatSampleAndTheCameraMovesOn()
+    {
+        var phone = new Phone().Run(server, [.. Settings("How to take pictures tutorial", "Enter evaluations: after the picture"),
+            "tap EU-ES-FUN-TOM-PR12-0001", "tap row: 002", "tap ic_camera", "answer NO", "screen",
+            "tap CameraPreview", "type MyEntry 5", "tap ACCEPT", "tap CameraPreview", "tap CANCEL", "back",
+            "tap ic_camera", "answer NO", "tap CameraPreview"]);
+        Assert.StartsWith("screen\n== (CameraPage) ==", phone.Screens.First(s => s.StartsWith("screen")));
+        var shots = phone.Screens.Where(s => s.StartsWith("tap CameraPreview")).ToList();
+        for (int i = 0; i < 3; i++) Assert.Contains($"Plot: 101\nSample: {i + 1}", shots[i]);
+        using var db = new SQLite.SQLiteConnection(Path.Combine(phone.Data, "SELRAVAN_ana.db3"));
+        Assert.Equal("[{\"id\":4004, \"value\":5}]", db.Table<Models.CombinationsBD>().Single(c => c.NumPlot == 101 && c.NumSample == 1).Combination);
+    }
+
+    // Taking pictures needs the phone's location: with it off the app says so and stays; on, the camera opens.
+    [Fact]
+    public void LocationIsNeededToTakePictures()
+    {
+        var phone = new Phone().Run(server, [.. Phone.Login, "tap EU-ES-FUN-TOM-PR12-0001", "tap row: 002", "gps off", "tap ic_camera",
+            "answer Accept", "gps on", "tap ic_camera", "answer NO"]);
+        Assert.Contains("Location data is required to take pictures.", phone.Screens.First(s => s.StartsWith("tap ic_camera")));
+        Assert.Contains("(EditAssessmentPage)", phone.After("answer Accept"));
+        Assert.Contains("PopupWatchVideo, popup over CameraPage", phone.Last);
+    }
+
     // J57: the tutorial opens with the camera; "don't show again" keeps it closed the next time.
     [Fact]
     public void TutorialVideoCanBeTurnedOff()

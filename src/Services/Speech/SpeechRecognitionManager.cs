@@ -490,7 +490,7 @@ public class SpeechRecognitionManager : ISpeechRecognitionManager
             var isDecimal = false;
             var vaD = 0.1M;
 
-            var words = cleanedInput.Split(new[] { ' ', '-' }, StringSplitOptions.RemoveEmptyEntries);
+            var words = numberText.Split(new[] { ' ', '-' }, StringSplitOptions.RemoveEmptyEntries);
             var speechDecimalItems = await _speechSettingsService.GetSpeechDecimalDictionaries();
 
             foreach (var word in words)

@@ -53,12 +53,12 @@ public class OfflineSyncTests : IClassFixture<Server>
         Assert.DoesNotContain("No internet available", phone.After("net off"));
     }
 
-    // On the camera page the connection handler leaves the queue alone; app settings' ACCEPT sends it.
+    // On the camera page (under its tutorial popup, whose flag takes one more back) the connection handler leaves the queue alone; app settings' ACCEPT sends it.
     [Fact]
     public void SettingsAcceptSendsWorkLeftQueued()
     {
         var phone = new Phone().Run(server, [.. Phone.Login, "tap Pre-emergence", "tap row: 002", "net off", "wait 6",
-            "type DatePicker: " + Later, "tap ic_camera", "net on", "back", "tap Settings", "tap ACCEPT"]);
+            "type DatePicker: " + Later, "tap ic_camera", "net on", "back", "back", "back", "tap Settings", "tap ACCEPT"]);
         Assert.DoesNotContain("connected to internet", phone.After("net on"));
         Assert.Contains("\"EvNumber\":\"002\",\"EvDate\":\"" + Later, Assessments(102));
         Assert.Equal(0, Queued(phone));

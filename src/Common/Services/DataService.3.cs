@@ -174,7 +174,7 @@ namespace MiroLix.Common.Services
                             // A column holding the JSON text null deserializes to null and ToList
                             // then throws. The catch below turns that into a null return.
                             var ass = JsonConvert.DeserializeObject<PartRatePen[]>(p).ToList();
-                            lstPartRatePen = ass;
+                            lstPartRatePen.AddRange(ass);
                         }
                     }
 

@@ -239,7 +239,7 @@ namespace MiroLix.ViewModels
                         }
                     }
 
-                    AddDataCarosuel();
+                    await AddDataCarosuel();
                 }
 
                 // Subida de imagenes

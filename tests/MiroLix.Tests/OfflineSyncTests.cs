@@ -1,3 +1,5 @@
+using System.Text.Json.Nodes;
+
 namespace MiroLix.Tests;
 
 // Issue 18 (J71): work queued offline is sent when the connection returns, or from app settings.
@@ -32,6 +34,18 @@ public class OfflineSyncTests : IClassFixture<Server>
         Assert.Contains("\"EvNumber\":\"002\",\"EvDate\":\"" + Later, sent);
         Assert.Contains("\"GsTo\":\"69\"", sent);
         Assert.Equal(0, Queued(phone));
+    }
+
+    // Samples per plot changed offline on two trials' assessments: every assessment's pending part rates are sent, not only the last one's.
+    [Fact]
+    public void ReconnectSendsThePendingPartRatesOfEveryAssessment()
+    {
+        new Phone().Run(server, [.. Phone.Login, "tap EU-ES-HER-MAI", "back", "tap EU-ES-FUN-TOM", "net off", "wait 6", "tap row: 002", "wait 1",
+            "tap Samples/plot (LEAF)", "type 1 7", "answer ACCEPT", "answer Accept", "back", "tap OK", "back",
+            "tap EU-ES-HER-MAI", "tap row: 002", "wait 1", "tap Samples/plot (PLOT)", "type 1 3", "answer ACCEPT", "answer Accept", "net on", "wait 6"]);
+        long Samples(int trial, long id) => (long)JsonNode.Parse(Assessments(trial))["Trial_assessments"].AsArray()
+            .First(a => (long)a["Id"] == id)["Crops"][0]["Organisms"][0]["Combinations"][0]["Subsamples_number"];
+        Assert.Equal((3L, 7L), (Samples(102, 1004), Samples(101, 1002)));
     }
 
     [Fact]

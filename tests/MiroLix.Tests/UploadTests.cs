@@ -43,17 +43,20 @@ public class UploadTests : IClassFixture<Server>
     }
 
     [Fact] // J43
-    public void UploadSendsValuesAndGeneralViewsAndLeavesNothingPending()
+    public void UploadSendsPhotosValuesAndGeneralViewsAndLeavesNothingPending()
     {
-        var phone = new Phone().Run(server, Touches(Phone.Login, Open(Tomato), Value(Tomato, "DISINC/PERCENT/1/LEAF", "2", "5"), GeneralViews,
+        var phone = new Phone().Run(server, Touches(Phone.Login, Open(Tomato), GeneralViews, "tap Change to Sample images",
+            "tap ic_camera", "answer NO", "tap ACCEPT", "tap ic_close", "tap CameraPreview", "back", // a photo of plot 101's first LEAF sample
+            Value(Tomato, "DISINC/PERCENT/1/LEAF", "2", "5"),
             "tap ic_upload.png", "tap YES", "answer ACCEPT", "tap YES", "answer ACCEPT", "tap ic_upload.png", "answer Accept"));
         Assert.Contains("All Samples have been correctly uploaded", First(phone, "tap YES"));
         Assert.Contains("The photos/videos has been uploaded", phone.Screens[^4]);
         Assert.Contains("There are no Samples to upload", phone.Screens[^2]);
         Assert.Contains("There are no General Images or Videos to upload", phone.Last);
-        Assert.Contains("\"combination_id\":4004,\"value\":25", Evaluations(server, 1002, 111));
-        Assert.Equal((1, 1), Media(server, 101, 1002));
-        // The setting "delete images and videos after uploading" is on by default: only the small copy stays.
+        // One sample on the server: the photo with its value.
+        Assert.Contains("\"evaluations\":[{\"combination_id\":4004,\"value\":25}]}]", Evaluations(server, 1002, 111));
+        Assert.Equal((2, 1), Media(server, 101, 1002));
+        // The setting "delete images and videos after uploading" is on by default: only the small copies stay.
         Assert.Empty(Directory.GetFiles(Path.Combine(phone.Data, "files"), "AF_*"));
     }
 

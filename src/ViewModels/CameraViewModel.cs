@@ -774,11 +774,11 @@ public class CameraViewModel : INotifyPropertyChanged
     /// The camera's shutter: saves the photo as AF_trial_assessment_plot_sample_partRated.jpg
     /// (and its small copy in low/) with its Sample row for the current plot and sample, holding
     /// the values and comment entered before it, then opens the values popup or steps to the next
-    /// sample.
+    /// sample. A general view is saved as AF_trial_assessment_number.jpg with its GeneralImage row.
     /// </summary>
     public async Task GoTakePhoto(Stream photo)
     {
-        if (photo == null || !_isSampleImages)
+        if (photo == null)
         {
             return;
         }
@@ -788,12 +788,20 @@ public class CameraViewModel : INotifyPropertyChanged
             await photo.CopyToAsync(memory);
             bytes = memory.ToArray();
         }
-        string file = ("AF_" + _trial.Id + "_" + _assessment.Id + "_" + NumPlotCam + "_" + NumPlotSam + "_" + _idPR).Replace('/', '_') + ".jpg";
+        // A general view is numbered and saved as one picked from the gallery is.
+        EditAssessmentViewModel edit = MainViewModel.GetInstance().EditAssessment;
+        int number = _isSampleImages ? 0 : await edit.GetNextNumGeneralImage();
+        string file = ("AF_" + _trial.Id + "_" + _assessment.Id + "_" + (_isSampleImages ? NumPlotCam + "_" + NumPlotSam + "_" + _idPR : number)).Replace('/', '_') + ".jpg";
         string folder = FileSystem.Current.AppDataDirectory;
         Directory.CreateDirectory(Path.Combine(folder, "low"));
         string imageLocal = Path.Combine(folder, file), imageLocalLow = Path.Combine(folder, "low", file);
         await File.WriteAllBytesAsync(imageLocal, bytes);
         await File.WriteAllBytesAsync(imageLocalLow, ServiceHelper.GetService<ICustomPlatformService>().GetResizedImageBytes(bytes));
+        if (!_isSampleImages)
+        {
+            await edit.SaveGeneralImage(imageLocal, imageLocalLow, number, false);
+            return;
+        }
         Plot plot = _trial.Plots.First(p => p.Number == NumPlotCam);
         CombinationsBD values = await dataService.GetCombinationFromParams(_assessment.Id, _idPR, NumPlotCam, NumPlotSam);
         Sample sample = new Sample

@@ -509,7 +509,7 @@ namespace MiroLix.ViewModels
                 Crashes.TrackError(ex);
             }
         }
-        private async Task SaveGeneralImage(string urlImage, string urlImageLow, int numImage, bool fromGallery)
+        internal async Task SaveGeneralImage(string urlImage, string urlImageLow, int numImage, bool fromGallery)
         {
             //Guardar foto BD
             GeneralImage generalImage = new GeneralImage();
@@ -522,7 +522,7 @@ namespace MiroLix.ViewModels
             generalImage.ImageUpload = "";
             generalImage.forUpload = true;
             generalImage.ImageNumber = numImage;
-            generalImage.IsFromGallery = true;
+            generalImage.IsFromGallery = fromGallery;
             Location location = await Geolocation.GetLastKnownLocationAsync();
             if (location != null)
             {
@@ -534,7 +534,7 @@ namespace MiroLix.ViewModels
             }
             await this.dataService.InserOrReplaceGeneralImage(generalImage);
         }
-        private async Task<int> GetNextNumGeneralImage()
+        internal async Task<int> GetNextNumGeneralImage()
         {
             int nextGeneralImage = 1;
             try

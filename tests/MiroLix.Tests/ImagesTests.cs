@@ -17,17 +17,20 @@ public class ImagesTests(Server server) : IClassFixture<Server>
 
     static List<Models.Sample> Photos(Phone phone) => Rows<Models.Sample>(phone).Where(s => s.ImageLocal != "noimages.png").ToList();
 
-    // J39: a general photo from the gallery and a recorded video are saved as files and rows and shown in the carousel.
+    // J39: general photos from the gallery and the camera and a recorded video are saved as files and rows and shown in
+    // the carousel.
     [Fact]
     public void GeneralPhotoAndVideoAreSavedAndShown()
     {
         var phone = new Phone().Run(server, Open("tap Change to General Views", "tap ic_camera", "answer Select from gallery",
-            "tap ic_videocam.png", "answer Record video"));
+            "tap ic_camera", "answer Take picture", "answer NO", "tap CameraPreview", "back", "tap ic_videocam.png", "answer Record video"));
         Assert.Contains("General Views", phone.Last);
         Assert.Contains("files/low/AF_101_1002_1.jpg", phone.Last);
+        Assert.Contains("files/low/AF_101_1002_2.jpg", phone.Last);
         Assert.Contains("ic_play_circle.png", phone.Last);
-        var image = Assert.Single(Rows<Models.GeneralImage>(phone));
-        Assert.True(image.forUpload && image.ImageNumber == 1 && File.Exists(image.ImageLocal) && File.Exists(image.ImageLocalLow));
+        var images = Rows<Models.GeneralImage>(phone).OrderBy(i => i.ImageNumber).ToList();
+        Assert.Equal([1, 2], images.Select(i => i.ImageNumber));
+        Assert.All(images, i => Assert.True(i.forUpload && File.Exists(i.ImageLocal) && File.Exists(i.ImageLocalLow)));
         var video = Assert.Single(Rows<Models.GeneralVideo>(phone));
         Assert.EndsWith("AF_V_101_1002_1.mp4", video.ImageLocal);
         Assert.True(video.forUpload && new FileInfo(video.ImageLocal).Length > 0);

@@ -116,6 +116,19 @@ public class TrialAssessmentsTests : IClassFixture<Server>
         Assert.Contains("Uploading is disabled when there is no connection", phone.Last);
     }
 
+    [Fact] // J30
+    public void DeleteAllRemovesTheTrialsLocalValuesAndGeneralViews()
+    {
+        var phone = new Phone().Run(server, Touches(Phone.Login, Tomato, "tap row: 002", "wait 1", "tap Button: FILL",
+            "answer Fill in all values with 100", "answer Accept", "tap Change to General Views", "tap ic_camera", "answer Select from gallery",
+            "back", "tap OK", "tap Delete All", "answer Yes", "answer Yes", "tap row: 002", "wait 1"));
+        Assert.Contains("LEAF/LEAF | 100 |", phone.After("answer Select from gallery"));
+        Assert.Contains("AF_101_1002_1.jpg", phone.After("answer Select from gallery"));
+        Assert.Contains("delete all General Images and Videos", phone.Screens.First(s => s.StartsWith("answer Yes")));
+        Assert.DoesNotContain("| 100 |", phone.Last);
+        Assert.DoesNotContain("AF_101_1002_1.jpg", phone.Last);
+    }
+
     [Fact] // J31
     public void AssessmentAnalysisOpensFromTheTrial()
     {

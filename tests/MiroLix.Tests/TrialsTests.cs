@@ -137,12 +137,22 @@ public class TrialsTests : IClassFixture<Server>
     }
 
     [Fact]
-    public void DeleteAllWithNothingStoredSaysSo()
+    public void DeleteAllRemovesLocalValuesAndGeneralViews()
     {
-        // J15
-        var phone = new Phone().Run(server, LoginThen("tap Delete All", "answer Accept"));
-        Assert.Contains("There are no Samples to delete", phone.After("tap Delete All"));
-        Assert.Contains("There are no General Images or Videos to delete", phone.Last);
+        // J15: with nothing stored it says so; then a filled combination and a general photo of the tomato trial's
+        // assessment 002 are gone after it.
+        var phone = new Phone().Run(server, LoginThen("tap Delete All", "answer Accept", "answer Accept",
+            "tap Late blight", "tap row: 002", "wait 1", "tap Button: FILL", "answer Fill in all values with 100", "answer Accept",
+            "tap Change to General Views", "tap ic_camera", "answer Select from gallery", "back", "tap OK", "back",
+            "tap Delete All", "answer Yes", "answer Yes", "tap Late blight", "tap row: 002", "wait 1"));
+        var empty = phone.Screens.FindIndex(s => s.StartsWith("tap Delete All"));
+        Assert.Contains("There are no Samples to delete", phone.Screens[empty]);
+        Assert.Contains("There are no General Images or Videos to delete", phone.Screens[empty + 1]);
+        Assert.Contains("LEAF/LEAF | 100 |", phone.After("answer Select from gallery"));
+        Assert.Contains("AF_101_1002_1.jpg", phone.After("answer Select from gallery"));
+        Assert.Contains("Do you want to delete also the General Images", phone.Screens.First(s => s.StartsWith("answer Yes")));
+        Assert.DoesNotContain("| 100 |", phone.Last);
+        Assert.DoesNotContain("AF_101_1002_1.jpg", phone.Last);
     }
 
     [Fact]

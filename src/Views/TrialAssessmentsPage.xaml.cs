@@ -16,6 +16,7 @@ public partial class TrialAssessmentsPage : ContentPage
         try
         {
             InitializeComponent();
+            // The row template built in code (adx) replaces the XAML one, which binds members the rows lack.
             listAssessments.ItemTemplate = new DataTemplate(new adx().LoadDataTemplate);
 
             // On iOS the toolbar items declared for this page are removed.

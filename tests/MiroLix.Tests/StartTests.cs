@@ -2,7 +2,7 @@ using Xunit;
 
 namespace MiroLix.Tests;
 
-// Issues 4 and 5: the phone starts the app to the login page, and logs in against the server stand-in.
+// Issue 4: the phone starts the app to the login page (logging in against the server stand-in: LoginTests).
 public class StartTests : IClassFixture<Server>
 {
     readonly Server server;
@@ -14,14 +14,5 @@ public class StartTests : IClassFixture<Server>
         var phone = new Phone().Run(server, "type Username ana", "tap LOGIN");
         Assert.Contains("(LoginPage)", phone.Screens[0]);
         Assert.Contains("You must enter an password", phone.Last);
-    }
-
-    [Fact]
-    public void LoginListsTheUsersSeededTrials()
-    {
-        var phone = new Phone().Run(server, Phone.Login);
-        Assert.Contains("(TrialsPage)", phone.Last);
-        Assert.Contains("EU-ES-FUN-TOM-PR12-0001", phone.Last);
-        Assert.DoesNotContain("EU-IT-FUN-POT-PR12-0004", phone.Last);
     }
 }

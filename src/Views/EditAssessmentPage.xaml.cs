@@ -201,13 +201,6 @@ namespace MiroLix.Views
             toolSettings.Text = "Settings";
             ToolbarItems.Add(toolSettings);
 
-            var toolSettingAssessment = new ToolbarItem();
-            toolSettingAssessment.SetBinding(BindingContextProperty, new Binding("EditAssessment"));
-            toolSettingAssessment.SetBinding(MenuItem.CommandProperty, new Binding("commSetting"));
-            toolSettingAssessment.Order = ToolbarItemOrder.Secondary;
-            toolSettingAssessment.Text = "Assessment settings";
-            ToolbarItems.Add(toolSettingAssessment);
-
             StackLayoutEditAssessmentPage.Padding = new Thickness(5);
             StackLayoutEditAssessmentPage.SizeChanged += StackLayoutEditAssessmentPage_OnSizeChanged;
             StackLayoutEditAssessmentPage.VerticalOptions = LayoutOptions.FillAndExpand;

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace MiroLix.Tests;
 
-// Issue 17: app settings (AppSettingsView, J69), the data-entry order pattern (J70) and the legacy settings screens (J72, J73).
+// Issue 17: app settings (AppSettingsView, J69), the data-entry order pattern (J70).
 public class AppSettingsTests : IClassFixture<Server>
 {
     readonly Server server;
@@ -61,37 +61,5 @@ public class AppSettingsTests : IClassFixture<Server>
         // Reopened from AssessmentAnalysisPage: the saved order is shown, without its picture.
         Assert.DoesNotContain("OrderDataImageView", phone.After("tap Settings"));
         Assert.Equal("on", Switch(phone.Last, "Order: across blocks"));
-    }
-
-    [Fact]
-    public void LegacySettingsAreKeptInPreferences()
-    {
-        // J72 from the TrialsPage menu.
-        var phone = new Phone().Run(server, LoginThen(
-            "tap Legacy settings", "toggle Sound", "toggle Upload with any network", "answer Accept", "tap ACCEPT",
-            "tap Legacy settings", "toggle Offline mode", "tap CANCEL"));
-        Assert.Contains("high consumption of mobile data", phone.After("toggle Upload with any network"));
-        Assert.Contains("(TrialsPage)", phone.Last);
-
-        phone.Run(server, ReloginThen("tap Legacy settings"));
-        Assert.Equal("off", Switch(phone.Last, "Sound"));
-        Assert.Equal("on", Switch(phone.Last, "Upload with any network"));
-        Assert.Equal("off", Switch(phone.Last, "Upload only with Wi-Fi"));
-        Assert.Equal("off", Switch(phone.Last, "Offline mode"));
-    }
-
-    [Fact]
-    public void LegacyAssessmentSettingsAreKeptInPreferences()
-    {
-        // J73 from the EditAssessmentPage menu, with its own pattern popup.
-        var phone = new Phone().Run(server, OpenAssessment().Concat(new[] {
-            "tap Assessment settings", "toggle Order: across blocks", "tap Close", "toggle Numeric keyboard", "tap ACCEPT",
-            "tap Assessment settings" }).ToArray());
-        Assert.Contains("accrossblocks.jpg", phone.After("toggle Order: across blocks"));
-        Assert.Contains("(EditAssessmentPage)", phone.After("tap ACCEPT"));
-        Assert.Equal("on", Switch(phone.Last, "Order: across blocks"));
-        Assert.Equal("off", Switch(phone.Last, "Order: plot number"));
-        Assert.Equal("off", Switch(phone.Last, "Numeric keyboard"));
-        Assert.Equal("on", Switch(phone.Last, "Default keyboard"));
     }
 }

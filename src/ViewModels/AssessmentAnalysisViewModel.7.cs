@@ -294,15 +294,30 @@ namespace MiroLix.ViewModels
             {
                 IsRunning = true;
                 await TryPopAsyncMopupService();
+                // The table's columns are grouped by assessment, in the trial's order, or by
+                // combination, in the order each first appears, then by assessment.
+                var assessments = MainViewModel.GetInstance().TrialAssessments.Assesments.Select(a => a.Id).ToList();
+                var columns = AssCombinationSelectorData.FinalCombinationsOrderedList;
                 if (IsOrderAssess)
                 {
                     await OrderForAss();
+                    columns = columns.OrderBy(c => assessments.IndexOf(c.CombinationData.Assessment.Id)).ToList();
                 }
                 else
                 {
                     OrderForComb();
+                    columns = columns.OrderBy(c => columns.FindIndex(f => f.CombinationData.Combination.DisplayData == c.CombinationData.Combination.DisplayData))
+                        .ThenBy(c => assessments.IndexOf(c.CombinationData.Assessment.Id)).ToList();
                 }
-                
+                AssCombinationSelectorData.FinalCombinationsOrderedList = columns;
+                if (IconEditVal == "ic_save.png" || IconSumAve == "ic_fullscreen.png")
+                {
+                    await PutTableAnalysisWithSamples();
+                }
+                else
+                {
+                    await PutTableAnalysis();
+                }
             }
             catch (Exception ex)
             {

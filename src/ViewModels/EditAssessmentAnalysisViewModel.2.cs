@@ -3285,6 +3285,7 @@ namespace MiroLix.ViewModels
                         {
                             GropsSamplePlotAnalysis listgrpStudyAss = new GropsSamplePlotAnalysis();
                             listgrpStudyAss.PartRates = comb.PartRated.Name;
+                            listgrpStudyAss.NameCode = comb.PartRated.PartRatedCode.Code;
                             listgrpStudyAss.SamplesPlot = comb.Subsamples_number;
                             if (idPartRate != 0 && idPartRate != 0 && idPartRate == comb.PartRated.Id)
                             {

@@ -37,6 +37,7 @@ public class GropsSamplePlotAnalysis
 {
     public long SamplesPlot { get; set; }
     public string PartRates { get; set; }
+    public string NameCode { get; set; }
     /// <summary>
     /// Example: PartRates "Leaf" with SamplesPlot 5 gives "Samples/plot (Leaf): 5".
     /// </summary>

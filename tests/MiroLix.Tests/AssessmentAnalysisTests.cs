@@ -46,11 +46,19 @@ public class AssessmentAnalysisTests : IClassFixture<Server>
     }
 
     [Fact] // J60
-    public void PlotOrderIsKeptAndRowOrderLeavesThePageUsable()
+    public void PlotOrderIsKeptAndColumnsFollowTheChosenGrouping()
     {
+        // The wizard's columns 001 LEAF, 002 LEAF, 002 PLOT, 001 PLOT, grouped by combination, then by assessment.
         var phone = new Phone().Run(server, [.. Analysis, "tap ic_order_list.png", "toggle Growing treatment number", "tap ACCEPT",
-            "tap Order combinations", "toggle Order Combination", "tap ACCEPT", "tap suma.png"]);
+            "tap Select and order", "tap Next >", "toggle 6", "toggle 12", "tap Next >", "tap 9", "tap ACCEPT",
+            "tap Order combinations", "toggle Order Assessesments", "tap ACCEPT", "tap Order combinations", "toggle Order Combination", "tap ACCEPT",
+            "tap suma.png"]);
         Assert.Contains("101-1\n201-1\n102-2\n202-2", phone.After("tap ACCEPT"));
+        const string L = "PHYTIN/DISINC/PERCENT/LEAF/LEAF\n", P = "PHYTIN/CONTRO/PERCENT/PLOT/PLOT\n";
+        var accepts = phone.Screens.Where(s => s.StartsWith("tap ACCEPT")).ToList();
+        Assert.Contains($"001\n{L}002\n{L}002\n{P}001\n{P}", accepts[^3]);
+        Assert.Contains($"001\n{L}002\n{L}001\n{P}002\n{P}", accepts[^2]);
+        Assert.Contains($"001\n{L}001\n{P}002\n{L}002\n{P}", accepts[^1]);
         Assert.Contains("ic_media.png", phone.Last);
         // The plot order is an app setting: a restart keeps it.
         phone.Run(server, [.. Phone.Login[..3], "tap Late blight", "tap Assess. Analysis", "tap ic_view_list"]);

@@ -18,6 +18,7 @@ public class AssessmentStatisticsTests : IClassFixture<Server>
     {
         var phone = new Phone().Run(server, Statistics("tap ic_comment"));
         // Plot 101 holds 12.5 and 7 for the leaf combination (average 9.75); plot 102's value is missing.
+        Assert.Contains("row: FRUIT | FRUIT | Pages", phone.After("wait 1")); // each part rated's name and code
         Assert.Contains("Roma/PHYTIN/DISINC/PERCENT/LEAF/LEAF\n", phone.After("wait 1"));
         Assert.Contains("101-1\n9.75\n", phone.After("wait 1"));
         Assert.Contains("102-2\n.\n", phone.After("wait 1"));

@@ -71,9 +71,9 @@ public class SpeechTests : IClassFixture<Server>
     [Fact] // J66
     public void KeyboardSettingsTurnCopyDownSideways()
     {
-        var phone = new Phone().Run(server, [.. Editing, "tap Keyboard settings", "toggle Next key moves vertically", "tap Button: BACK",
+        var phone = new Phone().Run(server, [.. Editing, "tap Keyboard settings", "toggle Copy down moves vertically", "tap Button: BACK",
             "tap Keyboard settings", "tap Button: BACK", "tap MyEntry", "tap Button: 4", "tap Button: Copy down"]);
-        Assert.Contains("Next key moves vertically\n[1] Switch: off", phone.After("tap Keyboard settings"));
+        Assert.Contains("Copy down moves vertically\n[1] Switch: off", phone.After("tap Keyboard settings"));
         Assert.Equal(["4", ""], Leaf(phone.Last)[..2]);
         Assert.Matches(@"PHYTIN/CONTRO/PERCENT/PLOT/PLOT"": 4\n", phone.Last);
     }

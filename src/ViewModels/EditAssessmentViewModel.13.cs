@@ -505,13 +505,15 @@ namespace MiroLix.ViewModels
                 //Actualizar imágenes de vista general
                 if ((_samples != null) && (_samples.Count() > 0))
                 {
-                    // The success message and the general view upload happen only when this run
-                    // sent at least one combination or image.
                     if (bUpload)
                     {
                         await AddDataCarosuel();
                         await TryPopAsyncMopupService();
-
+                    }
+                    // The success message and the general view upload happen only when this run
+                    // sent at least one combination or image and was not cancelled.
+                    if (bUpload && !boolCancelUpload)
+                    {
                         await Application.Current.MainPage.DisplayAlert("Upload ok", "All Samples have been correctly uploaded", "ACCEPT");
 
                         // When no upload type was set earlier, the run defaults to an

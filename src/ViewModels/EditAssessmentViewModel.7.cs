@@ -146,6 +146,7 @@ namespace MiroLix.ViewModels
             // page before they are stored.
             await SaveCombination();
             await GoButCancelCommand();
+            await AddDataCarosuel();
         }
 
         public ICommand ComMenu
@@ -262,6 +263,7 @@ namespace MiroLix.ViewModels
                 NumPlotCom = EditCombinationsData.CurrentCombinations.CurrentPlot.Number;
                 numBlock = EditCombinationsData.CurrentCombinations.CurrentPlot.Block;
                 numColumnNumber = EditCombinationsData.CurrentCombinations.CurrentPlot.ColumnNumber;
+                TreatmentCom = EditCombinationsData.CurrentCombinations.CurrentPlot.TreatNumber;
                 plotId = EditCombinationsData.CurrentCombinations.CurrentPlot.Id;
                 NumSampCom = 1;
 

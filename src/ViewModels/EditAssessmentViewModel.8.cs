@@ -118,6 +118,7 @@ public partial class EditAssessmentViewModel : INotifyPropertyChanged
             NumPlotCom = EditCombinationsData.CurrentCombinations.CurrentPlot.Number;
             numBlock = EditCombinationsData.CurrentCombinations.CurrentPlot.Block;
             numColumnNumber = EditCombinationsData.CurrentCombinations.CurrentPlot.ColumnNumber;
+            TreatmentCom = EditCombinationsData.CurrentCombinations.CurrentPlot.TreatNumber;
             plotId = EditCombinationsData.CurrentCombinations.CurrentPlot.Id;
             NumSampCom = 1;
             AppSettingsDataModel _appSett = await _appSettingsService.GetAppSettings();

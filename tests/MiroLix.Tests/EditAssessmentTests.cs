@@ -82,6 +82,11 @@ public class EditAssessmentTests : IClassFixture<Server>
         Assert.Contains("The selected Combination has been completed successfully", phone.After("answer Fill in all values with 100"));
         Assert.Contains("PHYTIN/DISINC/PERCENT/1/LEAF/LEAF | 100 |", phone.After("answer Accept"));
         Assert.Contains("The selected Combination already has values:", phone.Last);
+
+        // Copy previous (app setting): assessment 001's LEAF 12.5 of plot 101 (seed) is copied exactly.
+        phone = new Phone().Run(server, Open(Tomato, "tap Settings", "tap SAMPLES", "toggle Show evaluations of previous assessment",
+            "tap ACCEPT", "tap Button: FILL", "answer Copy all values with previous Assessment values", "answer Accept"));
+        Assert.Contains("PHYTIN/DISINC/PERCENT/1/LEAF/LEAF | 12.5 |", phone.Last);
     }
 
     [Fact]

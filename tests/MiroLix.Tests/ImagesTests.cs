@@ -87,15 +87,18 @@ public class ImagesTests(Server server) : IClassFixture<Server>
         Assert.False(value.IsImage);
     }
 
-    // J42: samples details counts the values of each sample by part rated; the filter shows every plot and sample.
+    // J42: samples details, opened right after the editor closes, counts the values of each sample by part rated; the
+    // filter shows every plot and sample.
     [Fact]
     public void SamplesDetailsCountsValuesPerSample()
     {
-        var phone = new Phone().Run(server, Open("tap ic_list_alt.png", "answer NO", "tap 1/LEAF/LEAF", "tap Button: 7", "tap Button: BACK",
-            "back", "tap OK", "tap row: 002", "tap Samples details", "tap Filter", "tap Filter", "tap BACK"));
+        var phone = new Phone().Run(server, Open("tap ic_list_alt.png", "answer NO", "tap 1/LEAF/LEAF", "tap Button: 3", "tap Button: 5",
+            "tap 1/PLOT/PLOT", "tap Button: 4", "tap Button: 0", "tap Button: Sample >", "tap 1/LEAF/LEAF", "tap Button: 8", "tap Button: BACK",
+            "tap Samples details", "tap Filter", "tap Filter", "tap BACK"));
         var details = phone.After("tap Samples details");
         Assert.Contains("group: LEAF\n", details);
-        Assert.Contains("row: Plot 101 | Sample 1 | 1/1", details);
+        Assert.Contains("row: Plot 101 | Sample 1 | 1/1\n[3] row: Plot 101 | Sample 2 | 1/1", details);
+        Assert.Contains("group: PLOT\n[4] row: Plot 101 | Sample 1 | 1/1", details);
         var grid = phone.Screens.First(s => s.StartsWith("tap Filter"));
         Assert.Contains("row: Plot 202 | Sample 4 | 0/1", grid);
         Assert.Contains("group: PLOT\n", grid);

@@ -98,6 +98,16 @@ public class UploadTests : IClassFixture<Server>
         Assert.Contains("Do you want to upload the General Images and Videos", phone.Screens[^2]);
         Assert.Contains("The photos/videos has been uploaded", phone.Last);
         Assert.Equal((1, 1), Media(server, 102, 1004));
+
+        // Cancelled while sending four sample photos (on a server of its own): those sent stay sent, and neither "Upload ok"
+        // nor the general views' upload follows.
+        using var own = new Server();
+        phone = new Phone().Run(own, Touches(Phone.Login, Open(Tomato), "tap ic_camera", "answer NO", "tap ACCEPT", "tap ic_close",
+            "tap CameraPreview", "tap CameraPreview", "tap CameraPreview", "tap CameraPreview", "back", GeneralViews, "tap Change to Sample images",
+            "tap ic_upload.png", "net slow", "tap YES", "wait 2", "tap CANCEL", "answer Yes", "wait 8"));
+        Assert.Contains("(EditAssessmentPage)", phone.Last);
+        Assert.DoesNotContain("-- alert", phone.Last);
+        Assert.InRange(Media(own, 101, 1002).images, 1, 3);
     }
 
     [Fact] // no connection

@@ -54,6 +54,14 @@ public class ValueEditorTests : IClassFixture<Server>
         // Plot numbers are not consecutive: the plot before 201 is 102, at its last sample.
         Assert.Contains("Plot: 102\nSample: 4", phone.After("tap Button: Prev. Sample"));
         Assert.Contains("Plot: 101\nSample: 1", phone.Last);
+
+        // Treatment-number order (app settings) steps from the plot shown: 101, 201 (treatment 1), 102 (treatment 2).
+        phone = new Phone().Run(server, Phone.Login.Concat(new[] {
+            "tap EU-ES-FUN-TOM-PR12-0001", "tap row: 002", "tap Settings", "tap SAMPLES", "toggle Order: treatment number", "tap ACCEPT",
+            "tap ic_list_alt.png", "answer NO", "tap Button: Next Plot", "tap Button: Next Plot", "tap Button: Prev. Plot" }).ToArray());
+        Assert.Contains("Plot: 201\n", phone.Screens[^3]);
+        Assert.Contains("Plot: 102\n", phone.Screens[^2]);
+        Assert.Contains("Plot: 201\n", phone.Last);
     }
 
     [Fact]

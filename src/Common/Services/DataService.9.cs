@@ -117,7 +117,10 @@ namespace MiroLix.Common.Services
         {
             public long Id { get; set; }
 
-            public long Value { get; set; }
+            /// <summary>
+            /// The number as read, whole or decimal (12 or 12.5), so it is written back unchanged.
+            /// </summary>
+            public object Value { get; set; }
 
             /// <summary>
             /// A null value is left out of the JSON entirely. Only true or false is written.

@@ -260,16 +260,7 @@ namespace MiroLix.ViewModels
                 await _appSettingsService.SaveAppSettings(appSettingsDataModel);
                 await LoadAssessmentOrderSettings();
                 await TryPopAsyncMopupService();
-                // Redraws in the mode the screen is already in: the sample table when editing or
-                // when IconSumAve is ic_fullscreen.png, otherwise the summary table.
-                if (IconEditVal == "ic_save.png" || IconSumAve == "ic_fullscreen.png")
-                {
-                    await PutTableAnalysisWithSamples();
-                }
-                else
-                {
-                    await PutTableAnalysis();
-                }
+                await RedrawTableAnalysis();
                 // Reached only when saving and redrawing both succeeded.
                 MensSavedFalse = true;
                 
@@ -287,6 +278,20 @@ namespace MiroLix.ViewModels
             
         }
 
+        // Redraws in the mode the screen is already in: the sample table when editing or when
+        // IconSumAve is ic_fullscreen.png, otherwise the summary table.
+        private async Task RedrawTableAnalysis()
+        {
+            if (IconEditVal == "ic_save.png" || IconSumAve == "ic_fullscreen.png")
+            {
+                await PutTableAnalysisWithSamples();
+            }
+            else
+            {
+                await PutTableAnalysis();
+            }
+        }
+
         public async Task GoButOrderCombAccept()
         {
             
@@ -301,23 +306,17 @@ namespace MiroLix.ViewModels
                 if (IsOrderAssess)
                 {
                     await OrderForAss();
-                    columns = columns.OrderBy(c => assessments.IndexOf(c.CombinationData.Assessment.Id)).ToList();
+                    AssCombinationSelectorData.FinalCombinationsOrderedList = columns
+                        .OrderBy(c => assessments.IndexOf(c.CombinationData.Assessment.Id)).ToList();
                 }
                 else
                 {
                     OrderForComb();
-                    columns = columns.OrderBy(c => columns.FindIndex(f => f.CombinationData.Combination.DisplayData == c.CombinationData.Combination.DisplayData))
+                    AssCombinationSelectorData.FinalCombinationsOrderedList = columns
+                        .OrderBy(c => columns.FindIndex(f => f.CombinationData.Combination.DisplayData == c.CombinationData.Combination.DisplayData))
                         .ThenBy(c => assessments.IndexOf(c.CombinationData.Assessment.Id)).ToList();
                 }
-                AssCombinationSelectorData.FinalCombinationsOrderedList = columns;
-                if (IconEditVal == "ic_save.png" || IconSumAve == "ic_fullscreen.png")
-                {
-                    await PutTableAnalysisWithSamples();
-                }
-                else
-                {
-                    await PutTableAnalysis();
-                }
+                await RedrawTableAnalysis();
             }
             catch (Exception ex)
             {

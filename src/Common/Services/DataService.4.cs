@@ -88,7 +88,7 @@ namespace MiroLix.Common.Services
                         // "[{...}]" with quotes, and the first pass yields [{...}] again.
                         newAssesment.PartRatesPen = Newtonsoft.Json.JsonConvert.DeserializeObject<PartRatePen[]>(Newtonsoft.Json.JsonConvert.DeserializeObject<string>(item.PartRatesPen));
                     }
-                    newAssesment.SampleTypes = item.SampleTypes.Split(',');
+                    newAssesment.SampleTypes = Newtonsoft.Json.JsonConvert.DeserializeObject<string>(item.SampleTypes)?.Split(',') ?? newAssesment.SampleTypes;
                     newAssesment.State = item.State;
                     newAssesment.TrialId = item.TrialId;
                     newAssesment.Use = item.Use;

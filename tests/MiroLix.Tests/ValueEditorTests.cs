@@ -76,6 +76,21 @@ public class ValueEditorTests : IClassFixture<Server>
         Assert.Contains(Leaf + "\n", phone.Last);
     }
 
+    // A photo of 101's LEAF sample 1 moved onto 202, whose sample 1 already has one: the moved photo's file stays.
+    [Fact]
+    public void MovePlotKeepsTheMovedPhoto()
+    {
+        string[] shot = { "tap ic_camera", "answer NO", "tap ACCEPT", "tap ic_close", "tap CameraPreview", "back" };
+        string[] move = { "tap ic_list_alt.png", "answer NO", "tap Button: SSU/PR", "answer LEAF", "tap ic_cut", "answer 202 (Treat. number: 2)" };
+        var phone = new Phone().Run(server, Phone.Login.Concat(new[] { "tap EU-ES-FUN-TOM-PR12-0001", "tap row: 002" })
+            .Concat(shot).Concat(move).Concat(new[] { "tap Plot:", "answer 101 (Treat. number: 1)", "tap 1/LEAF/LEAF", "tap Button: 2", "tap Button: BACK" })
+            .Concat(shot).Concat(move).Concat(new[] { "tap Yes", "tap Button: BACK" }).ToArray());
+        Assert.Contains("Selected Plot has already images", phone.After("answer 202"));
+        using var db = new SQLite.SQLiteConnection(Path.Combine(phone.Data, "SELRAVAN_ana.db3"));
+        var moved = db.Table<Models.Sample>().Single(s => s.PlotNumber == 202 && s.SampleNumber == 1);
+        Assert.True(File.Exists(moved.ImageLocal), moved.ImageLocal);
+    }
+
     [Fact]
     public void FilterOrdersAndHidesCombinations()
     {

@@ -300,8 +300,8 @@ namespace MiroLix.Common.Services
         /// Moves a combination from combOld's key to comb's key. It clears whatever sits at the new
         /// key, inserts comb, then deletes the old key. The key is AssessmentId, PartRateId,
         /// NumPlot and NumSample. This method has no catch, so query errors reach the caller. The
-        /// insert in between swallows its own errors, so the old row is still deleted after a
-        /// failed insert.
+        /// insert in between also throws on failure, so the old row is kept after a failed
+        /// insert.
         /// </summary>
         public async Task ReplaceCombination(CombinationsBD comb,CombinationsBD combOld)
         {
@@ -323,7 +323,7 @@ namespace MiroLix.Common.Services
 
             }
 
-            await InsertOrReplace<CombinationsBD>(comb);
+            await connection.InsertOrReplaceAsync(comb);
 
             // Callers must pass differing keys. With equal keys, this delete also removes the row
             // just inserted.
@@ -491,16 +491,17 @@ namespace MiroLix.Common.Services
                                           x.SampleNumber == sampl.SampleNumber)
                               .DeleteAsync();
 
-                    // The file at sampl.ImageLocal is removed from disk only on Android.
+                    // The stored sample's image file is removed from disk only on Android, unless
+                    // the new sample uses the same file.
                     // File.Exists returns false for null or empty paths, so those skip the delete
                     // without throwing.
-                    if (Microsoft.Maui.Devices.DeviceInfo.Current.Platform == Microsoft.Maui.Devices.DevicePlatform.Android && File.Exists(sampl.ImageLocal))
+                    if (Microsoft.Maui.Devices.DeviceInfo.Current.Platform == Microsoft.Maui.Devices.DevicePlatform.Android && File.Exists(t1[0].ImageLocal) && t1[0].ImageLocal != sampl.ImageLocal)
                     {
-                        File.Delete(sampl.ImageLocal);
+                        File.Delete(t1[0].ImageLocal);
                     }
                 }
 
-                await InsertOrReplace<Sample>(sampl);
+                await connection.InsertOrReplaceAsync(sampl);
 
                  // Same precondition as in ReplaceCombination: identical keys make this delete
                  // remove the sample just inserted.

@@ -94,6 +94,7 @@ public class AnalysisOrderModel : NotifyModel
                     {
                         _isOrderPlotNumber = true;
                         OnPropertyChanged("IsOrderPlotNumber");
+                        ValueOrderPlots = "Plot_number";
                     }
                 }
 
@@ -142,6 +143,7 @@ public class AnalysisOrderModel : NotifyModel
                     {
                         _isOrderPlotNumber = true;
                         OnPropertyChanged("IsOrderPlotNumber");
+                        ValueOrderPlots = "Plot_number";
                     }
                 }
 
@@ -186,6 +188,7 @@ public class AnalysisOrderModel : NotifyModel
                     {
                         _isOrderPlotNumber = true;
                         OnPropertyChanged("IsOrderPlotNumber");
+                        ValueOrderPlots = "Plot_number";
                     }
                 }
 
@@ -230,6 +233,7 @@ public class AnalysisOrderModel : NotifyModel
                     {
                         _isOrderPlotNumber = true;
                         OnPropertyChanged("IsOrderPlotNumber");
+                        ValueOrderPlots = "Plot_number";
                     }
                 }
 
@@ -274,6 +278,7 @@ public class AnalysisOrderModel : NotifyModel
                     {
                         _isOrderPlotNumber = true;
                         OnPropertyChanged("IsOrderPlotNumber");
+                        ValueOrderPlots = "Plot_number";
                     }
                 }
 

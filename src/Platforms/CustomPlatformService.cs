@@ -66,7 +66,7 @@ namespace MiroLix.Platforms
             bool imageHasRotation = false;
             try
             {
-                imageHasRotation = new ExifInterface(imagePath).GetAttributeInt("Orientation", 1) != 0;
+                imageHasRotation = new ExifInterface(imagePath).GetAttributeInt("Orientation", 0) != 0;
             }
             catch (Exception ex)
             {

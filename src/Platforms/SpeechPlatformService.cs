@@ -102,10 +102,12 @@ public class SpeechPlatformService : ISpeechPlatformService
             {
                 player.SetDataSource(pathFile);
                 player.Prepare();
+                player.Completion += (s, e) => player.Release();
                 player.Start();
             }
             catch (Exception ex)
             {
+                player.Release();
                 Crashes.TrackError(ex);
                 Console.WriteLine(ex);
             }

@@ -198,10 +198,18 @@ namespace Android.Media
             }
         }
 
-        // There is no loudspeaker here: the sound played is shown on the console.
+        public event EventHandler Completion;
+
+        // There is no loudspeaker here: the sound played is shown on the console, and it ends at once.
         public void Start()
         {
             Console.WriteLine($"[android] sound {Path.GetFileName(path)}");
+            Completion?.Invoke(this, EventArgs.Empty);
+        }
+
+        public void Release()
+        {
+            path = null;
         }
     }
 }

@@ -21,7 +21,7 @@ namespace MiroLix.Services.Rest
         public async Task<HttpResponse> GetAsync(string url)
         {
 
-            HttpClient httpClient = GetHttpClient();
+            using HttpClient httpClient = GetHttpClient();
             string baseUrl = GetBaseUrl();
             string requestUri = baseUrl + url;
 
@@ -56,7 +56,7 @@ namespace MiroLix.Services.Rest
 
         public async Task<HttpResponse<TResponse>> GetAsync<TResponse>(string url)
         {
-            HttpClient httpClient = GetHttpClient();
+            using HttpClient httpClient = GetHttpClient();
             string baseUrl = GetBaseUrl();
             string requestUri = baseUrl + url;
 
@@ -91,7 +91,7 @@ namespace MiroLix.Services.Rest
 
         public async Task<HttpResponse> PostAsync(string url)
         {
-            HttpClient httpClient = GetHttpClient();
+            using HttpClient httpClient = GetHttpClient();
             string baseUrl = GetBaseUrl();
             string requestUri = baseUrl + url;
 
@@ -126,7 +126,7 @@ namespace MiroLix.Services.Rest
 
         public async Task<HttpResponse<TResponse>> PostAsync<TResponse>(string url)
         {
-            HttpClient httpClient = GetHttpClient();
+            using HttpClient httpClient = GetHttpClient();
             string baseUrl = GetBaseUrl();
             string requestUri = baseUrl + url;
 
@@ -161,7 +161,7 @@ namespace MiroLix.Services.Rest
 
         public async Task<HttpResponse> PostAsync(string url, MultipartFormDataContent formData)
         {
-            HttpClient httpClient = GetHttpClient();
+            using HttpClient httpClient = GetHttpClient();
             string baseUrl = GetBaseUrl();
             string requestUri = baseUrl + url;
 
@@ -196,7 +196,7 @@ namespace MiroLix.Services.Rest
 
         public async Task<HttpResponse<TResponse>> PostAsync<TResponse>(string url, MultipartFormDataContent formData)
         {
-            HttpClient httpClient = GetHttpClient();
+            using HttpClient httpClient = GetHttpClient();
             string baseUrl = GetBaseUrl();
             string requestUri = baseUrl + url;
 

@@ -74,12 +74,16 @@ namespace MiroLix.ViewModels
 									}
 									else
 									{
-										comb = valueClone.Value.ToString();
+										comb = valueClone.Missing == true ? "." : valueClone.Value.ToString();
 									}
 
 									// Values are stored with '.' as the separator whatever the
 									// device culture is. A lone "." is the missing-value marker.
 									comb = comb.Replace(',', '.');
+									if (comb == "")
+									{
+										continue;
+									}
 
 									if (combinations.Length > 2)
 									{
@@ -187,7 +191,7 @@ namespace MiroLix.ViewModels
 												combinations += ",";
 											}
 											// A stored missing flag wins over the stored value.
-											if (valueClone.Missing == true || comb == ".")
+											if ((valueClone.Missing == true && valIdComGr != valueClone.Id) || comb == ".")
 											{
 												combinations += ("{\"id\":" + valueClone.Id + ", \"value\":0,\"missing\":true}");
 											}

@@ -472,6 +472,7 @@ namespace MiroLix.ViewModels
 			}
 			catch (Exception ex)
 			{
+				IsRunning = false;
 				System.Console.WriteLine(ex.ToString());
 				System.Console.Write(ex.StackTrace);
 				Crashes.TrackError(ex);
@@ -499,6 +500,11 @@ namespace MiroLix.ViewModels
 			if (action == "Save")
 			{
 				await GoEditVal();//ASI SE GUARDARA GOEDITVAL FUN
+				if (IconEditVal == "ic_save.png")
+				{
+					await Application.Current.MainPage.DisplayAlert("", "Values could not be saved.", "Accept");
+					return;
+				}
 				IconEditVal = "ic_create.png";
 				IconCamera = "ic_camera.png";
 				MensSavedFalse = false;
@@ -528,6 +534,11 @@ namespace MiroLix.ViewModels
 			{
 
 				await GoEditVal();//ASI SE GUARDARA GOEDITVAL FUN
+				if (IconEditVal == "ic_save.png")
+				{
+					await Application.Current.MainPage.DisplayAlert("", "Values could not be saved.", "Accept");
+					return false;
+				}
 				MensSavedFalse = false;
 				IsRunning = true;
 				await TryPopAsyncMopupService();

@@ -139,7 +139,7 @@ namespace MiroLix.ViewModels
                                 else
                                 {
                                     // Every ".0" is removed, so "12.0" shows as "12".
-                                    dCombiAnalysis.Gs = "GS: " + or.GsFrom.Replace(".0","") + " / " + or.GsTo.Replace(".0", "");
+                                    dCombiAnalysis.Gs = "GS: " + (or.GsFrom ?? "").Replace(".0","") + " / " + (or.GsTo ?? "").Replace(".0", "");
                                 }
                             }
                             else

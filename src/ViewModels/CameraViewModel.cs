@@ -721,8 +721,8 @@ public class CameraViewModel : INotifyPropertyChanged
     {
         try
         {
-            if (Gyroscope.IsMonitoring)
-                Gyroscope.Stop();
+            if (OrientationSensor.IsMonitoring)
+                OrientationSensor.Stop();
         }
         catch (FeatureNotSupportedException)
         {

@@ -2352,6 +2352,8 @@ namespace MiroLix.ViewModels
                                     // ids. If it fails, the upload stops here.
                                     if (!await dataService.SaveAssessChangeIdSample(assessPC.Id, assessNew.Id, assessPC, assessNew))
                                     {
+                                        IsEnable = false;
+                                        IsRunning = false;
                                         return;
                                     }
                                     // Keeps the in-memory samples in step with the saved ones, so
@@ -3157,7 +3159,7 @@ namespace MiroLix.ViewModels
                             // Gs label rules: both bounds empty gives "GS__/__", both "None" gives
                             // nothing, and anything else gives "GS: from / to" with ".0" removed
                             // ("12.0" becomes "12"). The organism type "NNNNN" gets no label.
-                            if (organism.GsFrom == "" && organism.GsTo == "")
+                            if (string.IsNullOrEmpty(organism.GsFrom) && string.IsNullOrEmpty(organism.GsTo))
                             {
                                 assessment.Gs = "GS__/__";
                             }
@@ -3167,7 +3169,7 @@ namespace MiroLix.ViewModels
                             }
                             else
                             {
-                                assessment.Gs = "GS: " + organism.GsFrom.Replace(".0", "") + " / " + organism.GsTo.Replace(".0", "");
+                                assessment.Gs = "GS: " + (organism.GsFrom ?? "").Replace(".0", "") + " / " + (organism.GsTo ?? "").Replace(".0", "");
                             }
                         }
 
@@ -4003,9 +4005,10 @@ namespace MiroLix.ViewModels
                         long lastPlot = 0;
                         int iCount = 0;
                         decimal bpTre = 0;
+                        bool plotAdded = false;
                         // Chained OrderBy calls are stable sorts and the last key becomes primary.
-                        // Rows end up ordered by treatment, then sample, then plot.
-                        foreach (CombinationsBD itemComb in listValueComb.OrderBy(x => x.NumPlot).OrderBy(ord => ord.NumSample).OrderBy(orde => orde.NumTreatment))
+                        // Rows end up ordered by treatment, then plot, then sample.
+                        foreach (CombinationsBD itemComb in listValueComb.OrderBy(ord => ord.NumSample).OrderBy(x => x.NumPlot).OrderBy(orde => orde.NumTreatment))
                         {
                             if (itemComb.NumTreatment == it)
                             {
@@ -4025,6 +4028,8 @@ namespace MiroLix.ViewModels
                                                 cellAVe = 0;
                                                 bpTre = 0;
                                                 iCount = 0;
+                                                lastPlot = itemComb.NumPlot;
+                                                plotAdded = false;
                                             }
                                         }
                                         foreach (CombinationValue combV in combValues)
@@ -4038,6 +4043,11 @@ namespace MiroLix.ViewModels
                                                 cellAVe = cellAVe + combV.Value;
                                                 iCount++;
                                             }
+                                        }
+                                        // Each plot keeps one entry, replaced as its rows add up.
+                                        if (plotAdded)
+                                        {
+                                            values1.RemoveAt(values1.Count - 1);
                                         }
                                         // Values are truncated to whole numbers before they join
                                         // the box data. A zero total is still added when at least
@@ -4067,6 +4077,7 @@ namespace MiroLix.ViewModels
                                                 values1.Add((int)bpTre);
                                             }
                                         }
+                                        plotAdded = iCount > 0;
                                     }
 
                                 }
@@ -4083,11 +4094,12 @@ namespace MiroLix.ViewModels
                                 values1.Sort();
 
                                 // Calcular cuartiles, mediana, etc.
-                                double q1Index = (values1.Count + 1) * 0.25;
+                                double q1Index = Math.Max(1, (values1.Count + 1) * 0.25);
                                 // Quartile positions are 1-based: (n + 1) × 0.25 and (n + 1) ×
-                                // 0.75. For [2, 4, 6, 8] they are 1.25 and 3.75, so Q1 = 2.5 and
-                                // Q3 = 7.5, and the median below is (4 + 6) / 2 = 5.
-                                double q3Index = (values1.Count + 1) * 0.75;
+                                // 0.75, kept within 1 to n. For [2, 4, 6, 8] they are 1.25 and
+                                // 3.75, so Q1 = 2.5 and Q3 = 7.5, and the median below is
+                                // (4 + 6) / 2 = 5.
+                                double q3Index = Math.Min(values1.Count, (values1.Count + 1) * 0.75);
                                 double q1 = Interpolate(values1, q1Index);
                                 double q3 = Interpolate(values1, q3Index);
                                 double iqr = q3 - q1;
@@ -4101,10 +4113,9 @@ namespace MiroLix.ViewModels
                                 double minValue = values1.Where(v => v >= q1 - factor * iqr).DefaultIfEmpty(q1).Min();
                                 double maxValue = values1.Where(v => v <= q3 + factor * iqr).DefaultIfEmpty(q3).Max();
                                 double medianCalc = values1.Count % 2 == 0 ? (values1[values1.Count / 2 - 1] + values1[values1.Count / 2]) / 2 : values1[values1.Count / 2];
-                                // A single value lies outside the interpolation range, so Q1 and
-                                // Q3 come back as 0 and the upper whisker defaults to 0. For the
-                                // list [5] this collapses the box onto the median 5 instead of
-                                // drawing it from 0 to 5.
+                                // If Q1, Q3 and the upper whisker all come back as 0 while the
+                                // lower whisker equals the median, the box is collapsed onto the
+                                // median.
                                 if (lowerWhisker == medianCalc && q1 == 0 && q3 == 0 && upperWhisker == 0)
                                 {
                                     q1 = medianCalc;
@@ -4665,7 +4676,7 @@ namespace MiroLix.ViewModels
                 if (!await this.apiService.CheckConnectionAsync(url))
                 {
                     await App.Current.MainPage.DisplayAlert("App is working offline", "Indications cannot be changed", "Accept");
-                    await dataService.UpdateAssessment(Assesment.Id, DateAssessment.Code, DateAssessment.EvDate, Assesment.Comment, true);
+                    await dataService.UpdateAssessment(idAssess, evNumber, evDate, comment, true);
                     IsRunning = false;
                     IsEnable = false;
                     return false;
@@ -4707,7 +4718,7 @@ namespace MiroLix.ViewModels
                 if (!response.success)
                 {
                     await App.Current.MainPage.DisplayAlert("App is working offline", "Changes have not been saved in the SelraVan server", "Accept");
-                    await dataService.UpdateAssessment(Assesment.Id, DateAssessment.Code, DateAssessment.EvDate, Assesment.Comment, true);
+                    await dataService.UpdateAssessment(idAssess, evNumber, evDate, comment, true);
                     IsRunning = false;
                     IsEnable = false;
                     await Application.Current.MainPage.DisplayAlert("Error edit assessment", "Fail in the update try again", "ACCEPT");
@@ -4715,7 +4726,7 @@ namespace MiroLix.ViewModels
                     IsEnable = false;
                     return false;
                 }
-                await dataService.UpdateAssessment(Assesment.Id, DateAssessment.Code, DateAssessment.EvDate, Assesment.Comment, false);
+                await dataService.UpdateAssessment(idAssess, evNumber, evDate, comment, false);
                 return true;
             }
             catch(Exception ex)
@@ -4724,7 +4735,7 @@ namespace MiroLix.ViewModels
                 IsRunning = false;
                 IsEnable = false;
 
-                await dataService.UpdateAssessment(Assesment.Id, DateAssessment.Code, DateAssessment.EvDate, Assesment.Comment, true);
+                await dataService.UpdateAssessment(idAssess, evNumber, evDate, comment, true);
                 Crashes.TrackError(ex);
                 return false;
             }

@@ -403,6 +403,7 @@ public partial class EditAssessmentViewModel : INotifyPropertyChanged
 
 		public async void goUpload()
 		{
+			bool popupPushed = false;
 			try
 			{
 
@@ -555,6 +556,7 @@ public partial class EditAssessmentViewModel : INotifyPropertyChanged
 						{
 								BoolUploadSample = true;
 								await Mopups.Services.MopupService.Instance.PushAsync(new PopupUploadMessageEdit(), true);
+								popupPushed = true;
 
 						}
 						else
@@ -688,10 +690,25 @@ public partial class EditAssessmentViewModel : INotifyPropertyChanged
 			}
 			catch(Exception ex)
 			{
-					// Errors are only logged and reported to App Center. The user gets no message.
+					// Errors are logged and reported to App Center, and the user is told the upload failed.
 					Console.WriteLine(ex.ToString());
 					Console.Write(ex.StackTrace);
 					Microsoft.AppCenter.Crashes.Crashes.TrackError(ex);
+
+					IsYesEdit = true;
+					IndicatorMessageEdit = false;
+					try
+					{
+							if (popupPushed && Mopups.Services.MopupService.Instance.PopupStack.Count > 0)
+							{
+									await Mopups.Services.MopupService.Instance.PopAsync(true);
+							}
+							await Application.Current.MainPage.CustomDisplayAlert("Upload All Samples", "The upload could not be completed", "Accept");
+					}
+					catch (Exception ex2)
+					{
+							Microsoft.AppCenter.Crashes.Crashes.TrackError(ex2);
+					}
 			}
 		}
 }

@@ -131,6 +131,8 @@ namespace MiroLix.ViewModels
                                     // any edits or images are sent.
                                     if (!await dataService.SaveAssessChangeIdSample(assessPC.Id, assessNew.Id, assessPC, assessNew))
                                     {
+                                        IsEnable = false;
+                                        IsRunning = false;
                                         return;
                                     }
                                     for (int i = 0; (i < _samples.Count); i++)
@@ -162,6 +164,8 @@ namespace MiroLix.ViewModels
                         if (!await goSaveAssessmentUp(assess.Id, assess.EvNumber, assess.EvDate, assess.Comment))
                         {
                             await App.Current.MainPage.DisplayAlert("Error saving changes", "Changes have not been saved in the SelraVan server", "Accept");
+                            IsEnable = false;
+                            IsRunning = false;
                             return;
                         }
                     }
@@ -192,6 +196,8 @@ namespace MiroLix.ViewModels
                             if (!await GoSaveCombinationUp(comb))
                             {
                                 await App.Current.MainPage.DisplayAlert("Error saving changes", "Changes have not been saved in the SelraVan server", "Accept");
+                                IsEnable = false;
+                                IsRunning = false;
                                 return;
                             }
 

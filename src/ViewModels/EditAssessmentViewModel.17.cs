@@ -652,7 +652,7 @@ namespace MiroLix.ViewModels
                         break;
                 }
 
-                IsWaiting = true;
+                IsWaiting = false;
 
                 // The view data is refreshed only after a successful fill.
                 if (copyPrev)

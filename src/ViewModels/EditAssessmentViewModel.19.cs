@@ -304,23 +304,25 @@ public partial class EditAssessmentViewModel : INotifyPropertyChanged
                     }
                     if (generalImage != null)
                     {
-                        // MyPosition counts general images first, then videos, e.g. with 3 images
-                        // position 4 is video 1.
-                        if (generalImage.Count > MyPosition)
+                        // MyPosition indexes the sorted strip; pos is that item's place in the
+                        // unsorted list, which holds general images first, then videos.
+                        var ordered = carusel.OrderBy(x => x.NumPlotCar).ThenBy(y => y.NumSampleCar).ToList();
+                        int pos = MyPosition >= 0 && MyPosition < ordered.Count ? carusel.IndexOf(ordered[MyPosition]) : carusel.Count;
+                        if (generalImage.Count > pos)
                         {
-                            NumImageGen = "General Image: " + generalImage[MyPosition].ImageNumber;
-                            if (!generalImage[MyPosition].forUpload)
+                            NumImageGen = "General Image: " + generalImage[pos].ImageNumber;
+                            if (!generalImage[pos].forUpload)
                             {
                                 ImageUpload = "ic_upload_car.png";
                             }
                             else
                             {
-                                ImageUpload = generalImage[MyPosition].ImageUpload;
+                                ImageUpload = generalImage[pos].ImageUpload;
                             }
                         }
                         else
                         {
-                            int po = MyPosition;
+                            int po = pos;
                             if (generalImage != null)
                             {
                                 po = po - generalImage.Count;

@@ -1070,10 +1070,10 @@ namespace MiroLix.ViewModels
                         {
                             DescriptionEvalution = item.Description;
                             bool visTrue = false;
-                            // visTrue is overwritten on every pass, so after the loop it reflects
-                            // only the last combination. The save button is enabled only when that
-                            // last combination carries an organism type. Any combination without
-                            // one opens the add-organism panel.
+                            // visTrue is overwritten on every pass, so after the loop it is true
+                            // only when no combination lacks an organism type. The save button is
+                            // enabled only then. Any combination without one opens the
+                            // add-organism panel.
                             foreach (var item2 in item.Predefined_Combintaions)
                             {
                                 // A combination without an organism type needs the user to pick
@@ -1105,7 +1105,7 @@ namespace MiroLix.ViewModels
                                 VisibleAddValueSample = false;
                                 if (item2.Organism_type != null)
                                 {
-                                    visTrue = true;
+                                    visTrue = !VisibleAddOrganism;
                                 }
                                 else
                                 {

@@ -212,7 +212,7 @@ namespace MiroLix.ViewModels
                                 }
 
                             }
-                            if (!notAdded)
+                            if (!notAdded && orgaCrop.OrganismType.Name == predIns.Organism)
                             {
                                 // The card takes the local predefined evaluation's Id, not a
                                 // server id.

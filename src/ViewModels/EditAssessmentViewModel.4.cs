@@ -794,8 +794,8 @@ public partial class EditAssessmentViewModel : INotifyPropertyChanged
         isPopopUploadDelete = false;
         isPopupPrefEva = false;
 
-        (MopupService.Instance.PopupStack as PopupListSelect)?.DeleteRecuses();
-        (MopupService.Instance.PopupStack as PopupListOrganisms)?.DeleteRecuses();
+        (MopupService.Instance.PopupStack.LastOrDefault() as PopupListSelect)?.DeleteRecuses();
+        (MopupService.Instance.PopupStack.LastOrDefault() as PopupListOrganisms)?.DeleteRecuses();
 
         Search = string.Empty;
 

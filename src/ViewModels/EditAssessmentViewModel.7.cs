@@ -460,6 +460,7 @@ namespace MiroLix.ViewModels
                 NumPlotCom = plotsOrder[0].Number;
                 plotId = plotsOrder[0].Id;
                 NumSampCom = 1;
+                TreatmentCom = plotsOrder[0].TreatNumber;
             }
         }
 
@@ -832,6 +833,7 @@ namespace MiroLix.ViewModels
                 NumPlotCom = plotsOrder[0].Number;
                 plotId = plotsOrder[0].Id;
                 NumSampCom = 1;
+                TreatmentCom = plotsOrder[0].TreatNumber;
             }
         }
 

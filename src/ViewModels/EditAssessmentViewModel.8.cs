@@ -332,7 +332,7 @@ public partial class EditAssessmentViewModel : INotifyPropertyChanged
             }
 
             List<CombinationsBD> lstCombCop = await dataService.GetValuesCombination(Assesment.Id, ssuPR, NumPlotCom);
-            List<Sample> sampCop = _samples.FindAll(y => y.PlotNumber == NumPlotCom && y.forUpload && y.ImageLocal.ToLower() != "noimages.png");
+            List<Sample> sampCop = _samples.FindAll(y => y.PlotNumber == NumPlotCom && y.forUpload && y.ImageLocal != null && y.ImageLocal.ToLower() != "noimages.png");
             long movPlot = 0;
             long movSample = 0;
             if (lstCombCop != null)

@@ -252,8 +252,8 @@ namespace MiroLix.ViewModels
 
                                                         // This pass uses a different growth-stage rule. Size
                                                         // must equal "from-to", both bounds must be "None",
-                                                        // or both must be blank. Null bounds throw at Trim.
-                                                        if (data.Size.Trim() == (itemOr.GsFrom + "-" + itemOr.GsTo).Trim() || (itemOr.GsFrom == "None" && itemOr.GsTo == "None") || (itemOr.GsFrom.Trim() + itemOr.GsTo).Trim() == "")
+                                                        // or both must be blank. A null bound counts as blank.
+                                                        if (data.Size.Trim() == (itemOr.GsFrom + "-" + itemOr.GsTo).Trim() || (itemOr.GsFrom == "None" && itemOr.GsTo == "None") || (itemOr.GsFrom + itemOr.GsTo).Trim() == "")
                                                         {
                                                             if (data.Organism == itemOr.OrganismType.Name
                                                                 && data.RatingType == itemComb.RatingType.Code

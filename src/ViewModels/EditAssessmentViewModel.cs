@@ -435,7 +435,7 @@ namespace MiroLix.ViewModels
                             if (text != null)
                             {
 
-                                if (elem.ToUpper().Contains(text.ToUpper()))
+                                if (elem != null && elem.ToUpper().Contains(text.ToUpper()))
                                 {
                                     _tempList.Add(elem);
                                 }

@@ -205,6 +205,7 @@ namespace MiroLix.ViewModels
                         if (!IsOrderGrowingTreatmentNumber && !IsOrderSerpentineAcross && !IsOrderSerpentineReplicates && !IsOrderReplicates && !IsOrderAcrossBlocks)
                         {
                             _isOrderPlotNumber = true;
+                            valueOrderPlots = "Plot_number";
                             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsOrderPlotNumber)));
                         }
                     }
@@ -252,6 +253,7 @@ namespace MiroLix.ViewModels
                         if (!IsOrderGrowingTreatmentNumber && !IsOrderSerpentineAcross && !IsOrderSerpentineReplicates && !IsOrderReplicates && !IsOrderAcrossBlocks)
                         {
                             _isOrderPlotNumber = true;
+                            valueOrderPlots = "Plot_number";
                             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsOrderPlotNumber)));
                         }
                     }                    
@@ -290,6 +292,7 @@ namespace MiroLix.ViewModels
                         if (!IsOrderGrowingTreatmentNumber && !IsOrderSerpentineAcross && !IsOrderSerpentineReplicates && !IsOrderReplicates && !IsOrderAcrossBlocks)
                         {
                             _isOrderPlotNumber = true;
+                            valueOrderPlots = "Plot_number";
                             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsOrderPlotNumber)));
                         }
                     }                    
@@ -328,6 +331,7 @@ namespace MiroLix.ViewModels
                         if (!IsOrderGrowingTreatmentNumber && !IsOrderSerpentineAcross && !IsOrderSerpentineReplicates && !IsOrderReplicates && !IsOrderAcrossBlocks)
                         {
                             _isOrderPlotNumber = true;
+                            valueOrderPlots = "Plot_number";
                             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsOrderPlotNumber)));
                         }
                     }                    
@@ -365,6 +369,7 @@ namespace MiroLix.ViewModels
                         if (!IsOrderGrowingTreatmentNumber && !IsOrderSerpentineAcross && !IsOrderSerpentineReplicates && !IsOrderReplicates && !IsOrderAcrossBlocks)
                         {
                             _isOrderPlotNumber = true;
+                            valueOrderPlots = "Plot_number";
                             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsOrderPlotNumber)));
                         }
                     }

@@ -42,13 +42,13 @@ public partial class AssessmentAnalysisPage : ContentPage
 		MainThread.BeginInvokeOnMainThread(async () =>
 		{
 			await Task.Delay(100);
-			// Only a positive offset that differs from the header's offset is copied to the
+			// Only a non-negative offset that differs from the header's offset is copied to the
 			// header.
-			if (scrollY > 0 && scrollY != rowScrollView.ScrollY)
+			if (scrollY >= 0 && scrollY != rowScrollView.ScrollY)
 			{
 				await rowScrollView.ScrollToAsync(0, scrollY, false);
 			}
-			if (scrollX > 0 && scrollX != colScrollView.ScrollX)
+			if (scrollX >= 0 && scrollX != colScrollView.ScrollX)
 			{
 				await colScrollView.ScrollToAsync(scrollX, 0, false);
 			}

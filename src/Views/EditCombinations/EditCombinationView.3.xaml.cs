@@ -22,7 +22,6 @@ public partial class EditCombinationView : PopupPage
         InitializeComponent();
         this.BackgroundInputTransparent = true;
         this.InputTransparent = false;
-        this.InputTransparent = true;
         this.HasSystemPadding = false;
         this.BindingContext = (Application.Current as App).Locator.EditCombinations;
 

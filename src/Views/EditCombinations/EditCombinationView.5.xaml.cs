@@ -27,6 +27,12 @@ namespace MiroLix.Views.EditCombinations
         /// </summary>
         public void InitializeGrid(int rows, int cols)
         {
+            // Each generated item is placed in the next cell, row by row.
+            mainDetailGrid.ChildAdded -= PlaceItems;
+            mainDetailGrid.ChildAdded += PlaceItems;
+            mainDetailGrid.ChildRemoved -= PlaceItems;
+            mainDetailGrid.ChildRemoved += PlaceItems;
+
             // Clear any existing column definitions.
             mainDetailGrid.ColumnDefinitions.Clear();
             // Create the specified number of columns.
@@ -126,6 +132,19 @@ namespace MiroLix.Views.EditCombinations
                         }));
 
                 }
+            }
+        }
+
+        private void PlaceItems(object sender, ElementEventArgs e)
+        {
+            int cols = mainDetailGrid.ColumnDefinitions.Count;
+            if (cols == 0)
+                return;
+            for (int i = 0; i < mainDetailGrid.Children.Count; i++)
+            {
+                var view = (BindableObject)mainDetailGrid.Children[i];
+                Grid.SetRow(view, i / cols);
+                Grid.SetColumn(view, i % cols);
             }
         }
 

@@ -268,7 +268,7 @@ public partial class EditCombinationView : PopupPage
         // "0.".
         if (((Button)sender).Text == ".")
         {
-            if (entrySel.Text.IndexOf('.') >= 0 || (entrySel.Text == ""))
+            if (string.IsNullOrEmpty(entrySel.Text) || entrySel.Text.IndexOf('.') >= 0)
             {
                 return;
             }
@@ -289,7 +289,7 @@ public partial class EditCombinationView : PopupPage
     private void Button_Ondelcharacter(object sender, EventArgs e)
     {
         // Guards against trimming an empty text.
-        if (entrySel.Text.Length > 0) entrySel.Text = entrySel.Text.Substring(0, entrySel.Text.Length - 1);
+        if (!string.IsNullOrEmpty(entrySel.Text)) entrySel.Text = entrySel.Text.Substring(0, entrySel.Text.Length - 1);
     }
 
     private async void Button_Next(object sender, EventArgs e)

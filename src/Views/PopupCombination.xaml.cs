@@ -178,7 +178,7 @@ public partial class PopupCombinationPage : PopupPage
         // it.
         if (((Button)sender).Text == ".")
         {
-            if ((entrySel.Text.IndexOf('.') >= 0) || (entrySel.Text == ""))
+            if ((entrySel.Text == null) || (entrySel.Text.IndexOf('.') >= 0) || (entrySel.Text == ""))
             { return; }
         }
         else if (entrySel.Text == "0")
@@ -196,7 +196,7 @@ public partial class PopupCombinationPage : PopupPage
 
     private void Button_Ondelcharacter(object sender, EventArgs e)
     {
-        if (entrySel.Text.Length > 0)
+        if (entrySel.Text != null && entrySel.Text.Length > 0)
         {
             entrySel.Text = entrySel.Text.Substring(0, entrySel.Text.Length - 1);
         }

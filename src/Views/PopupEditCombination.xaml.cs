@@ -239,7 +239,7 @@ namespace MiroLix.Views
             // lone "0" or the missing marker ".", e.g. "0" then "5" gives "5".
             if(((Button)sender).Text == ".")
             {
-                if (this.entrySel.Text.IndexOf('.') >= 0 || this.entrySel.Text == "")
+                if (string.IsNullOrEmpty(this.entrySel.Text) || this.entrySel.Text.IndexOf('.') >= 0)
                 {
                     return;
                 }
@@ -259,7 +259,7 @@ namespace MiroLix.Views
         void Button_Ondelcharacter(object sender, EventArgs e)
         {
             // Delete on empty text does nothing.
-            if (this.entrySel.Text.Length > 0)
+            if (!string.IsNullOrEmpty(this.entrySel.Text))
             {
                 this.entrySel.Text = this.entrySel.Text.Substring(0, this.entrySel.Text.Length - 1);
             }

@@ -15,14 +15,17 @@ public partial class PopupVideo : Mopups.Pages.PopupPage
     }
 
     /// <summary>
-    /// Back swaps this video popup for the options popup. Neither task is awaited, so false returns
-    /// before either push or pop completes.
+    /// Back swaps this video popup for the options popup. The pop and then the push run in order
+    /// after true is returned, so no default back handling follows.
     /// </summary>
     protected override bool OnBackButtonPressed()
     {
-        ShowPop();
-        MopupService.Instance.PopAsync(true);
-        return false;
+        Dispatcher.Dispatch(async () =>
+        {
+            await TryPopAsyncMopupService();
+            await ShowPop();
+        });
+        return true;
     }
 
     private async Task TryPopAsyncMopupService()

@@ -30,7 +30,7 @@ namespace MiroLix.Views
                     HasShadow = true
                 };
 
-                // Seven equal star columns: each column takes one seventh of the frame width,
+                // Eight equal star columns: each column takes one eighth of the frame width,
                 // whatever the screen size.
                 var grid = new Grid
                 {
@@ -41,6 +41,7 @@ namespace MiroLix.Views
                     },
                     ColumnDefinitions =
                     {
+                        new ColumnDefinition { Width = new GridLength(1d, GridUnitType.Star) },
                         new ColumnDefinition { Width = new GridLength(1d, GridUnitType.Star) },
                         new ColumnDefinition { Width = new GridLength(1d, GridUnitType.Star) },
                         new ColumnDefinition { Width = new GridLength(1d, GridUnitType.Star) },

@@ -361,7 +361,7 @@ namespace MiroLix.Common.Services
                             {
                                 assessment.PartRatesPen = JsonConvert.DeserializeObject<PartRatePen[]>(JsonConvert.DeserializeObject<string>(a.PartRatesPen));
                             }
-                            assessment.SampleTypes = a.SampleTypes.Split(',');
+                            assessment.SampleTypes = JsonConvert.DeserializeObject<string>(a.SampleTypes)?.Split(',');
                             assessment.State = a.State;
                             assessment.TrialId = a.TrialId;
                             assessment.Use = a.Use;
@@ -440,7 +440,7 @@ namespace MiroLix.Common.Services
                     {
                         assessment.PartRatesPen = JsonConvert.DeserializeObject<PartRatePen[]>(JsonConvert.DeserializeObject<string>(a.PartRatesPen));
                     }
-                    assessment.SampleTypes = a.SampleTypes.Split(',');
+                    assessment.SampleTypes = JsonConvert.DeserializeObject<string>(a.SampleTypes)?.Split(',');
                     assessment.State = a.State;
                     assessment.TrialId = a.TrialId;
                     assessment.Use = a.Use;
@@ -511,7 +511,7 @@ namespace MiroLix.Common.Services
                     {
                         assessment.PartRatesPen = JsonConvert.DeserializeObject<PartRatePen[]>(JsonConvert.DeserializeObject<string>(a.PartRatesPen));
                     }
-                    assessment.SampleTypes = a.SampleTypes.Split(',');
+                    assessment.SampleTypes = JsonConvert.DeserializeObject<string>(a.SampleTypes)?.Split(',');
                     assessment.State = a.State;
                     assessment.TrialId = a.TrialId;
                     assessment.Use = a.Use;
@@ -586,7 +586,7 @@ namespace MiroLix.Common.Services
                         {
                             assessment.PartRatesPen = JsonConvert.DeserializeObject<PartRatePen[]>(JsonConvert.DeserializeObject<string>(a.PartRatesPen));
                         }
-                        assessment.SampleTypes = a.SampleTypes.Split(',');
+                        assessment.SampleTypes = JsonConvert.DeserializeObject<string>(a.SampleTypes)?.Split(',');
                         assessment.State = a.State;
                         assessment.TrialId = a.TrialId;
                         assessment.Use = a.Use;

@@ -281,12 +281,16 @@ namespace MiroLix.ViewModels
 																	// Value.ToString() follows the current culture and
 																	// may produce a comma, which the Replace below turns
 																	// back into a dot.
-																	valAux = value.Value.ToString();
+																	valAux = value.Missing == true ? "." : value.Value.ToString();
 																}
 																// Commas become dots so the value is written as a
 																// JSON number, e.g. "2,5" becomes 2.5. A lone "." is
 																// stored as value 0 with "missing":true.
 																valAux = valAux.Replace(',', '.');
+																if (valAux == "")
+																{
+																	continue;
+																}
 																// "[" has length 1, so a separator is added only
 																// once at least one element has been written.
 																if (combinationJson.Length > 2)
@@ -385,7 +389,7 @@ namespace MiroLix.ViewModels
 																		{
 																			combinationJson = combinationJson + ",";
 																		}
-																		if ((value.Missing.HasValue && value.Missing.Value) || valAux == ".")
+																		if ((value.Missing.HasValue && value.Missing.Value && oldIdAss != value.Id) || valAux == ".")
 																		{
 																			combinationJson = combinationJson + "{\"id\":" + value.Id.ToString() + ", \"value\":" + "0" + ",\"missing\":true}";
 																		}

@@ -146,9 +146,7 @@ namespace MiroLix.ViewModels
 				if (!await apiService.CheckConnectionAsync(urlBase))
 				{
 					await App.Current.MainPage.CustomDisplayAlert("App is working offline", "Indications cannot be changed", "Accept");
-					// The local copy is written from Assesment and DateAssessment, not from this
-					// method's parameters.
-					await dataService.UpdateAssessment(Assesment.Id, DateAssessment.Code, DateAssessment.EvDate, Assesment.Comment, true);
+					await dataService.UpdateAssessment(idAssess, evNumber, evDate, comment, true);
 					IsRunning = false;
 					IsEnable = false;
 					return false;
@@ -198,7 +196,7 @@ namespace MiroLix.ViewModels
 				if (!rest.Entity.success)
 				{
 					await App.Current.MainPage.CustomDisplayAlert("App is working offline", "Changes have not been saved in the SelraVan server", "Accept");
-					await dataService.UpdateAssessment(Assesment.Id, DateAssessment.Code, DateAssessment.EvDate, Assesment.Comment, true);
+					await dataService.UpdateAssessment(idAssess, evNumber, evDate, comment, true);
 					IsRunning = false;
 					IsEnable = false;
 					await App.Current.MainPage.CustomDisplayAlert("Error edit assessment", "Fail in the update try again", "ACCEPT");
@@ -208,7 +206,7 @@ namespace MiroLix.ViewModels
 				}
 
 				// update ind DB
-				await dataService.UpdateAssessment(Assesment.Id, DateAssessment.Code, DateAssessment.EvDate, Assesment.Comment, false);
+				await dataService.UpdateAssessment(idAssess, evNumber, evDate, comment, false);
 				return true;
 			}
 			catch (Exception er)
@@ -219,7 +217,7 @@ namespace MiroLix.ViewModels
 				IsRunning = false;
 				IsEnable = false;
 
-				await dataService.UpdateAssessment(Assesment.Id, DateAssessment.Code, DateAssessment.EvDate, Assesment.Comment, true);
+				await dataService.UpdateAssessment(idAssess, evNumber, evDate, comment, true);
 
 				Crashes.TrackError(er);
 				return false;

@@ -50,7 +50,7 @@ namespace Java.Util
 
 namespace Java.Util.Concurrent
 {
-    // Imported by the app (EditAssessmentViewModel.3.cs) without using any of its types.
+    // Imported by the app (EditAssessmentViewModel.PropertiesAndFilterOrder.cs) without using any of its types.
     internal static class Placeholder
     {
     }

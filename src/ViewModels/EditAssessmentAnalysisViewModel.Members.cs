@@ -594,7 +594,7 @@ namespace MiroLix.ViewModels
         }
 
         // The page's commands, through the code that already does that work: the assessment page's
-        // samples details (per plot and part rated), the trial's assessment copy (J26), and the
+        // samples details (per plot and part rated), the trial's assessment copy, and the
         // tapped row's combination drawn in the grid and box plot.
         public ICommand SamplesPLotsOpenPageCommand => MainViewModel.GetInstance().EditAssessment?.commSamplesDetails;
         public ICommand GroupsSamplesSelectedCommand => SamplesPLotsOpenPageCommand;

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace MiroLix.Tests;
 
-// Issue 17: app settings (AppSettingsView, J69), the data-entry order pattern (J70).
+// App settings (AppSettingsView), the data-entry order pattern.
 public class AppSettingsTests : IClassFixture<Server>
 {
     readonly Server server;
@@ -28,7 +28,7 @@ public class AppSettingsTests : IClassFixture<Server>
     [Fact]
     public void AcceptSavesToTheDeviceAndCancelOrBackLeaveWithoutSaving()
     {
-        // J69 from TrialsPage, where no assessment is open.
+        // App settings from TrialsPage, where no assessment is open.
         var phone = new Phone().Run(server, LoginThen(
             "tap Settings", "toggle Offline mode", "tap ACCEPT",
             "tap Settings", "toggle Upload images only with Wi-Fi", "tap CANCEL",
@@ -45,7 +45,7 @@ public class AppSettingsTests : IClassFixture<Server>
     [Fact]
     public void ChoosingAPatternOrderShowsItsPictureOnlyWhenChosen()
     {
-        // J70, and the page reached from the other three menus.
+        // The order pattern, and the page reached from the other three menus.
         var phone = new Phone().Run(server, OpenAssessment().Concat(new[] {
             "tap Settings", "tap SAMPLES", "toggle Order: within blocks" }).ToArray());
         Assert.Contains("(OrderDataImageView, popup over AppSettingsView)", phone.Last);

@@ -2,18 +2,18 @@ using Xunit;
 
 namespace MiroLix.Tests;
 
-// Issue 14: the assessment analysis (AssessmentAnalysisPage and its popups), jobs J58-J61.
+// The assessment analysis (AssessmentAnalysisPage and its popups).
 public class AssessmentAnalysisTests : IClassFixture<Server>
 {
     readonly Server server;
     public AssessmentAnalysisTests(Server server) => this.server = server;
 
-    // The tomato trial's analysis from its assessments page (J31): only today's 002 is in the table at first.
+    // The tomato trial's analysis from its assessments page: only today's 002 is in the table at first.
     static readonly string[] Analysis = [.. Phone.Login, "tap Late blight", "tap Assess. Analysis", "tap ic_view_list"];
     // The wizard's first tick in step 2 is assessment 001's first combination (LEAF on the server's samples).
     static readonly string[] AddFirst001 = ["tap Select and order", "tap Next >", "tap Operation Squel", "tap Next >", "tap ACCEPT"];
 
-    [Fact] // J58
+    [Fact]
     public void TableShowsTheServersSamplesAsAverageOrSum()
     {
         var phone = new Phone().Run(server, [.. Analysis, .. AddFirst001, "tap suma.png", "tap P-T", "answer Accept"]);
@@ -25,7 +25,7 @@ public class AssessmentAnalysisTests : IClassFixture<Server>
         Assert.Contains("Each row shows Plot - Treatment", phone.After("tap P-T"));
     }
 
-    [Fact] // J58 offline: the samples fetched online are kept in the phone's database and shown without a connection.
+    [Fact] // Offline: the samples fetched online are kept in the phone's database and shown without a connection.
     public void OfflineTableComesFromThePhonesDatabase()
     {
         var phone = new Phone().Run(server, [.. Analysis, .. AddFirst001, "back", "net off", "wait 6", "tap ic_view_list", "answer Accept", .. AddFirst001]);
@@ -33,7 +33,7 @@ public class AssessmentAnalysisTests : IClassFixture<Server>
         Assert.Contains("\n9.75\n.\n", phone.Last);
     }
 
-    [Fact] // J59
+    [Fact]
     public void WizardSelectsAndOrdersTheColumns()
     {
         var phone = new Phone().Run(server, [.. Analysis, "tap Select and order", "tap Event start", "tap Next >",
@@ -45,7 +45,7 @@ public class AssessmentAnalysisTests : IClassFixture<Server>
         Assert.Contains("\n80\n", table);
     }
 
-    [Fact] // J60
+    [Fact]
     public void PlotOrderIsKeptAndColumnsFollowTheChosenGrouping()
     {
         // The wizard's columns 001 LEAF, 002 LEAF, 002 PLOT, 001 PLOT, grouped by combination, then by assessment.
@@ -65,7 +65,7 @@ public class AssessmentAnalysisTests : IClassFixture<Server>
         Assert.Contains("101-1\n201-1\n102-2\n202-2", phone.Last);
     }
 
-    [Fact] // J61
+    [Fact]
     public void KeypadValuesAreSavedAndShownAfterEditing()
     {
         var phone = new Phone().Run(server, [.. Analysis, "tap ic_create.png", "answer NO", "tap MyEntry",

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace MiroLix.Tests;
 
-// Issue 16: an assessment's statistics and graphs (EditAssessmentAnalysisPage), opened from its page's heat-map icon.
+// An assessment's statistics and graphs (EditAssessmentAnalysisPage), opened from its page's heat-map icon.
 public class AssessmentStatisticsTests : IClassFixture<Server>
 {
     readonly Server server;

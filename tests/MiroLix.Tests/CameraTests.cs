@@ -1,4 +1,4 @@
-// Camera jobs J54-J57: sample photos, values and comments entered with them, and the tutorial video, on the tomato
+// Camera: sample photos, values and comments entered with them, and the tutorial video, on the tomato
 // trial's assessment 002 (dated today; plots 101, 102, 201, 202; LEAF has 4 samples a plot).
 namespace MiroLix.Tests;
 
@@ -16,7 +16,7 @@ public class CameraTests(Server server) : IClassFixture<Server>
         return db.Table<Models.Sample>().Where(s => s.ImageLocal != "noimages.png").OrderBy(s => s.SampleNumber).ToList();
     }
 
-    // J54: two shots (after the tutorial) are plot 101's samples 1 and 2 of LEAF, saved as files and shown on return.
+    // Two shots (after the tutorial) are plot 101's samples 1 and 2 of LEAF, saved as files and shown on return.
     [Fact]
     public void SamplePhotosAreSavedAndStepToTheNextSample()
     {
@@ -28,7 +28,7 @@ public class CameraTests(Server server) : IClassFixture<Server>
         Assert.All(photos, p => Assert.True(p.PlotNumber == 101 && p.PartRated == "LEAF" && p.forUpload && File.Exists(p.ImageLocal) && File.Exists(p.ImageLocalLow)));
     }
 
-    // J55, J56: with values entered before the picture, the popup opens for sample 1; its comment and value go with
+    // With values entered before the picture, the popup opens for sample 1; its comment and value go with
     // the photo, and the popup opens again for sample 2.
     [Fact]
     public void ValuesAndCommentEnteredBeforeThePhotoGoWithIt()
@@ -71,7 +71,7 @@ public class CameraTests(Server server) : IClassFixture<Server>
         Assert.Contains("PopupWatchVideo, popup over CameraPage", phone.Last);
     }
 
-    // J57: the tutorial opens with the camera; "don't show again" keeps it closed the next time.
+    // The tutorial opens with the camera; "don't show again" keeps it closed the next time.
     [Fact]
     public void TutorialVideoCanBeTurnedOff()
     {

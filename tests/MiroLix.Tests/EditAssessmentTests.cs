@@ -4,7 +4,7 @@ using Xunit;
 
 namespace MiroLix.Tests;
 
-// Issue 9: an assessment's page (header, samples per plot, GS, added combinations, fill, delete, leave, trial location).
+// An assessment's page (header, samples per plot, GS, added combinations, fill, delete, leave, trial location).
 public class EditAssessmentTests : IClassFixture<Server>
 {
     readonly Server server;

@@ -1,4 +1,4 @@
-// Issue 11: general views, the image carousel, the photo and video viewers and the samples details of the tomato
+// General views, the image carousel, the photo and video viewers and the samples details of the tomato
 // trial's assessment 002 (trial 101, assessment 1002, dated today; plots 101, 102, 201, 202; LEAF has 4 samples a plot).
 namespace MiroLix.Tests;
 
@@ -17,7 +17,7 @@ public class ImagesTests(Server server) : IClassFixture<Server>
 
     static List<Models.Sample> Photos(Phone phone) => Rows<Models.Sample>(phone).Where(s => s.ImageLocal != "noimages.png").ToList();
 
-    // J39: general photos from the gallery and the camera and a recorded video are saved as files and rows and shown in
+    // General photos from the gallery and the camera and a recorded video are saved as files and rows and shown in
     // the carousel.
     [Fact]
     public void GeneralPhotoAndVideoAreSavedAndShown()
@@ -36,7 +36,7 @@ public class ImagesTests(Server server) : IClassFixture<Server>
         Assert.True(video.forUpload && new FileInfo(video.ImageLocal).Length > 0);
     }
 
-    // J40: the carousel's plot and sample labels jump between the photos, full screen toggles, and general views
+    // The carousel's plot and sample labels jump between the photos, full screen toggles, and general views
     // replace the sample photos.
     [Fact]
     public void CarouselJumpsToSamplesAndSwitchesToGeneralViews()
@@ -53,7 +53,7 @@ public class ImagesTests(Server server) : IClassFixture<Server>
         Assert.DoesNotContain("Plot: 101", phone.Last);
     }
 
-    // J41: a sample photo and a general video are opened from the carousel and deleted: rows and files go.
+    // A sample photo and a general video are opened from the carousel and deleted: rows and files go.
     [Fact]
     public void PhotoAndVideoAreViewedAndDeleted()
     {
@@ -71,7 +71,7 @@ public class ImagesTests(Server server) : IClassFixture<Server>
         Assert.Empty(Directory.GetFiles(Path.Combine(phone.Data, "files"), "AF_V_*"));
     }
 
-    // J41: a photo whose sample has values asks whether to delete them too; cancel keeps the photo, accept without the
+    // A photo whose sample has values asks whether to delete them too; cancel keeps the photo, accept without the
     // tick removes the photo and keeps the value (no longer marked as an image's).
     [Fact]
     public void PhotoWithValuesKeepsThemUnlessTicked()
@@ -87,7 +87,7 @@ public class ImagesTests(Server server) : IClassFixture<Server>
         Assert.False(value.IsImage);
     }
 
-    // J42: samples details, opened right after the editor closes, counts the values of each sample by part rated; the
+    // Samples details, opened right after the editor closes, counts the values of each sample by part rated; the
     // filter shows every plot and sample.
     [Fact]
     public void SamplesDetailsCountsValuesPerSample()

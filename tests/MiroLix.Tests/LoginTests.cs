@@ -3,7 +3,7 @@ using Xunit;
 
 namespace MiroLix.Tests;
 
-// Issue 6: log in, offline login, database take-over, remember login, password reset, exit.
+// Log in, offline login, database take-over, remember login, password reset, exit.
 public class LoginTests : IClassFixture<Server>
 {
     readonly Server server;

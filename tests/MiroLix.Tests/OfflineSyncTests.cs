@@ -2,7 +2,7 @@ using System.Text.Json.Nodes;
 
 namespace MiroLix.Tests;
 
-// Issue 18 (J71): work queued offline is sent when the connection returns, or from app settings.
+// Work queued offline is sent when the connection returns, or from app settings.
 public class OfflineSyncTests : IClassFixture<Server>
 {
     readonly Server server;

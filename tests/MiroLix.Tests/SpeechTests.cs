@@ -3,13 +3,13 @@ using Xunit;
 
 namespace MiroLix.Tests;
 
-// Issue 15: voice data entry and the speech and keyboard settings of AssessmentAnalysisPage, jobs J62-J66.
+// Voice data entry and the speech and keyboard settings of AssessmentAnalysisPage.
 public class SpeechTests : IClassFixture<Server>
 {
     readonly Server server;
     public SpeechTests(Server server) => this.server = server;
 
-    // The tomato trial's analysis in edit mode (J61's path): 002's LEAF column takes four samples a plot.
+    // The tomato trial's analysis in edit mode (the keypad editing path): 002's LEAF column takes four samples a plot.
     static readonly string[] Editing = [.. Phone.Login, "tap Late blight", "tap Assess. Analysis", "tap ic_view_list", "tap ic_create.png", "answer NO"];
     // The microphone button, its first-time popup, then "listen" and its commands popup.
     static readonly string[] Listening = ["tap AnimatedButtonControl", "tap ACCEPT", "say listen", "tap ACCEPT"];
@@ -18,7 +18,7 @@ public class SpeechTests : IClassFixture<Server>
     static string[] Leaf(string screen) => Regex.Matches(screen, @"MyEntry ""\s*PHYTIN/DISINC/PERCENT/LEAF/LEAF"": (.*)")
         .Select(m => m.Groups[1].Value).ToArray();
 
-    [Fact] // J62
+    [Fact]
     public void SpokenValuesGoIntoTheGridAndCommandsMove()
     {
         var phone = new Phone().Run(server, [.. Editing, "tap AnimatedButtonControl", "tap ACCEPT", "say 42", "say listen", "tap ACCEPT",
@@ -32,7 +32,7 @@ public class SpeechTests : IClassFixture<Server>
         Assert.Contains("202-2\n16\n", phone.Last);
     }
 
-    [Fact] // J63
+    [Fact]
     public void SpeechHelpListsTheWords()
     {
         var help = new Phone().Run(server, [.. Editing, "tap Speech help"]).Last;
@@ -41,7 +41,7 @@ public class SpeechTests : IClassFixture<Server>
         Assert.Contains("Navigation\nGo to column 'number'\ncolumn\n", help);
     }
 
-    [Fact] // J64
+    [Fact]
     public void NewCommandWordIsSavedAndHeard()
     {
         var phone = new Phone().Run(server, [.. Editing, "tap Speech commands", "tap 10", "tap LISTEN", "say skip", "tap ADD WORD",
@@ -55,7 +55,7 @@ public class SpeechTests : IClassFixture<Server>
         Assert.Contains("User words\n[", phone.Last);
     }
 
-    [Fact] // J65
+    [Fact]
     public void SpeechSettingsAreSavedAndUsed()
     {
         var phone = new Phone().Run(server, [.. Editing, "tap Speech settings", "toggle Echo commands", "toggle Barge in", "back", "tap Speech settings", "back",
@@ -68,7 +68,7 @@ public class SpeechTests : IClassFixture<Server>
         Assert.Contains("Barge in On/Off\n[5] Switch: off", phone.After("toggle Barge in"));
     }
 
-    [Fact] // J66
+    [Fact]
     public void KeyboardSettingsTurnCopyDownSideways()
     {
         var phone = new Phone().Run(server, [.. Editing, "tap Keyboard settings", "toggle Copy down moves vertically", "tap Button: BACK",
@@ -78,7 +78,7 @@ public class SpeechTests : IClassFixture<Server>
         Assert.Matches(@"PHYTIN/CONTRO/PERCENT/PLOT/PLOT"": 4\n", phone.Last);
     }
 
-    [Fact] // J62 rules: numbers in words, going to a row, the missing-value word, words that are nothing, pause and exit.
+    [Fact] // Rules: numbers in words, going to a row, the missing-value word, words that are nothing, pause and exit.
     public void SpokenNumbersRowsMissingPauseAndExit()
     {
         var phone = new Phone().Run(server, [.. Editing, .. Listening, "say twenty five", "say three point five", "say row one", "say missing",
@@ -90,7 +90,7 @@ public class SpeechTests : IClassFixture<Server>
         Assert.Equal(Leaf(phone.After("say 8")), Leaf(phone.Last)); // nothing is heard after "exit"
     }
 
-    [Fact] // J64 rules: the value command's words are listed and edited like the others, and a new one enters a missing value.
+    [Fact] // Rules: the value command's words are listed and edited like the others, and a new one enters a missing value.
     public void MissingValueTakesANewWord()
     {
         var phone = new Phone().Run(server, [.. Editing, "tap Speech commands", "tap 22", "tap LISTEN", "say absent", "tap ADD WORD",

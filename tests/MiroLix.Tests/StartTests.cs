@@ -2,7 +2,7 @@ using Xunit;
 
 namespace MiroLix.Tests;
 
-// Issue 4: the phone starts the app to the login page (logging in against the server stand-in: LoginTests).
+// The phone starts the app to the login page (logging in against the server stand-in: LoginTests).
 public class StartTests : IClassFixture<Server>
 {
     readonly Server server;

@@ -2,7 +2,7 @@ using Xunit;
 
 namespace MiroLix.Tests;
 
-// Issue 8: a trial's assessments (TrialAssessmentsPage), jobs J21-J31.
+// A trial's assessments (TrialAssessmentsPage).
 public class TrialAssessmentsTests : IClassFixture<Server>
 {
     readonly Server server;
@@ -30,7 +30,7 @@ public class TrialAssessmentsTests : IClassFixture<Server>
         Assert.Contains("true", http.PostAsync(P + "/add/duplicate_assessment/", form).Result.Content.ReadAsStringAsync().Result);
     }
 
-    [Fact] // J21, J25
+    [Fact]
     public void ListShowsTheTrialsAssessmentsAndOpensOne()
     {
         var phone = new Phone().Run(server, Touches(Phone.Login, Maize, "tap row: 002"));
@@ -39,7 +39,7 @@ public class TrialAssessmentsTests : IClassFixture<Server>
         Assert.Contains("(EditAssessmentPage)", phone.Last);
     }
 
-    [Fact] // J22
+    [Fact]
     public void RefreshShowsWhatTheServerGainedAndRefusesOffline()
     {
         var phone = new Phone().Run(server, Touches(Phone.Login, Maize));
@@ -50,7 +50,7 @@ public class TrialAssessmentsTests : IClassFixture<Server>
         Assert.Contains("row: 061 | " + Today, phone.Last);
     }
 
-    [Fact] // J23
+    [Fact]
     public void CalendarMarksTheDaysAndOpensAnAssessmentOfAChosenDay()
     {
         var day = $"tap {Today} *";
@@ -62,7 +62,7 @@ public class TrialAssessmentsTests : IClassFixture<Server>
         Assert.Contains("(EditAssessmentPage)", phone.Last);
     }
 
-    [Fact] // J24
+    [Fact]
     public void TrialDesignShowsThePlots()
     {
         var phone = new Phone().Run(server, Touches(Phone.Login, Tomato, "tap ic_viewtab"));
@@ -70,7 +70,7 @@ public class TrialAssessmentsTests : IClassFixture<Server>
         Assert.DoesNotContain("row: 001", phone.Last);
     }
 
-    [Fact] // J26
+    [Fact]
     public void CopyChecksTheEvalNumberAndAddsTheCopyOnTheServer()
     {
         var date = DateTime.Today.AddDays(1).ToString("yyyy-MM-dd");
@@ -82,7 +82,7 @@ public class TrialAssessmentsTests : IClassFixture<Server>
         Assert.Contains($"\"EvNumber\":\"031\",\"EvDate\":\"{date}", Assessments(102));
     }
 
-    [Fact] // J27, J28
+    [Fact]
     public void AnOfflineCopyShowsItIsPendingAndCanBeDeleted()
     {
         var phone = new Phone().Run(server, Touches(Phone.Login, Maize, Offline, "tap ic_file_copy", "type __ 041", "tap ACCEPT",
@@ -94,7 +94,7 @@ public class TrialAssessmentsTests : IClassFixture<Server>
         Assert.Contains("row: 001", phone.Last);
     }
 
-    [Fact] // J21: queued offline changes are sent before the list is loaded
+    [Fact] // Queued offline changes are sent before the list is loaded
     public void AnOfflineCopyIsSentWhenTheListOpensOnline()
     {
         var phone = new Phone().Run(server, Touches(Phone.Login, Maize, Offline, "tap ic_file_copy", "type __ 051", "tap ACCEPT"));
@@ -105,7 +105,7 @@ public class TrialAssessmentsTests : IClassFixture<Server>
         Assert.DoesNotContain("ic_warning", phone.Last);
     }
 
-    [Fact] // J29, J30
+    [Fact]
     public void UploadAllAndDeleteAllSayWhenTheTrialHasNothingLocal()
     {
         var phone = new Phone().Run(server, Touches(Phone.Login, Tomato, "tap Upload All", "answer Accept", "answer Accept", "tap Delete All", "answer Accept", "answer Accept",
@@ -116,7 +116,7 @@ public class TrialAssessmentsTests : IClassFixture<Server>
         Assert.Contains("Uploading is disabled when there is no connection", phone.Last);
     }
 
-    [Fact] // J30
+    [Fact]
     public void DeleteAllRemovesTheTrialsLocalValuesAndGeneralViews()
     {
         var phone = new Phone().Run(server, Touches(Phone.Login, Tomato, "tap row: 002", "wait 1", "tap Button: FILL",
@@ -129,7 +129,7 @@ public class TrialAssessmentsTests : IClassFixture<Server>
         Assert.DoesNotContain("AF_101_1002_1.jpg", phone.Last);
     }
 
-    [Fact] // J31
+    [Fact]
     public void AssessmentAnalysisOpensFromTheTrial()
     {
         var phone = new Phone().Run(server, Touches(Phone.Login, Tomato, "tap Assess. Analysis", "tap ic_view_list"));

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace MiroLix.Tests;
 
-// Issue 7: the trial list (TrialsPage, TrialsViewModel) and its menu, jobs J07-J20.
+// The trial list (TrialsPage, TrialsViewModel) and its menu.
 public class TrialsTests : IClassFixture<Server>
 {
     readonly Server server;
@@ -45,7 +45,7 @@ public class TrialsTests : IClassFixture<Server>
     [Fact]
     public void ListIsKeptLocallyAndShownOffline()
     {
-        // J07 (and J20: on Android the app has full photo access, so it never asks).
+        // On Android the app has full photo access, so it never asks.
         var phone = new Phone().Run(server, LoginThen("net off", "back", "tap ic_filter_off.png", "tap ACCEPT"));
         Assert.Contains("Trials (2)", phone.Last);
         Assert.Contains("Late blight control in tomato", phone.Last);
@@ -56,7 +56,7 @@ public class TrialsTests : IClassFixture<Server>
     [Fact]
     public void RefreshShowsWhatChangedOnTheServer()
     {
-        // J08: another device adds an assessment to the maize trial while the list is open.
+        // Another device adds an assessment to the maize trial while the list is open.
         var last = RunAround(Phone.Login, () => Post("/add/duplicate_assessment/", new()
             { ["assessment"] = "1003", ["ev_number"] = "003", ["ev_date"] = DateTime.Today.ToString("yyyy-MM-dd") }),
             "tap ic_autorenew.png");
@@ -66,7 +66,6 @@ public class TrialsTests : IClassFixture<Server>
     [Fact]
     public void SearchNarrowsTheListAndClearingRestoresIt()
     {
-        // J09
         var phone = new Phone().Run(server, LoginThen("tap ic_search.png", "type items late", "type items "));
         Assert.Contains("Late blight", phone.After("type items late"));
         Assert.DoesNotContain("weed control in maize", phone.After("type items late"));
@@ -76,7 +75,7 @@ public class TrialsTests : IClassFixture<Server>
     [Fact]
     public void ProtocolFilterChecksItsFormatNarrowsAndClears()
     {
-        // J10: last season's wheat trial is the one with protocol 012; "12" is refused by the code's check.
+        // Last season's wheat trial is the one with protocol 012; "12" is refused by the code's check.
         var phone = new Phone().Run(server, LoginThen("tap Teams", LastSeason, "tap ACCEPT",
             "tap ic_filter_off.png", "type protocol 12", "tap ACCEPT", "answer Accept",
             "type protocol 012", "tap ACCEPT",
@@ -92,7 +91,7 @@ public class TrialsTests : IClassFixture<Server>
     [Fact]
     public void RemoteFilterByIndicationSeasonAndTeam()
     {
-        // J11: only herbicides, this and last season; then all indications, this season, South Team only.
+        // Only herbicides, this and last season; then all indications, this season, South Team only.
         var phone = new Phone().Run(server, LoginThen("tap Teams", "toggle Indication D", "toggle Indication F", "toggle Indication I",
             "toggle Indication P", "toggle Indication S", "toggle Indication V", LastSeason, "tap ACCEPT"));
         Assert.Contains("Pre-emergence weed control in maize", phone.Last);
@@ -109,7 +108,7 @@ public class TrialsTests : IClassFixture<Server>
     [Fact]
     public void FavouriteIsListedFirstKeptAndUnmarked()
     {
-        // J12: the tomato trial is listed second until it is marked (marking reloads the whole list).
+        // The tomato trial is listed second until it is marked (marking reloads the whole list).
         var phone = new Phone().Run(server, LoginThen("tap ic_search.png", "type items late", "tap favorite_off.png"));
         Assert.True(phone.Last.IndexOf("Late blight") < phone.Last.IndexOf("weed control in maize"));
         phone.Run(server, "type Username ana", "type Password ana-pass-1", "tap LOGIN", "tap favorite_on.png");
@@ -122,7 +121,6 @@ public class TrialsTests : IClassFixture<Server>
     [Fact]
     public void TappingATrialOpensItsAssessments()
     {
-        // J13
         var phone = new Phone().Run(server, LoginThen("tap Late blight"));
         Assert.Contains("(TrialAssessmentsPage)", phone.Last);
         Assert.Contains("Late blight control in tomato", phone.Last);
@@ -131,7 +129,7 @@ public class TrialsTests : IClassFixture<Server>
     [Fact]
     public void UploadAllWithNothingStoredSaysSo()
     {
-        // J14 (TrialsViewModel's side: no local assessment to build the upload from).
+        // TrialsViewModel's side: no local assessment to build the upload from.
         var phone = new Phone().Run(server, LoginThen("tap Upload All"));
         Assert.Contains("There are no Samples to upload", phone.Last);
     }
@@ -139,7 +137,7 @@ public class TrialsTests : IClassFixture<Server>
     [Fact]
     public void DeleteAllRemovesLocalValuesAndGeneralViews()
     {
-        // J15: with nothing stored it says so; then a filled combination and a general photo of the tomato trial's
+        // With nothing stored it says so; then a filled combination and a general photo of the tomato trial's
         // assessment 002 are gone after it.
         var phone = new Phone().Run(server, LoginThen("tap Delete All", "answer Accept", "answer Accept",
             "tap Late blight", "tap row: 002", "wait 1", "tap Button: FILL", "answer Fill in all values with 100", "answer Accept",
@@ -158,7 +156,6 @@ public class TrialsTests : IClassFixture<Server>
     [Fact]
     public void ExportCopiesTheDatabaseToDownloads()
     {
-        // J16
         var phone = new Phone().Run(server, LoginThen("tap Download database"));
         Assert.Contains("has been downloaded in the DOWNLOAD directory", phone.Last);
         var file = Assert.Single(Directory.GetFiles(Path.Combine(phone.Data, "storage", "Download"), "SELRAVAN_ana_*.db3"));
@@ -168,7 +165,6 @@ public class TrialsTests : IClassFixture<Server>
     [Fact]
     public void VersionIsShown()
     {
-        // J17
         var phone = new Phone().Run(server, LoginThen("tap Version"));
         Assert.Contains("version:", phone.Last);
         Assert.Contains("1.0.0", phone.Last);
@@ -177,7 +173,7 @@ public class TrialsTests : IClassFixture<Server>
     [Fact]
     public void LogoutForgetsTheRememberedLogin()
     {
-        // J18: a remembered login opens the trial list on restart until the user logs out.
+        // A remembered login opens the trial list on restart until the user logs out.
         var phone = new Phone().Run(server, "toggle 3", "type Username ana", "type Password ana-pass-1", "tap LOGIN", "answer Accept",
             "tap Logout", "answer Yes");
         Assert.Contains("(LoginPage)", phone.Last);
@@ -188,7 +184,6 @@ public class TrialsTests : IClassFixture<Server>
     [Fact]
     public void SettingsOpenAndGoBack()
     {
-        // J19
         var phone = new Phone().Run(server, LoginThen("tap Settings", "back"));
         Assert.Contains("(AppSettingsView)", phone.After("tap Settings"));
         Assert.Contains("(TrialsPage)", phone.Last);

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace MiroLix.Tests;
 
-// Issue 12: uploading assessments (J43-J45, and the uploads of J14 and J29) through the upload popups.
+// Uploading assessments, from their page and from the trial lists, through the upload popups.
 public class UploadTests : IClassFixture<Server>
 {
     readonly Server server;
@@ -42,7 +42,7 @@ public class UploadTests : IClassFixture<Server>
         return (a.GetProperty("NumImages").GetInt32(), a.GetProperty("NumVideos").GetInt32());
     }
 
-    [Fact] // J43
+    [Fact]
     public void UploadSendsPhotosValuesAndGeneralViewsAndLeavesNothingPending()
     {
         var phone = new Phone().Run(server, Touches(Phone.Login, Open(Tomato), GeneralViews, "tap Change to Sample images",
@@ -60,7 +60,7 @@ public class UploadTests : IClassFixture<Server>
         Assert.Empty(Directory.GetFiles(Path.Combine(phone.Data, "files"), "AF_*"));
     }
 
-    [Fact] // J14, J44
+    [Fact]
     public void UploadAllAsksForEachAssessmentOfEveryTrial()
     {
         using var own = new Server(); // the answer No must leave the tomato value off the server
@@ -76,7 +76,7 @@ public class UploadTests : IClassFixture<Server>
         Assert.Contains("\"combination_id\":4015,\"value\":3", Evaluations(own, 1004, 121));
     }
 
-    [Fact] // J29, J44
+    [Fact]
     public void TrialUploadAllSendsTheTrialsAssessments()
     {
         var phone = new Phone().Run(server, Touches(Phone.Login, Open(Maize), Value(Maize, "CONTRO/PERCENT/1/PLOT", "7"), "back", "tap OK",
@@ -86,7 +86,7 @@ public class UploadTests : IClassFixture<Server>
         Assert.Contains("\"combination_id\":4008,\"value\":7", Evaluations(server, 1004, 121));
     }
 
-    [Fact] // J45
+    [Fact]
     public void CancelStopsTheRunningUploadAndKeepsTheRestPending()
     {
         var phone = new Phone().Run(server, Touches(Phone.Login, Open(Maize), GeneralViews,

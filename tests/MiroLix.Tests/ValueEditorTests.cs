@@ -2,7 +2,7 @@ using Xunit;
 
 namespace MiroLix.Tests;
 
-// Issue 10: the value editor (EditCombinationView) opened from an assessment, driven by EditAssessmentViewModel.
+// The value editor (EditCombinationView) opened from an assessment, driven by EditAssessmentViewModel.
 public class ValueEditorTests : IClassFixture<Server>
 {
     readonly Server server;

@@ -9,7 +9,7 @@ namespace MiroLix.Views
 {
     public partial class TrialAssessmentsPage : ContentPage
     {
-        private sealed partial class adx
+        private sealed partial class RowTemplate
         {
             internal object LoadDataTemplate()
             {

@@ -2,7 +2,7 @@ namespace MiroLix.Views
 {
     public partial class TrialAssessmentsPage
     {
-        private sealed partial class adx
+        private sealed partial class RowTemplate
         {
             /// <summary>
             /// Elements whose resources FindColor searches before the application's; none unless

@@ -16,8 +16,8 @@ public partial class TrialAssessmentsPage : ContentPage
         try
         {
             InitializeComponent();
-            // The row template built in code (adx) replaces the XAML one, which binds members the rows lack.
-            listAssessments.ItemTemplate = new DataTemplate(new adx().LoadDataTemplate);
+            // The row template built in code (RowTemplate) replaces the XAML one, which binds members the rows lack.
+            listAssessments.ItemTemplate = new DataTemplate(new RowTemplate().LoadDataTemplate);
 
             // On iOS the toolbar items declared for this page are removed.
             if (DeviceInfo.Current.Platform == DevicePlatform.iOS)

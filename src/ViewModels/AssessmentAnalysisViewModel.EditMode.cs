@@ -331,7 +331,7 @@ namespace MiroLix.ViewModels
 														// in the sample's list.
 														if (entryTxt.Text != "" || (entryTxt.Text == "" && exist))
 														{
-															CombinationsBD gg11 = new CombinationsBD()
+															CombinationsBD imageCombination = new CombinationsBD()
 															{
 																AssessmentId = ass2.Id,
 																NumSample = long.Parse(nSample),
@@ -344,7 +344,7 @@ namespace MiroLix.ViewModels
 																IsUpload = false,
 																Combination = combinationJson
 															};
-															await dataService.InserOrReplaceCombinationWithSample(gg11, ass2.Id, sample.PlotNumber, sample.SampleNumber, sample.PartRatedId);
+															await dataService.InserOrReplaceCombinationWithSample(imageCombination, ass2.Id, sample.PlotNumber, sample.SampleNumber, sample.PartRatedId);
 														}
 													}
 													else
@@ -435,28 +435,28 @@ namespace MiroLix.ViewModels
 															}
 															combinationJson = combinationJson + "]";
 														}
-														CombinationsBD gg = new CombinationsBD();
-														gg.AssessmentId = ass2.Id;
-														gg.NumSample = long.Parse(nSample);
-														gg.NumPlot = long.Parse(nPlot);
-														gg.NumTreatment = long.Parse(nTreatment);
-														gg.PlotId = GetPlotId(long.Parse(nPlot)); //se buscaria entre los plots
-														gg.PartRateId = prId;
-														gg.PartRated = prName;
-														gg.IsImage = false;
-														gg.IsUpload = false;
-														gg.Combination = combinationJson;
+														CombinationsBD valuesCombination = new CombinationsBD();
+														valuesCombination.AssessmentId = ass2.Id;
+														valuesCombination.NumSample = long.Parse(nSample);
+														valuesCombination.NumPlot = long.Parse(nPlot);
+														valuesCombination.NumTreatment = long.Parse(nTreatment);
+														valuesCombination.PlotId = GetPlotId(long.Parse(nPlot)); //se buscaria entre los plots
+														valuesCombination.PartRateId = prId;
+														valuesCombination.PartRated = prName;
+														valuesCombination.IsImage = false;
+														valuesCombination.IsUpload = false;
+														valuesCombination.Combination = combinationJson;
 														// "[]" has length 2, so this writes only when at
 														// least one value was added and a part rated was
 														// matched. The exit case lets a list emptied by
 														// clearing the last value overwrite the stored one.
-														if (gg.Combination.Length > 4 && prId != 0)
+														if (valuesCombination.Combination.Length > 4 && prId != 0)
 														{
-															await dataService.InserOrReplaceCombination(gg);
+															await dataService.InserOrReplaceCombination(valuesCombination);
 														}
 														else if (exit && prId != 0)
 														{
-															await dataService.InserOrReplaceCombination(gg);
+															await dataService.InserOrReplaceCombination(valuesCombination);
 														}
 													}
 												}

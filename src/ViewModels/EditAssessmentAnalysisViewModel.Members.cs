@@ -683,12 +683,12 @@ namespace MiroLix.ViewModels
                     // SearchCommand.
                     if (value == null)
                     {
-                        List<string> aaa = new List<string>();
+                        List<string> elements = new List<string>();
                         foreach (string a in AllListElment)
                         {
-                            aaa.Add(a);
+                            elements.Add(a);
                         }
-                        ListElements = aaa;
+                        ListElements = elements;
 
                     }
                 }
@@ -703,22 +703,22 @@ namespace MiroLix.ViewModels
                 // everything. The command is created once and then cached.
                 return _searchCommand ?? (_searchCommand = new Command<string>((text) =>
                 {
-                    List<string> aaa = new List<string>();
+                    List<string> elements = new List<string>();
                     foreach (string a in AllListElment)
                     {
                         if (text != null)
                         {
                             if (a.ToUpper().Contains(text.ToUpper()))
                             {
-                                aaa.Add(a);
+                                elements.Add(a);
                             }
                         }
                         else
                         {
-                            aaa.Add(a);
+                            elements.Add(a);
                         }
                     }
-                    ListElements = aaa;
+                    ListElements = elements;
                 }));
             }
         }

@@ -207,8 +207,7 @@ public partial class EditAssessmentViewModel : INotifyPropertyChanged
                     MyDataSource = carusel.OrderBy(x => x.NumPlotCar).ThenBy(y => y.NumSampleCar).ToList();
                     if (MyDataSource != null)
                     {
-                        var zzz = MyPosition;
-                        MyPosition = zzz;
+                        MyPosition = MyPosition;
                     }
                     IsVisibleCarrusel = carusel.Count > 0;
                 }

@@ -265,7 +265,6 @@ namespace MiroLix.ViewModels
                                 plotId = plot.Id;
                                 NumSampCom = nSam;
                                 TreatmentCom = plot.TreatNumber;
-                                partRatesId = partRatesId;
 
                                 isSelected = true;
                                 break;
@@ -281,7 +280,6 @@ namespace MiroLix.ViewModels
                         plotId = plotsList[0].Id;
                         NumSampCom = 1;
                         TreatmentCom = plotsList[0].TreatNumber;
-                        partRatesId = partRatesId;
                     }
                 }
                 

@@ -28,7 +28,7 @@ namespace MiroLix.Common.Services
             // JSON string literal. A null column becomes the four-letter text "null", and any
             // other value is wrapped in quotes with its inner quotes escaped. The check and the
             // double decode below depend on that shape.
-            List<AssesmentBD> __list = list.Select(t => new AssesmentBD
+            List<AssesmentBD> assessmentsBD = list.Select(t => new AssesmentBD
             {
                 CodeTrial = t.CodeTrial,
                 Comment = t.Comment,
@@ -52,11 +52,11 @@ namespace MiroLix.Common.Services
                 SaveSer = t.SaveSer
             }).ToList();
 
-            List<Assesment> __list2 = new List<Assesment>();
+            List<Assesment> assessments = new List<Assesment>();
 
-            if (__list.Count > 0)
+            if (assessmentsBD.Count > 0)
             {
-                foreach (var item in __list)
+                foreach (var item in assessmentsBD)
                 {
 
                     // Crops and PartsRated hold JSON arrays and are decoded here. A null column
@@ -95,12 +95,12 @@ namespace MiroLix.Common.Services
                     newAssesment.User = item.User;
                     newAssesment.SaveSer = item.SaveSer;
 
-                    __list2.Add(newAssesment);
+                    assessments.Add(newAssesment);
                 }
             }
 
             // When no row matches, the result is an empty list, never null.
-            return __list2;
+            return assessments;
         }
 
         #endregion

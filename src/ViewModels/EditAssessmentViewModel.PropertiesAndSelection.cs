@@ -466,8 +466,8 @@ namespace MiroLix.ViewModels
                 {
                     return;
                 }
-                (MopupService.Instance.PopupStack as PopupListSelect)?.DeleteRecuses();
-                (MopupService.Instance.PopupStack as PopupListOrganisms)?.DeleteRecuses();
+                (MopupService.Instance.PopupStack.LastOrDefault() as PopupListSelect)?.DeleteRecuses();
+                (MopupService.Instance.PopupStack.LastOrDefault() as PopupListOrganisms)?.DeleteRecuses();
                 // The search text is cleared before the popup is closed, so the next list opens
                 // unfiltered.
                 Search = string.Empty;

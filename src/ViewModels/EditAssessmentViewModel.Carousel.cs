@@ -301,11 +301,13 @@ public partial class EditAssessmentViewModel : INotifyPropertyChanged
                             }
                         }
                     }
+                    // Every general item has plot 0, so this orders by image or video number; an
+                    // image and a video with the same number keep image-first order.
+                    var ordered = carusel.OrderBy(x => x.NumPlotCar).ThenBy(y => y.NumSampleCar).ToList();
                     if (generalImage != null)
                     {
                         // MyPosition indexes the sorted strip; pos is that item's place in the
                         // unsorted list, which holds general images first, then videos.
-                        var ordered = carusel.OrderBy(x => x.NumPlotCar).ThenBy(y => y.NumSampleCar).ToList();
                         int pos = MyPosition >= 0 && MyPosition < ordered.Count ? carusel.IndexOf(ordered[MyPosition]) : carusel.Count;
                         if (generalImage.Count > pos)
                         {
@@ -349,9 +351,7 @@ public partial class EditAssessmentViewModel : INotifyPropertyChanged
                         }
                     }
 
-                    // Every general item has plot 0, so this orders by image or video number; an
-                    // image and a video with the same number keep image-first order.
-                    MyDataSource = carusel.OrderBy(x => x.NumPlotCar).ThenBy(y => y.NumSampleCar).ToList();
+                    MyDataSource = ordered;
                 }
             }
         }

@@ -24,10 +24,7 @@ namespace MiroLix
             {
                 UserName = Preferences.Get("UserName", "");
             }
-            if (Preferences.ContainsKey("Password"))
-            {
-                password = Preferences.Get("Password", "");
-            }
+            password = SecureStorage.Default.GetAsync("Password").Result ?? "";
 
             if(UserName != "" && password != "")
             {

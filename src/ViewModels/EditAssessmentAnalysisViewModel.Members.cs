@@ -2309,7 +2309,7 @@ namespace MiroLix.ViewModels
                     string url2 = Application.Current.Resources["UrlAPI"].ToString();
                     string pref2 = Application.Current.Resources["PrefAPI"].ToString();
                     string userN = Preferences.Get("LastUserName", "");
-                    string passW = Preferences.Get("LastPassword", "");
+                    string passW = await SecureStorage.Default.GetAsync("LastPassword") ?? "";
                     await MainViewModel.GetInstance().Login.GetCookiesAsync(url2, pref2, "/auth/login/", userN, passW);
                     System.Uri myUri = new System.Uri(url2 + pref2 + "/auth/login/");
                     IEnumerable<Cookie> myCookies = MainViewModel.GetInstance().cookies.GetCookies(myUri).Cast<Cookie>();
@@ -2321,7 +2321,7 @@ namespace MiroLix.ViewModels
                     string url2 = Application.Current.Resources["UrlAPI"].ToString();
                     string pref2 = Application.Current.Resources["PrefAPI"].ToString();
                     string userN = Preferences.Get("LastUserName", "");
-                    string passW = Preferences.Get("LastPassword", "");
+                    string passW = await SecureStorage.Default.GetAsync("LastPassword") ?? "";
                     await MainViewModel.GetInstance().Login.GetCookiesAsync(url2, pref2, "/auth/login/", userN, passW);
                     System.Uri myUri = new System.Uri(url2 + pref2 + "/auth/login/");
                     IEnumerable<Cookie> myCookies = MainViewModel.GetInstance().cookies.GetCookies(myUri).Cast<Cookie>();
@@ -2696,7 +2696,7 @@ namespace MiroLix.ViewModels
         public async Task<bool> GetToken()
         {
             string userN = Preferences.Get("LastUserName", "");
-            string passW = Preferences.Get("LastPassword", "");
+            string passW = await SecureStorage.Default.GetAsync("LastPassword") ?? "";
             var url = Application.Current.Resources["UrlAPI"].ToString();
 
             TokenRequest request = new TokenRequest
@@ -2718,9 +2718,9 @@ namespace MiroLix.ViewModels
             main.Token = token;
             main.Usarname = Preferences.Get("LastUserName", "");
             Preferences.Set("UserName", userN);
-            Preferences.Set("Password", passW);
+            await SecureStorage.Default.SetAsync("Password", passW);
             Preferences.Set("LastUserName", userN);
-            Preferences.Set("LastPassword", passW);
+            await SecureStorage.Default.SetAsync("LastPassword", passW);
 
             return true;
         }
@@ -4687,7 +4687,7 @@ namespace MiroLix.ViewModels
                     string url2 = Application.Current.Resources["UrlAPI"].ToString();
                     string pref2 = Application.Current.Resources["PrefAPI"].ToString();
                     string userN = Preferences.Get("LastUserName", "");
-                    string passW = Preferences.Get("LastPassword", "");
+                    string passW = await SecureStorage.Default.GetAsync("LastPassword") ?? "";
 
                     await MainViewModel.GetInstance().Login.GetCookiesAsync(url2, pref2, "/auth/login/", userN, passW);
                     System.Uri myUri = new System.Uri(url2 + pref2 + "/auth/login/");
@@ -4766,7 +4766,7 @@ namespace MiroLix.ViewModels
                     string url2 = Application.Current.Resources["UrlAPI"].ToString();
                     string pref2 = Application.Current.Resources["PrefAPI"].ToString();
                     string userN = Preferences.Get("LastUserName", "");
-                    string passW = Preferences.Get("LastPassword", "");
+                    string passW = await SecureStorage.Default.GetAsync("LastPassword") ?? "";
 
                     await MainViewModel.GetInstance().Login.GetCookiesAsync(url2, pref2, "/auth/login/", userN, passW);
                     System.Uri myUri = new System.Uri(url2 + pref2 + "/auth/login/");

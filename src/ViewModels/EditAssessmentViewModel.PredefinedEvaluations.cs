@@ -35,7 +35,7 @@ namespace MiroLix.ViewModels
 					if (MainViewModel.GetInstance().cookies == null || MainViewModel.GetInstance().cookies.Count < 1)
 					{
 						string LasstUserName = Preferences.Get("LastUserName", "");
-						string Password = Preferences.Get("LastPassword", "");
+						string Password = await SecureStorage.Default.GetAsync("LastPassword") ?? "";
 						await MainViewModel.GetInstance().Login.GetCookiesAsync(url, pref, "/auth/login/", LasstUserName, Password);
 						var uri = new Uri(url + pref + "/auth/login/");
 						var hola = MainViewModel.GetInstance().cookies.GetCookies(uri).Cast<Cookie>();

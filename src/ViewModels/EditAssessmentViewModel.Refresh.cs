@@ -46,7 +46,7 @@ namespace MiroLix.ViewModels
                     var url1 = Application.Current.Resources["UrlAPI"].ToString();
                     var prefix1 = Application.Current.Resources["PrefAPI"].ToString();
                     var UserName = Preferences.Get("LastUserName", "");
-                    var Pass = Preferences.Get("LastPassword", "");
+                    var Pass = await SecureStorage.Default.GetAsync("LastPassword") ?? "";
                     await MainViewModel.GetInstance().Login.GetCookiesAsync(url1, prefix1, "/auth/login/", UserName, Pass);
                     Uri uri = new Uri(url1 + prefix1 + "/auth/login/");
                     var listCookie = MainViewModel.GetInstance().cookies.GetCookies(uri).Cast<Cookie>();
@@ -90,7 +90,7 @@ namespace MiroLix.ViewModels
         public async Task<bool> GetToken()
         {
             var UserNam = Preferences.Get("LastUserName", "");
-            var Pass2 = Preferences.Get("LastPassword", "");
+            var Pass2 = await SecureStorage.Default.GetAsync("LastPassword") ?? "";
             var url = Application.Current.Resources["UrlAPI"].ToString();
             TokenRequest tokenRequest = new TokenRequest
             {
@@ -112,9 +112,9 @@ namespace MiroLix.ViewModels
             // "LastUserName"/"LastPassword" keys, because other code in this class reads both sets
             // of keys.
             Preferences.Set("UserName", UserNam);
-            Preferences.Set("Password", Pass2);
+            await SecureStorage.Default.SetAsync("Password", Pass2);
             Preferences.Set("LastUserName", UserNam);
-            Preferences.Set("LastPassword", Pass2);
+            await SecureStorage.Default.SetAsync("LastPassword", Pass2);
             return true;
         }
 

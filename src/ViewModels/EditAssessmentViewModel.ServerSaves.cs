@@ -158,9 +158,9 @@ namespace MiroLix.ViewModels
 					string url = Application.Current.Resources["UrlAPI"].ToString();
 					string pref = Application.Current.Resources["PrefAPI"].ToString();
 					string login = Preferences.Get("LastUserName", "");
-					string pass = Preferences.Get("LastPassword", "");
+					string pass = await SecureStorage.Default.GetAsync("LastPassword") ?? "";
 					// A login happens only when the shared cookie container is empty. It uses the
-					// last user name and password stored in Preferences.
+					// last user name (Preferences) and password (SecureStorage).
 					await MainViewModel.GetInstance().Login.GetCookiesAsync(url, pref, "/auth/login/", login, pass);
 					Uri uri = new Uri(url + pref + "/auth/login/");
 					var typedCollection = MainViewModel.GetInstance().cookies.GetCookies(uri).Cast<Cookie>();
@@ -248,7 +248,7 @@ namespace MiroLix.ViewModels
 					string url = Application.Current.Resources["UrlAPI"].ToString();
 					string pref = Application.Current.Resources["PrefAPI"].ToString();
 					string login = Preferences.Get("LastUserName", "");
-					string pass = Preferences.Get("LastPassword", "");
+					string pass = await SecureStorage.Default.GetAsync("LastPassword") ?? "";
 					await MainViewModel.GetInstance().Login.GetCookiesAsync(url, pref, "/auth/login/", login, pass);
 					Uri uri = new Uri(url + pref + "/auth/login/");
 					var typedCollection = MainViewModel.GetInstance().cookies.GetCookies(uri).Cast<Cookie>();
@@ -351,7 +351,7 @@ namespace MiroLix.ViewModels
 					string url = Application.Current.Resources["UrlAPI"].ToString();
 					string pref = Application.Current.Resources["PrefAPI"].ToString();
 					string login = Preferences.Get("LastUserName", "");
-					string pass = Preferences.Get("LastPassword", "");
+					string pass = await SecureStorage.Default.GetAsync("LastPassword") ?? "";
 					await MainViewModel.GetInstance().Login.GetCookiesAsync(url, pref, "/auth/login/", login, pass);
 					Uri uri = new Uri(url + pref + "/auth/login/");
 					var typedCollection = MainViewModel.GetInstance().cookies.GetCookies(uri).Cast<Cookie>();
@@ -419,7 +419,7 @@ namespace MiroLix.ViewModels
 					string url = Application.Current.Resources["UrlAPI"].ToString();
 					string pref = Application.Current.Resources["PrefAPI"].ToString();
 					string login = Preferences.Get("LastUserName", "");
-					string pass = Preferences.Get("LastPassword", "");
+					string pass = await SecureStorage.Default.GetAsync("LastPassword") ?? "";
 					await MainViewModel.GetInstance().Login.GetCookiesAsync(url, pref, "/auth/login/", login, pass);
 					Uri uri = new Uri(url + pref + "/auth/login/");
 					var typedCollection = MainViewModel.GetInstance().cookies.GetCookies(uri).Cast<Cookie>();
@@ -497,7 +497,7 @@ namespace MiroLix.ViewModels
 					string url = Application.Current.Resources["UrlAPI"].ToString();
 					string pref = Application.Current.Resources["PrefAPI"].ToString();
 					string login = Preferences.Get("LastUserName", "");
-					string pass = Preferences.Get("LastPassword", "");
+					string pass = await SecureStorage.Default.GetAsync("LastPassword") ?? "";
 					await MainViewModel.GetInstance().Login.GetCookiesAsync(url, pref, "/auth/login/", login, pass);
 					Uri uri = new Uri(url + pref + "/auth/login/");
 					var typedCollection = MainViewModel.GetInstance().cookies.GetCookies(uri).Cast<Cookie>();

@@ -87,7 +87,7 @@ namespace MiroLix.ViewModels
                     var url = (Application.Current.Resources["UrlAPI"]).ToString();
                     var pref = (Application.Current.Resources["PrefAPI"]).ToString();
                     var us = Preferences.Get("LastUserName", "");
-                    var pass = Preferences.Get("LastPassword", "");
+                    var pass = await SecureStorage.Default.GetAsync("LastPassword") ?? "";
 
                     await MainViewModel.GetInstance().Login.GetCookiesAsync(url, pref, "/auth/login/", us, pass);
                     var csrfUrl = new Uri(url + pref + "/auth/login/");
@@ -102,7 +102,7 @@ namespace MiroLix.ViewModels
                     var servidor1 = (Application.Current.Resources["UrlAPI"]).ToString();
                     var servidorp = (Application.Current.Resources["PrefAPI"]).ToString();
                     var us = Preferences.Get("LastUserName", "");
-                    var pass = Preferences.Get("LastPassword", "");
+                    var pass = await SecureStorage.Default.GetAsync("LastPassword") ?? "";
 
                     await MainViewModel.GetInstance().Login.GetCookiesAsync(servidor1, servidorp, "/auth/login/", us, pass);
                     var csrfUrl = new Uri(servidor1 + servidorp + "/auth/login/");

@@ -66,13 +66,13 @@ namespace MiroLix.ViewModels
                 }
 
                 // Log in again only when no cookies are held, using the last user name and
-                // password stored in preferences.
+                // password stored in secure storage.
                 if (MainViewModel.GetInstance().cookies == null || MainViewModel.GetInstance().cookies.Count < 1)
                 {
                     var url = ((string)Application.Current.Resources["UrlAPI"]).ToString();
                     var Prefix = ((string)Application.Current.Resources["PrefAPI"]).ToString();
                     var UserLogin = Microsoft.Maui.Storage.Preferences.Get("LastUserName", "");
-                    var Password = Microsoft.Maui.Storage.Preferences.Get("LastPassword", "");
+                    var Password = await SecureStorage.Default.GetAsync("LastPassword") ?? "";
                     await MainViewModel.GetInstance().Login.GetCookiesAsync(url, Prefix, "/auth/login/", UserLogin, Password);
 
                     var uri = new Uri(url + Prefix + "/auth/login/");

@@ -68,7 +68,7 @@ namespace MiroLix.ViewModels
                     string urllc = Application.Current.Resources["UrlAPI"].ToString();
                     string pref = Application.Current.Resources["PrefAPI"].ToString();
                     var username = Preferences.Get("LastUserName", "");
-                    var pass = Preferences.Get("LastPassword", "");
+                    var pass = await SecureStorage.Default.GetAsync("LastPassword") ?? "";
                     await MainViewModel.GetInstance().Login.GetCookiesAsync(urllc, pref, "/auth/login/", username, pass);
                     var uri = new Uri(urllc + pref + "/auth/login/");
                     var uriResponse2 = MainViewModel.GetInstance().cookies.GetCookies(uri).Cast<Cookie>();
@@ -368,7 +368,7 @@ namespace MiroLix.ViewModels
                     string urllc = Application.Current.Resources["UrlAPI"].ToString();
                     string pref = Application.Current.Resources["PrefAPI"].ToString();
                     var username = Preferences.Get("LastUserName", "");
-                    var pass = Preferences.Get("LastPassword", "");
+                    var pass = await SecureStorage.Default.GetAsync("LastPassword") ?? "";
                     await MainViewModel.GetInstance().Login.GetCookiesAsync(urllc, pref, "/auth/login/", username, pass);
                     var uri = new Uri(urllc + pref + "/auth/login/");
                     var uriResponse2 = MainViewModel.GetInstance().cookies.GetCookies(uri).Cast<Cookie>();

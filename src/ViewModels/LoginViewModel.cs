@@ -222,15 +222,16 @@ namespace MiroLix.ViewModels
         }
 
         /// <summary>
-        /// Reads a secret. Any value kept in Preferences under the same key is copied into
-        /// SecureStorage and kept in Preferences, where start-up and re-logins read it. Returns an
-        /// empty string, never null, when nothing is stored.
+        /// Reads a secret. Any value still kept in Preferences under the same key is moved into
+        /// SecureStorage and deleted from Preferences. Returns an empty string, never null, when
+        /// nothing is stored.
         /// </summary>
         private static async Task<string> GetStoredSecretAsync(string key)
         {
             if (Preferences.ContainsKey(key))
             {
                 var legacy = Preferences.Get(key, "");
+                Preferences.Remove(key);
                 // An empty Preferences value is dropped, and the SecureStorage value is read
                 // instead.
                 if (!string.IsNullOrEmpty(legacy))
@@ -244,8 +245,8 @@ namespace MiroLix.ViewModels
 
         private static async Task StoreSecretAsync(string key, string value)
         {
-            // Also kept in Preferences: App() and every background re-login read it there.
-            Preferences.Set(key, value);
+            // Removes any Preferences copy, so the value is kept only in SecureStorage.
+            Preferences.Remove(key);
             await SecureStorage.Default.SetAsync(key, value);
         }
 

@@ -115,7 +115,7 @@ public class MainViewModel
                     string url = Application.Current.Resources["UrlAPI"].ToString();
                     string pref = Application.Current.Resources["PrefAPI"].ToString();
                     var lastUserName = Preferences.Get("LastUserName", "").ToString();
-                    var lastPassword = Preferences.Get("LastPassword", "").ToString();
+                    var lastPassword = await SecureStorage.Default.GetAsync("LastPassword") ?? "";
 
                     // make cookies...
                     await MainViewModel.GetInstance().Login.GetCookiesAsync(url, pref, "/auth/login/", lastUserName, lastPassword);

@@ -1227,7 +1227,7 @@ public class TrialAssessmentsViewModel : INotifyPropertyChanged
 					var url = Application.Current.Resources["UrlAPI"].ToString();
 					var prefix = Application.Current.Resources["PrefAPI"].ToString();
 					var userName = Preferences.Get("LastUserName", "");
-					var password = Preferences.Get("LastPassword", "");
+					var password = await SecureStorage.Default.GetAsync("LastPassword") ?? "";
 
 					await MainViewModel.GetInstance().Login.GetCookiesAsync(url, prefix, "/auth/login/", userName, password);
 
@@ -1277,7 +1277,7 @@ public class TrialAssessmentsViewModel : INotifyPropertyChanged
                 var url = Application.Current.Resources["UrlAPI"].ToString();
                 var prefix = Application.Current.Resources["PrefAPI"].ToString();
                 var userName = Preferences.Get("LastUserName", "");
-                var password = Preferences.Get("LastPassword", "");
+                var password = await SecureStorage.Default.GetAsync("LastPassword") ?? "";
 
                 await MainViewModel.GetInstance().Login.GetCookiesAsync(url, prefix, "/auth/login/", userName, password);
 
@@ -1379,7 +1379,7 @@ public class TrialAssessmentsViewModel : INotifyPropertyChanged
                 var url = Application.Current.Resources["UrlAPI"].ToString();
                 var prefix = Application.Current.Resources["PrefAPI"].ToString();
                 var userName = Preferences.Get("LastUserName", "");
-                var password = Preferences.Get("LastPassword", "");
+                var password = await SecureStorage.Default.GetAsync("LastPassword") ?? "";
 
                 await MainViewModel.GetInstance().Login.GetCookiesAsync(url, prefix, "/auth/login/", userName, password);
 
@@ -1612,7 +1612,7 @@ public class TrialAssessmentsViewModel : INotifyPropertyChanged
             if (mainViewModelLogin.cookies == null || mainViewModelLogin.cookies.Count < 1)
             {
                 var userName = Preferences.Get("LastUserName", "");
-                var password = Preferences.Get("LastPassword", "");
+                var password = await SecureStorage.Default.GetAsync("LastPassword") ?? "";
 
                 await MainViewModel.GetInstance().Login.GetCookiesAsync(url, prefix, "/auth/login/", userName, password);
 
@@ -2278,7 +2278,7 @@ public class TrialAssessmentsViewModel : INotifyPropertyChanged
                 var url2 = Application.Current.Resources["UrlAPI"].ToString();
                 var prefix = Application.Current.Resources["PrefAPI"].ToString();
                 var userName = Preferences.Get("LastUserName", "");
-                var password = Preferences.Get("LastPassword", "");
+                var password = await SecureStorage.Default.GetAsync("LastPassword") ?? "";
 
                 await MainViewModel.GetInstance().Login.GetCookiesAsync(url2, prefix, "/auth/login/", userName, password);
 
@@ -2375,7 +2375,7 @@ public class TrialAssessmentsViewModel : INotifyPropertyChanged
                 var url2 = Application.Current.Resources["UrlAPI"].ToString();
                 var prefix = Application.Current.Resources["PrefAPI"].ToString();
                 var userName = Preferences.Get("LastUserName", "");
-                var password = Preferences.Get("LastPassword", "");
+                var password = await SecureStorage.Default.GetAsync("LastPassword") ?? "";
 
                 await MainViewModel.GetInstance().Login.GetCookiesAsync(url2, prefix, "/auth/login/", userName, password);
 
@@ -2439,7 +2439,7 @@ public class TrialAssessmentsViewModel : INotifyPropertyChanged
                 var url2 = Application.Current.Resources["UrlAPI"].ToString();
                 var prefix = Application.Current.Resources["PrefAPI"].ToString();
                 var userName = Preferences.Get("LastUserName", "");
-                var password = Preferences.Get("LastPassword", "");
+                var password = await SecureStorage.Default.GetAsync("LastPassword") ?? "";
 
                 await MainViewModel.GetInstance().Login.GetCookiesAsync(url2, prefix, "/auth/login/", userName, password);
 

@@ -1348,7 +1348,7 @@ namespace MiroLix.ViewModels
                         string prefi = Application.Current.Resources["PrefAPI"].ToString();
 
                         var userLastN = Preferences.Get("LastUserName", "");
-                        var passLasT = Preferences.Get("LastPassword", "");
+                        var passLasT = await SecureStorage.Default.GetAsync("LastPassword") ?? "";
                         await mainViewModel.Login.GetCookiesAsync(url, prefi, "/auth/login/", userLastN, passLasT);
                         var uri = new Uri(url + prefi + "/auth/login/");
                         var cookies = MainViewModel.GetInstance().cookies.GetCookies(uri).Cast<Cookie>();
@@ -1464,7 +1464,7 @@ namespace MiroLix.ViewModels
             {
                 MainViewModel mainViewModel = MainViewModel.GetInstance();
                 Preferences.Set("UserName", "");
-                Preferences.Set("Password", "");
+                SecureStorage.Default.Remove("Password");
                 mainViewModel.Login.Password = "";
                 mainViewModel.Login.IsRemember = false;
                 App.Current.MainPage = new NavigationPage(new Views.LoginPage())
@@ -2020,7 +2020,7 @@ namespace MiroLix.ViewModels
             await GetTeams();
             await LoadTrials(forceReload);
             var userName = Preferences.Get("LastUserName", "");
-            var lastPassword = Preferences.Get("LastPassword", "");
+            var lastPassword = await SecureStorage.Default.GetAsync("LastPassword") ?? "";
 
         }
 
@@ -2111,7 +2111,7 @@ namespace MiroLix.ViewModels
                         string prefi = Application.Current.Resources["PrefAPI"].ToString();
 
                         var userLastN = Preferences.Get("LastUserName", "");
-                        var passLasT = Preferences.Get("LastPassword", "");
+                        var passLasT = await SecureStorage.Default.GetAsync("LastPassword") ?? "";
                         await mainViewModel.Login.GetCookiesAsync(url, prefi, "/auth/login/", userLastN, passLasT);
                         var uri = new Uri(url + prefi + "/auth/login/");
                         var cookies = MainViewModel.GetInstance().cookies.GetCookies(uri).Cast<Cookie>();

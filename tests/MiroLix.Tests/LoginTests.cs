@@ -70,6 +70,7 @@ public class LoginTests : IClassFixture<Server>
         phone.Run(server, "screen");
         Assert.Contains("(TrialsPage)", phone.Last);
         Assert.Contains("EU-ES-FUN-TOM-PR12-0001", phone.Last);
+        Assert.DoesNotContain("ana-pass-1", Prefs(phone).GetRawText()); // the password is kept in secure storage
     }
 
     [Fact]

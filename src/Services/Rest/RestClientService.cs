@@ -240,7 +240,7 @@ namespace MiroLix.Services.Rest
                 string apiUrl = Application.Current.Resources["UrlAPI"].ToString();
                 string apiPref = Application.Current.Resources["PrefAPI"].ToString();
                 string userName = Preferences.Get("LastUserName", "").ToString();
-                string password = Preferences.Get("LastPassword", "").ToString();
+                string password = await SecureStorage.Default.GetAsync("LastPassword") ?? "";
                 await MainViewModel.GetInstance().Login.GetCookiesAsync(apiUrl, apiPref, "/auth/login/", userName, password);
                 Uri uri = new Uri(apiUrl + apiPref + "/auth/login/");
                 var cookies = MainViewModel.GetInstance().cookies.GetCookies(uri).Cast<Cookie>();

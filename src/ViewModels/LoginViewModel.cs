@@ -327,7 +327,7 @@ namespace MiroLix.ViewModels
 
                 var controllerCodes3 = "/info/organism_codes/";
                 controllerCodes3 += "?indication=3";
-                var responseCodes3 = await _restClientService.GetAsync<ResponsePredefinedOrganismType>(controllerCodes3);
+                var responseCodes3 = await _restClientService.GetAsync<OrganismResponse>(controllerCodes3);
                 if (responseCodes3.IsSuccessful && responseCodes3.Entity != null)
                 {
                     Preferences.Set("FungicidesOrganismCode", JsonConvert.SerializeObject(responseCodes3.Entity));

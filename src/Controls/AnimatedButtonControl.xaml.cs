@@ -25,12 +25,15 @@ public class AnimatedButtonControl : Grid
                     _isAnimating = true;
 
                     // Opacity stays at half for both 100 ms scale steps and is restored before the
-                    // command runs.
-                    this.Opacity = .50;
-                    // Perform the scale animation
-                    await this.ScaleTo(0.985, 100, Easing.CubicOut);
-                    await this.ScaleTo(1, 100, Easing.CubicIn);
-                    this.Opacity = 1;
+                    // command runs. DisableAnimation skips only these steps.
+                    if (!DisableAnimation)
+                    {
+                        this.Opacity = .50;
+                        // Perform the scale animation
+                        await this.ScaleTo(0.985, 100, Easing.CubicOut);
+                        await this.ScaleTo(1, 100, Easing.CubicIn);
+                        this.Opacity = 1;
+                    }
 
                     // The command runs only after the animation finishes. CanExecute is checked
                     // against the same parameter that Execute receives.
@@ -105,19 +108,7 @@ public class AnimatedButtonControl : Grid
         typeof(bool),
         typeof(AnimatedButtonControl),
         false,
-        BindingMode.TwoWay,
-        propertyChanged: DisableAnimationPropertyChanged);
-    /// <summary>
-    /// DisableAnimation sets the same flag the tap handler checks. True therefore skips the whole
-    /// tap, including the command and Tapped, not only the animation.
-    /// </summary>
-    private static void DisableAnimationPropertyChanged(BindableObject bindable, object oldValue, object newValue)
-    {
-        if (bindable is AnimatedButtonControl customControl && newValue is bool boolValue)
-        {
-            customControl._isAnimating = boolValue;
-        }
-    }
+        BindingMode.TwoWay);
 
     public bool DisableAnimation
     {

@@ -60,6 +60,8 @@ namespace MiroLix.Platforms
                 StopSpeechRecognition();
                 _taskResult.TrySetCanceled();
             });
+            // The registration is kept until listening ends (cancelled or failed).
+            await _taskResult.Task.ContinueWith(_ => { });
             await ctRegistration.DisposeAsync();
         }
 
@@ -176,6 +178,7 @@ namespace MiroLix.Platforms
                 if (global::Android.App.Application.Context.GetSystemService(Context.AudioService) is AudioManager audioManager)
                 {
                     audioManager.SetStreamVolume(global::Android.Media.Stream.Notification, _priorStreamVolume, 0);
+                    _priorStreamVolume = 0;
                 }
             }
             catch (System.Exception ex)
@@ -190,11 +193,15 @@ namespace MiroLix.Platforms
             _speechRecognizer?.StopListening();
             _speechRecognizer?.Destroy();
             _speechRecognizer = null;
+            if (_priorStreamVolume != 0)
+            {
+                TryRestoreSpeechRecognitionAlert();
+            }
         }
 
         Intent CreateSpeechIntent()
         {
-            Java.Util.Locale.ForLanguageTag(_culture.Name).ToString();
+            var language = Java.Util.Locale.ForLanguageTag(_culture.Name).ToString();
 
             if (_speechIntent == null)
             {
@@ -212,6 +219,7 @@ namespace MiroLix.Platforms
                     Crashes.TrackError(new Java.Lang.Exception($"Device version is {(global::Android.OS.Build.VERSION.SdkInt)}, this version not supports offline speech to text"));
                 }
             }
+            _speechIntent.PutExtra(RecognizerIntent.ExtraLanguage, language);
 
             return _speechIntent;
         }

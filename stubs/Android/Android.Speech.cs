@@ -27,6 +27,7 @@ namespace Android.Speech
     public static class RecognizerIntent
     {
         public const string ActionRecognizeSpeech = "android.speech.action.RECOGNIZE_SPEECH";
+        public const string ExtraLanguage = "android.speech.extra.LANGUAGE";
         public const string ExtraLanguageModel = "android.speech.extra.LANGUAGE_MODEL";
         public const string LanguageModelFreeForm = "free_form";
         public const string ExtraCallingPackage = "calling_package";

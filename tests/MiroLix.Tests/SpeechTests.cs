@@ -88,6 +88,10 @@ public class SpeechTests : IClassFixture<Server>
         Assert.Equal(Leaf(phone.After("say missing")), Leaf(phone.After("say 9")));
         Assert.Equal([".", "8", ""], Leaf(phone.After("say 8"))[..3]);
         Assert.Equal(Leaf(phone.After("say 8")), Leaf(phone.Last)); // nothing is heard after "exit"
+
+        // Each digit word after "point" takes the next place.
+        phone = new Phone().Run(server, [.. Editing, .. Listening, "say one point two five", "say zero point zero five"]);
+        Assert.Equal(["1.25", "0.05"], Leaf(phone.Last)[..2]);
     }
 
     [Fact] // Rules: the value command's words are listed and edited like the others, and a new one enters a missing value.

@@ -509,8 +509,9 @@ public class SpeechRecognitionManager : ISpeechRecognitionManager
                         var trydecimalValue = dictionaryItem.DecimalValue.ToString();
 
                         // The place value is chosen from the digit count of the first fractional
-                        // word's value and then kept. With "twenty" mapped to 20, the sequence
-                        // point, twenty, five gives 20 × 0.01 + 5 × 0.01 = 0.25.
+                        // word's value, and each single-digit word moves it one place down. With
+                        // "twenty" mapped to 20, the sequence point, twenty, five gives
+                        // 20 × 0.01 + 5 × 0.01 = 0.25, and point, two, five gives 2 × 0.1 + 5 × 0.01.
                         if (vaD == 0.1M)
                         {
                             var valueLenght = trydecimalValue.Length;
@@ -521,6 +522,10 @@ public class SpeechRecognitionManager : ISpeechRecognitionManager
                         }
 
                         currentResult += (valueToAdd * vaD);
+                        if (trydecimalValue.Length == 1)
+                        {
+                            vaD /= 10;
+                        }
                     }
                     else if (valueToAdd >= 1000)
                     {

@@ -579,6 +579,10 @@ namespace MiroLix.ViewModels
                         {
                             combin += ",";
                         }
+                        if (txtComb.StartsWith("."))
+                        {
+                            txtComb = "0" + txtComb;
+                        }
                         int indexPoint = txtComb.IndexOf(".");
                         if (indexPoint > 0)
                         {
@@ -631,6 +635,10 @@ namespace MiroLix.ViewModels
                         if (combin.Length > 2)
                         {
                             combin += ",";
+                        }
+                        if (txtComb.StartsWith("."))
+                        {
+                            txtComb = "0" + txtComb;
                         }
                         int indexPoint = txtComb.IndexOf(".");
                         if (indexPoint > 0)

@@ -79,10 +79,16 @@ namespace MiroLix.ViewModels
                             txtOne += ",";
                         }
 
+                        // A value that starts with the dot gets a leading zero, so ".5" is written
+                        // as 0.5, a JSON number.
+                        if (datBD.StartsWith("."))
+                        {
+                            datBD = "0" + datBD;
+                        }
+
                         var posDot = datBD.IndexOf(".");
                         // Digits after the second decimal are cut, not rounded: "3.14159" becomes
-                        // "3.14" and "2.999" becomes "2.99". A value that starts with the dot has
-                        // posDot 0 and skips this trim and the next one.
+                        // "3.14" and "2.999" becomes "2.99".
                         if (posDot > 0 && datBD.Length - posDot > 3)
                         {
                             datBD = datBD.Substring(0, posDot + 3);
@@ -95,8 +101,7 @@ namespace MiroLix.ViewModels
                             datBD = datBD.Substring(0, datBD.Length - 2);
                         }
 
-                        // The value is written unquoted, so the entry text must already be a
-                        // numeric literal for the array to parse as JSON.
+                        // The value is written unquoted, as a JSON number.
                         txtOne += "{\"id\":" + item.Id + ", \"value\":" + datBD + "}";
                     }
                 }

@@ -28,6 +28,10 @@ public class ValueEditorTests : IClassFixture<Server>
         Assert.Contains("Plot: 101", phone.After("tap row: 002"));
         Assert.Contains(Leaf + "25\n", phone.Last);
         Assert.Contains(Plot + ".\n", phone.Last);
+
+        // A value typed with a leading separator is saved as a number.
+        phone = new Phone().Run(server, Editor("tap 1/LEAF/LEAF", "type 1/LEAF/LEAF .5", "tap Button: BACK"));
+        Assert.Contains("LEAF/LEAF | 0.5 |", phone.Last);
     }
 
     [Fact]
